@@ -1,0 +1,18 @@
+using Syncfusion.XForms.ComboBox;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+
+namespace Velmeto.Apps.EAS3
+{
+   [XamlCompilation (XamlCompilationOptions.Compile)]
+   public partial class OptionsPage : BaseContentPage
+   {
+      void __InitComponentRuntime()
+      {
+         this.LoadFromXaml (typeof (OptionsPage));
+         broadcastSpeed = this.FindByName<SfComboBox> ("broadcastSpeed");
+         protocolLevel = this.FindByName<SfComboBox> ("protocolLevel");
+      }
+   }
+}

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Velmeto.Apps.EAS3
+{
+    public class ProtocolListItem
+    {
+        public string Item { get; set; }
+    }
+}

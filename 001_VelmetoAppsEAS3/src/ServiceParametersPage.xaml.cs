@@ -1,0 +1,26 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Velmeto.Apps.EAS3
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ServiceParametersPage : BaseContentPage
+    {
+        public ServiceParametersPage()
+        {
+            InitializeComponent();
+            this.BindingContext = Resolver.Resolve<ServiceParametersViewModel>();
+        }
+
+        private void ParameterView_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            var item = (ParameterSettings)e.Item;
+            var model = (ServiceParametersViewModel)this.BindingContext;
+
+            if (item.IsEnabled)
+            {
+                model?.OpenSliderCommand.Execute(item.Name);
+            }
+        }
+    }
+}
