@@ -1,13 +1,4 @@
 using System;
-using Velmeto.Apps.EAS3.Common.Diagnostics;
-using Velmeto.Apps.EAS3.Common.Storage;
-using Velmeto.Apps.EAS3.Kentucky.Status;
-using Velmeto.Apps.EAS3.Kentucky.Status.Common;
-using Velmeto.Apps.EAS3.Kentucky.Status.Common.Serialization;
-using Velmeto.Apps.EAS3.Kentucky.Status.DeviceScreen;
-using Velmeto.Apps.EAS3.Kentucky.Status.Launchpad;
-using Velmeto.Apps.EAS3.Kentucky.Status.OperationScreen;
-using Velmeto.Apps.EAS3.Kentucky.Status.OperationScreen.Programme;
 
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
@@ -15,41 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velmeto.Apps.EAS3 {
 	public partial class App : Application {
-		public App() {
-			this.InitializeComponent();
-
-			this.MainPage = new Kentucky_StatusPage();	//Status screen
-		}
-
-		protected override void OnStart() {
-			Logging.Instance.LogNotice("App.OnStart() starting application...");
-			//Handle when your app starts
-			// Generate boxes and texts from DataGrid settings
-
-			TimerControl tc = TimerControl.Instance;
-			tc.InitializeTimerSettingsFromDataGridConfiguration();
-			Logging.Instance.LogNotice("App.OnStart() started.");
-		}
-
-		protected override void OnSleep() {
-			// HERE WE HAVE TO PUT THE STORING OF ALL SPECIAL VARIABLES
-			try {
-				VariableStore.Instance.StorePersistentVariables();
-			} catch(Exception exc) {
-				ExceptionReporter.Instance.ReportCatch("App.OnSleep() had a catched exception.", exc);
-			}
-		}
-
-		protected override void OnResume() {
-			// restore the variables from OnSleep, as this allows the GestureRecognizer for edit
-			// of the ControlNumber-Label to work after the App was closed and brought up again
-			try {
-				VariableStore.Instance.RestorePersitentVariable();
-			} catch(Exception exc) {
-				ExceptionReporter.Instance.ReportCatch("App.OnResume() had a catched exception.", exc);
-			}
-		}
-
 		// Content of the header template: title bar, separator line and the
 		// button/temperature row bound to the templated parent
 		private static Grid createHeaderContent() {
@@ -68,7 +24,7 @@ namespace Velmeto.Apps.EAS3 {
 				new RowDefinition { Height = 3 },
 				new RowDefinition { Height = 100 }
 			};
-			header.SetBinding(BindableObject.BindingContextProperty, new Binding { Source = RelativeBindingSource.TemplatedParent });
+			header.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: RelativeBindingSource.TemplatedParent));
 
 			Style headerStyle = new Style(typeof(Grid));
 			headerStyle.Triggers.Add(createDataTrigger(typeof(Grid), "DisplayTemperature", true, VisualElement.HeightRequestProperty, 138d));

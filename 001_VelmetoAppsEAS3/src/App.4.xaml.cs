@@ -41,7 +41,7 @@ namespace Velmeto.Apps.EAS3
 
             var lightIcon = ((IMarkupExtension)new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.hide-password-light.png" }).ProvideValue(null);
             var darkIcon = ((IMarkupExtension)new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.hide-password-dark.png" }).ProvideValue(null);
-            showPasswordButton.SetOnAppThemeChanged(ImageButton.SourceProperty, lightIcon, darkIcon);
+            showPasswordButton.SetOnAppTheme(ImageButton.SourceProperty, lightIcon, darkIcon);
 
             var clickedTrigger = new EventTrigger { Event = "Clicked" };
             clickedTrigger.Actions.Add(showPasswordTrigger);

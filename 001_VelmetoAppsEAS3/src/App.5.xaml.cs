@@ -8,10 +8,8 @@ namespace Velmeto.Apps.EAS3
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class App : Application
 	{
-		public App()
+		private void AddButtonLayout()
 		{
-			InitializeComponent();
-
 			this.Resources.Add("ButtonLayout", new DataTemplate(() => {
 				var grid = new Grid
 				{
@@ -32,7 +30,7 @@ namespace Velmeto.Apps.EAS3
 						new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
 					}
 				};
-				grid.SetBinding(BindableObject.BindingContextProperty, new Binding { Source = RelativeBindingSource.TemplatedParent });
+				grid.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: RelativeBindingSource.TemplatedParent));
 
 				var oekoButton = new ImageButton
 				{

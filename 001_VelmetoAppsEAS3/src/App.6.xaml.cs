@@ -5,7 +5,7 @@ namespace Velmeto.Apps.EAS3
 {
     public partial class App
     {
-        internal DataTemplate CreateValueButtonTemplate()
+        internal DataTemplate CreateParameterButtonTemplate()
         {
             return new DataTemplate(() =>
             {
@@ -14,7 +14,7 @@ namespace Velmeto.Apps.EAS3
                     CornerRadius = new Thickness(0),
                     HeightRequest = 50
                 };
-                button.SetBinding(BindingContextProperty, new Binding(".", source: RelativeBindingSource.Self));
+                button.SetBinding(BindingContextProperty, new Binding(".", source: RelativeBindingSource.TemplatedParent));
                 button.SetBinding(SfButton.CommandProperty, "OpenCommand");
                 button.SetBinding(SfButton.CommandParameterProperty, "ButtonID");
                 button.SetAppThemeColor(SfButton.BackgroundColorProperty,

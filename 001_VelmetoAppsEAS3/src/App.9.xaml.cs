@@ -1,25 +1,19 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using Syncfusion.SfChart.XForms;
-using Syncfusion.SfComboBox.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;
 
 using Autofac;
 using Xamarin.Essentials;
-using Velmeto.Apps.EAS3.Services;
-using Velmeto.Apps.EAS3.Views;
-using Velmeto.Apps.EAS3.ViewModels;
 
 namespace Velmeto.Apps.EAS3 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class App : Application {
 
         private View CreateOpenButton() {
             var button = new SfButton();
-            button.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: RelativeBindingSource.Self));
+            button.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: RelativeBindingSource.TemplatedParent));
             button.SetValue(SfBorder.CornerRadiusProperty, new Thickness(0));
             button.SetBinding(SfButton.CommandProperty, "OpenCommand");
             button.HeightRequest = 50;

@@ -13,6 +13,16 @@ namespace Velmeto.Apps.EAS3
 
 
             InitializeComponent();
+            AddButtonLayout();
+
+            // Control templates the pages ask for by key; each is bound to its templated parent.
+            Resources.Add("HeaderControlTemplate", new ControlTemplate(createHeaderContent));
+            Resources.Add("PasswordEntryTemplate", new ControlTemplate(CreatePasswordEntryTemplate));
+            Resources.Add("ParameterButtonControlTemplate", new ControlTemplate(() => CreateParameterButtonTemplate().CreateContent()));
+            Resources.Add("MenuButtonControlTemplate", new ControlTemplate(CreateBundleButton));
+            Resources.Add("ServiceHeaderControlTemplate", new ControlTemplate(new BundleButtonTemplate().LoadDataTemplate));
+            Resources.Add("SelectHeaterControlTemplate", new ControlTemplate(CreateOpenButton));
+
             var savedTheme = Preferences.Get("Theme", string.Empty);
 
             if (!string.IsNullOrEmpty(savedTheme))

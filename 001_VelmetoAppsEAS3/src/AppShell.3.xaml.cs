@@ -6,12 +6,7 @@ namespace Velmeto.Apps.EAS3
 {
     public partial class AppShell : Shell
     {
-        public AppShell()
-        {
-            InitializeComponent();
-        }
-
-        private sealed class FlyoutItemTemplate
+        private sealed class FlyoutMenuItemTemplate
         {
             internal object LoadDataTemplate()
             {

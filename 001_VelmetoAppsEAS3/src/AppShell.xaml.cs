@@ -10,14 +10,6 @@ namespace Velmeto.Apps.EAS3
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    using Velmeto.Apps.EAS3.Models;
-    using Velmeto.Apps.EAS3.UserInterface;
-    using Velmeto.Apps.EAS3.UserInterface.Controls;
-    using Velmeto.Apps.EAS3.UserInterface.Fragments;
-    using Velmeto.Apps.EAS3.ViewModels;
-    using Velmeto.Apps.EAS3.Views;
-    using Velmeto.Apps.EAS3.Models.Messages;
-
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AppShell : Shell
     {
@@ -85,6 +77,10 @@ namespace Velmeto.Apps.EAS3
         public AppShell()
         {
             InitializeComponent();
+
+            ItemTemplate = new DataTemplate(new FlyoutItemTemplate().LoadDataTemplate);
+
+            MenuItemTemplate = new DataTemplate(new FlyoutMenuItemTemplate().LoadDataTemplate);
 
             Routing.RegisterRoute("LoginPage", typeof(LoginPage));
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -726,7 +727,7 @@ namespace Velmeto.Apps.EAS3
             {
                 name += "Phone";
             }
-            if (absolute)
+            if (absolute || Shell.Current?.Items.Any(i => i.Route == name) == true)
             {
                 name = "//" + name;
             }

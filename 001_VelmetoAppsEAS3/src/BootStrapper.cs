@@ -55,6 +55,10 @@ namespace Velmeto.Apps.EAS3
 			// RegisterType uses Autofac's default of a new instance per resolve.
 			containerBuilder.RegisterType<Eas3ActionService>().As<IEas3ActionService>();
 			containerBuilder.RegisterType<TcpHelperService>().As<ITcpHelperService>();
+			containerBuilder.RegisterType<HttpHelperService>().As<IHttpHelperService>();
+			containerBuilder.RegisterType<UdpListenerService>().As<IUdpListenerService>();
+			// One instance, so the block levels of the control numbers last.
+			containerBuilder.RegisterType<ConnectService>().As<IConnectService>().SingleInstance();
 		}
 
         /// <summary>

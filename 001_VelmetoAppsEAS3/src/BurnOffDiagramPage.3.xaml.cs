@@ -1,8 +1,6 @@
 namespace Velmeto.Apps.EAS3
 {
-    using Syncfusion.SfChart.XForms;
     using Syncfusion.XForms.PopupLayout;
-    using ViewModels;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
@@ -10,17 +8,8 @@ namespace Velmeto.Apps.EAS3
     /// <summary>
     ///     The <see cref="BurnOffDiagramPage"/> represents the burn off page of the EasApp.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BurnOffDiagramPage : BaseContentPage
     {
-        /// <summary>
-        ///     Initializes a new instance of the <see cref="BurnOffDiagramPage"/> class.
-        /// </summary>
-        public BurnOffDiagramPage()
-        {
-            this.InitializeComponent();
-        }
-
         /// <summary>
         ///     Creates a vertical stack layout with the padding used by all popup templates.
         /// </summary>

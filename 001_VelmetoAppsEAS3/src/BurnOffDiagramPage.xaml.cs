@@ -14,6 +14,15 @@ namespace Velmeto.Apps.EAS3
         public BurnOffDiagramPage()
         {
             InitializeComponent();
+            // popup contents, burning steps and control list are built by the template classes
+            warningPopup.PopupView.ContentTemplate = new DataTemplate(new WarningImageTemplate().LoadDataTemplate);
+            resetHintPopup.PopupView.ContentTemplate = new DataTemplate(new ConnectionLostTemplate().LoadDataTemplate);
+            errorPopup.PopupView.ContentTemplate = new DataTemplate(new CloseErrorTemplate().LoadDataTemplate);
+            doorHintPopup.PopupView.ContentTemplate = new DataTemplate(new DoorOpenHintTemplate().LoadDataTemplate);
+            ipChangePopup.PopupView.ContentTemplate = new DataTemplate(new IpChangeTemplate().LoadDataTemplate);
+            selectControlPopup.PopupView.ContentTemplate = CreateControlsListTemplate();
+            BindableLayout.SetItemTemplate(burningStepsView, new DataTemplate(new BurnOffStepTemplate().LoadDataTemplate));
+
             BindingContext = Resolver.Resolve<BurnOffDiagramViewModel>();
 
             warningPopup.Closed += (sender, e) =>

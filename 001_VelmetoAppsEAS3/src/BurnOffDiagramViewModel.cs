@@ -7,8 +7,6 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using FluentAssertions;
-using Velmeto.Apps.EAS3.Models;
-using Velmeto.Apps.EAS3.Services;
 using Velmeto.Apps.EAS3.Resources;
 using System.Collections.ObjectModel;
 

@@ -6,8 +6,6 @@ using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using FluentAssertions;
-using Velmeto.Apps.EAS3.Models;
-using Velmeto.Apps.EAS3.Services;
 using Velmeto.Apps.EAS3.Resources;
 
 namespace Velmeto.Apps.EAS3

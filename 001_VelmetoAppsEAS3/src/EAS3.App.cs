@@ -8,8 +8,6 @@ using Xamarin.Essentials;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.Border;
 
-using Velmeto.Apps.EAS3.Resources.Themes;
-
 namespace Velmeto.Apps.EAS3 {
     public partial class App : Application 
     {
@@ -22,7 +20,7 @@ namespace Velmeto.Apps.EAS3 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand
                 };
-                border.SetBinding(BindableObject.BindingContextProperty, new Binding { Source = RelativeBindingSource.Self });
+                border.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: RelativeBindingSource.Self));
                 border.SetBinding(SfBorder.BorderColorProperty,
                     ThemeBinding(border, SfBorder.BorderColorProperty, "LightSecondaryColor", "DarkSecondaryColor"));
                 border.SetBinding(SfBorder.BorderThicknessProperty, "BorderButtonThickness");

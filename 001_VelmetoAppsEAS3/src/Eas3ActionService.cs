@@ -6,8 +6,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 
-using Velmeto.Apps.EAS3.Interfaces;
-
 using FluentAssertions;
 
 using Xamarin.Essentials;
@@ -19,6 +17,14 @@ namespace Velmeto.Apps.EAS3
     [Preserve(AllMembers = true)]
     public class Eas3ActionService : IEas3ActionService
     {
+        /// <summary>
+        /// Service codes (param_id) of service commands.
+        /// </summary>
+        public enum Eas3ServiceCode
+        {
+            access_owner = Eas3Constants.EAS3_PIN_OWNER,
+        }
+
         #region fields
 
         protected ITcpHelperService mTcpHelperService;
@@ -148,7 +154,7 @@ namespace Velmeto.Apps.EAS3
                         }
                     }
 
-                    Eas3Globals.Eas3Address = IPAddress.Parse("192.168.4.1");
+                    Eas3Globals.Eas3Address = IPAddress.Parse(Environment.GetEnvironmentVariable("EAS3_ADDRESS") ?? "192.168.4.1");
                 }
 
                 await Task.Delay(750);

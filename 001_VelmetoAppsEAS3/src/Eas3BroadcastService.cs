@@ -1,4 +1,3 @@
-using Velmeto.Apps.EAS3.Entities;
 using FluentAssertions;
 
 using System;
@@ -110,8 +109,7 @@ namespace Velmeto.Apps.EAS3
                     return (Eas3Globals.RC_NO_WLAN, false, null, Eas3Globals.Eas3Status, Eas3Globals.ActiveEas3NO);
                 }
 
-                if (Device.RuntimePlatform == Device.iOS &&
-                    mDoReceiveBroadcast)                                                // Nur für iOS, siehe kritischen Eintrag in Githup issue tracker #200.
+                if (mDoReceiveBroadcast)                                                // Der Empfänger belegt den Port bereits, daher letzten Broadcast verwenden.
                 {
                     Eas3BroadcastData b2 = Eas3Globals.LastBroadcast;                   // Es kann ein msg oder broadcast vorliegen, da die rein_netz_2 über msg geht!
                     bool validBroadcast = b2 != null && !b2.IsExpired;

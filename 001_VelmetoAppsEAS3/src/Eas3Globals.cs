@@ -14,6 +14,38 @@ namespace Velmeto.Apps.EAS3
 {
     public static class Eas3Globals
     {
+        // Protocol levels (an entry is recorded if its level is at least ProtocolLevel)
+        public const int PROT_TRC = 0;
+        public const int PROT_DBG = 1;
+        public const int PROT_INF = 2;
+        public const int PROT_WARN = 3;
+        public const int PROT_ERR = 4;
+
+        // Return codes, as described by GetTextForRC
+        public const int RC_SUCCESS = 0;
+        public const int RC_XML_PARSE_FAILED = 1;
+        public const int RC_XML_CHECK_FAILED = 2;
+        public const int RC_ACTION_FAILED = 3;
+        public const int RC_NOT_AVAILABLE = 4;
+        public const int RC_ALREADY_RUNNING = 5;
+        public const int RC_INITIALIZE_FAILED = 6;
+        public const int RC_STREAM_NOT_WRITABLE = 7;
+        public const int RC_STREAM_NOT_READABLE = 8;
+        public const int RC_HTTP_FAILED = 9;
+        public const int RC_TIMEOUT = 10;
+        public const int RC_FORBIDDEN = 11;
+        public const int RC_BURNING_PHASE = 12;
+        public const int RC_CONNECTION_FAILED = 13;
+        public const int RC_CREDENTIALS_MISSING = 14;
+        public const int RC_UPDATE_LINE_WRONG = 15;
+        public const int RC_SELECT_WLAN_TYPE = 16;
+        public const int RC_NO_WLAN = 17;
+
+        // UDP port the EAS3 broadcasts to
+        public const int BROADCAST_PORT = 8082;
+        // A reply containing this text is a forbidden action call
+        public const string HTTP_FORBIDDEN = "403 Forbidden";
+
         public static int Eas3HeaterTempGrad => Eas3HeaterTemp;
         public static IPAddress Eas3Address = null;
         public static IPAddress LocalDeviceIP = null;

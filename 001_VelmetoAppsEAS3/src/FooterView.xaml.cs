@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Velmeto.Apps.EAS3.Constants;
+using static Velmeto.Apps.EAS3.Resources.Constants;
 
 namespace Velmeto.Apps.EAS3
 {
@@ -89,6 +89,11 @@ namespace Velmeto.Apps.EAS3
 
 		public FooterView()
 		{
+			// The footer's look is App's FooterControlTemplate unless the page sets another one.
+			if (Application.Current != null && Application.Current.Resources.TryGetValue("FooterControlTemplate", out object template))
+			{
+				ControlTemplate = (ControlTemplate)template;
+			}
 		}
 	}
 }

@@ -13,8 +13,8 @@ namespace Velmeto.Apps.EAS3
         /// Performs a HttpHelperService.HttpCall() operation and checks for JSON structure and e.error 
         /// in Response property content string.
         /// </summary>
-        /// <returns>HTTP status, respond text, EAS error</returns>
-        Task<(int error, string response, int easError)> CallAction(int action, int? paramID = null, string paramVal = null, bool isCollectionAction = false, IPAddress address = null);
+        /// <returns>Return code, respond text, PIN level</returns>
+        Task<(int RC, string ReturnValue, int PinLevel)> CallAction(int action, int? paramID = null, string paramVal = null, bool isCollectionAction = false, IPAddress address = null);
 
         /// <summary>
         /// Directed call to login into an existing WLAN network.
@@ -24,13 +24,13 @@ namespace Velmeto.Apps.EAS3
         /// <summary>
         /// Change the heater operation PIN level.
         /// </summary>
-        Task<(int error, int easError)> ChangePinLevel(int level, string servicePassword = null, IPAddress address = null);
+        Task<(int RC, int ChangedPinLevel)> ChangePinLevel(int level, string servicePassword = null, IPAddress address = null);
 
         /// <summary>
         /// Extract a distinct sensor value from the dictionary object.
         /// </summary>
         /// <returns>error: 0 = sensor item was found, n &lt; 0: issue</returns>
-        Task<(int error, int sensorValue)> GetSensorValue(int sensor);
+        Task<(int RC, int SensorValue)> GetSensorValue(int sensor);
 
         /// <summary>
         /// Get the heater NO status content object and refresh the Getter text with information
@@ -38,7 +38,7 @@ namespace Velmeto.Apps.EAS3
         /// <para>This collection of heater items is lazy loaded. As it does not change often
         /// we can live with the cache content.</para>
         /// </summary>
-        Task<(int error, int heaterNo)> GetHeaterNO(bool force = false);
+        Task<(int RC, int No)> GetHeaterNO(bool force = false);
 
         /// <summary>
         /// Read a single BCOXXX point of the heater statistics collection items.
@@ -46,12 +46,12 @@ namespace Velmeto.Apps.EAS3
         /// <para>This method has no retry support. If a value was not found is may have a fallback value or error.</para>
         /// <para>Please only call from main or other retry safe methods.</para>
         /// </summary>
-        Task<(int error, int paramValue)> GetHeaterParameter(int paramID);
+        Task<(int RC, int ParamValue)> GetHeaterParameter(int paramID);
 
         /// <summary>
         /// Set a dedicated heater parameter with retry support.
         /// </summary>
-        Task<(int error, int easError)> SetHeaterParameter(int paramID, string paramVal);
+        Task<(int RC, int ParamValue)> SetHeaterParameter(int paramID, string paramVal);
 
         /// <summary>
         /// Query a bundle of values in one direction.
@@ -59,7 +59,7 @@ namespace Velmeto.Apps.EAS3
         /// needs this explicit level change, but there is already an automatic level change for expert level in this method.
         /// The level is reset to user after the bundle was read.</para>
         /// </summary>
-        Task<(int error, IEnumerable<int> result)> GetBundle(int action, int neededPinLevel = 0);
+        Task<(int RC, IEnumerable<int> Values)> GetBundle(int action, int neededPinLevel = 0);
 
         /// <summary>
         /// Clear all current EAS3 error codes using a GET call.
@@ -78,12 +78,12 @@ namespace Velmeto.Apps.EAS3
         /// is needed for sending or receiving EAS3 data to or from other units in wider EAS3 network.
         /// <para>The address is needed if this call is reused to accept new address from another WLAN control unit.</para>
         /// </summary>
-        Task<(int resultJson, int easErr)> SetEas3NO(int no, IPAddress address = null);
+        Task<(int RC, int No)> SetEas3NO(int no, IPAddress address = null);
 
         /// <summary>
         /// Request the current EAS3 control network serial ID and make it available for implicit use
         /// until it is changed again.
         /// </summary>
-        Task<(int error, int eas3NO)> GetEas3NO(IPAddress address = null);
+        Task<(int RC, int No)> GetEas3NO(IPAddress address = null);
     }
 }

@@ -14,13 +14,13 @@ namespace Velmeto.Apps.EAS3
         /// to presume the expected config for a working fallback. Teh app will work
         /// with localhost or the expected unit address.</para>
         /// </summary>
-        /// <returns>testResult, broadcastAvailable</returns>
-        (int error, bool isAvailable, System.Net.IPAddress heaterAddress, int ip4, int netmask) IsBroadcastAvailable(int timeout = 15_000);
+        /// <returns>Return code, broadcast available, broadcast source address, system status, EAS3 number</returns>
+        (int RC, bool Available, System.Net.IPAddress Address, int SystemStatus, int EAS3_NO) IsBroadcastAvailable(int timeout = 15_000);
 
         /// <summary>
         /// Identify the broadcast source address.
         /// </summary>
-        (int result, System.Net.IPAddress sourceAddress) GetBroadcastSourceAddress();
+        (int RC, System.Net.IPAddress Address) GetBroadcastSourceAddress();
 
         /// <summary>
         /// Start the messenger process in first status was stopped.  

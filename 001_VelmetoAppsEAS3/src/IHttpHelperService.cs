@@ -13,6 +13,6 @@ namespace Velmeto.Apps.EAS3
         /// Response string of HTTP call with error detection. 
         /// </summary>
         /// <returns>Error code, Response string</returns>
-        Task<(int error, string result)> HttpCall(IPAddress address, string query);
+        Task<(int RC, string Result)> HttpCall(IPAddress address, string query);
     }
 }

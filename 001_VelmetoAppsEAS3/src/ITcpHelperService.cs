@@ -7,8 +7,8 @@ namespace Velmeto.Apps.EAS3
     {
         IPAddress GetDefaultGateway();
 
-        Task<(int responseCode, string responseMessage)> HttpCall(IPAddress address, string query, bool asyncCall = true);
+        Task<(int RC, string Result)> HttpCall(IPAddress address, string query, bool asyncCall = true);
 
-        Task<(int, string)> TestRequest();
+        Task<(int RC, string Result)> TestRequest();
     }
 }

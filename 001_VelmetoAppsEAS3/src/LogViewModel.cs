@@ -140,7 +140,7 @@ namespace Velmeto.Apps.EAS3
             // message.
             Eas3Globals.CurrentPinLevel.Should().BeGreaterOrEqualTo(0);
 
-            var (returnCode, values) = await mEas3ActionService.GetBundle(Bundles.GUI2, BundleUpdate.RefreshAll);
+            var (returnCode, values) = await mEas3ActionService.GetBundle((int)Bundles.GUI2);
 
             // A nonzero return code does not stop the method. The values are still passed to
             // Create after the delay, and the caller still reports the data as available.

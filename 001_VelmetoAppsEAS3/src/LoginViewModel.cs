@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Velmeto.Apps.EAS3.Resources;
-using Essentials.Interfaces;
 using FluentAssertions;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -8,6 +8,8 @@ namespace Velmeto.Apps.EAS3
 {
     public partial class MyControlsPage : BaseContentPage
     {
+        private ListView MyControlsView;
+
         private void InitializeComponent()
         {
             string Translate(string key) => (string) ((IMarkupExtension) new TranslateExtension {Text = key}).ProvideValue(null);
@@ -69,12 +71,7 @@ namespace Velmeto.Apps.EAS3
             popupStyle.SetAppThemeColor(PopupStyle.AcceptButtonBackgroundColorProperty, lightPrimaryColor, darkPrimaryColor);
             popupView.PopupStyle = popupStyle;
 
-            var settingsTemplate = new DataTemplate();
-            ((IDataTemplate) settingsTemplate).LoadTemplate = new SettingsPopupTemplateLoader
-            {
-                parentValues = new object[] {settingsTemplate, popupView, popupLayout, grid, this},
-                root = this
-            }.LoadDataTemplate;
+            var settingsTemplate = new DataTemplate(() => new MyControlsSettingsView());
             popupView.ContentTemplate = settingsTemplate;
             popupLayout.PopupView = popupView;
             grid.Children.Add(popupLayout);
@@ -226,12 +223,7 @@ namespace Velmeto.Apps.EAS3
             listView.SetAppThemeColor(VisualElement.BackgroundColorProperty, lightPrimaryColor, darkPrimaryColor);
             listView.SetAppThemeColor(ListView.SeparatorColorProperty, lightPrimaryColor, darkPrimaryColor);
 
-            var itemTemplate = new DataTemplate();
-            ((IDataTemplate) itemTemplate).LoadTemplate = new MyControlsItemTemplateLoader
-            {
-                parentValues = new object[] {itemTemplate, listView, stackLayout, scrollView, grid, this},
-                root = this
-            }.LoadDataTemplate;
+            var itemTemplate = new DataTemplate(LoadDataTemplate);
             listView.ItemTemplate = itemTemplate;
             stackLayout.Children.Add(listView);
 

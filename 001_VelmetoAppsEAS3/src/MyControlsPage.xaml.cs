@@ -1,14 +1,12 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System;
-using Velmeto.Apps.EAS3.Controllers;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.ComboBox;
 
 namespace Velmeto.Apps.EAS3
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath("Views\\MyControlsPage.xaml")]
     public partial class MyControlsPage : BaseContentPage
 	{
 		public MyControlsPage()
@@ -26,17 +24,28 @@ namespace Velmeto.Apps.EAS3
         {
         }
 
-        private void UniqueControlNoChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
-        {
-            var newIndex = (e.Value as IControlNO).no;
-                (BindingContext as MyControlsViewModel).SetUniqueControlIndex(newIndex);
-        }
-
         private void RemoveButtonClicked(object sender, EventArgs e)
         {
             var vm = BindingContext as MyControlsViewModel;
             var btn = sender as Button;
             vm.RemoveControlCommand.Execute(btn.CommandParameter);
+        }
+    }
+
+    /// <summary>
+    /// Content of the settings popup of <see cref="MyControlsPage"/> (name, address, number), markup in MyControlsPage.xaml.
+    /// </summary>
+    public partial class MyControlsSettingsView : ContentView
+    {
+        public MyControlsSettingsView()
+        {
+            InitializeComponent();
+        }
+
+        private void UniqueControlNoChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
+        {
+            var newIndex = (e.Value as IControlNO).no;
+                (BindingContext as MyControlsViewModel).SetUniqueControlIndex(newIndex);
         }
     }
 }

@@ -364,7 +364,7 @@ namespace Velmeto.Apps.EAS3
         no.Should().BeGreaterThanOrEqualTo(0);
         no.Should().BeLessThanOrEqualTo(4); // max 5 controls
 
-        var active = (no == Eas3Globals.ActiveEas3NO);
+        var active = (PrevUIControlNO - 1 == Eas3Globals.ActiveEas3NO);
         var (rc, eas3NO) = await mEas3ActionService.SetEas3NO(no, address);
         if (rc != 0)
         {

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Velmeto.Apps.EAS3
 {
-   [XamlCompilation (XamlCompilationOptions.Compile)]
    public partial class OptionsPage : BaseContentPage
    {
       void __InitComponentRuntime()

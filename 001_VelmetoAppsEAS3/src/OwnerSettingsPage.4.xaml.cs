@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Velmeto.Apps.EAS3.MainApp;
 
 namespace Velmeto.Apps.EAS3
 {
@@ -9,14 +8,17 @@ namespace Velmeto.Apps.EAS3
     /// </summary>
     public partial class OwnerSettingsPage : BaseContentPage
     {
-        private sealed partial class SliderTemplate
+        private sealed partial class PopupContentTemplate
         {
+            internal object[] parentValues;
+            internal OwnerSettingsPage root;
+
             internal object LoadDataTemplate()
             {
                 var sliderLayout = new StackLayout() { Orientation = StackOrientation.Vertical, Padding = new Thickness(20) };
 
-                var label = new Label() { Text = "SelectDesiredValue".Translate() };
-                label.SetAppThemeColor(Label.TextColorProperty, Res.GetColor("LightSecondaryColor"), Res.GetColor("DarkSecondaryColor"));
+                var label = new Label() { Text = (string)new TranslateExtension() { Text = "SelectDesiredValue" }.ProvideValue(null) };
+                label.SetAppThemeColor(Label.TextColorProperty, (Color)Application.Current.Resources["LightSecondaryColor"], (Color)Application.Current.Resources["DarkSecondaryColor"]);
 
                 var slider = new Slider()
                 {
@@ -26,7 +28,7 @@ namespace Velmeto.Apps.EAS3
                 };
                 slider.SetBinding(Slider.MaximumProperty, "Maximum");
                 slider.SetBinding(Slider.MinimumProperty, "Minimum");
-                slider.SetAppThemeColor(Slider.ThumbColorProperty, Res.GetColor("LightActivityColor"), Res.GetColor("DarkActivityColor"));
+                slider.SetAppThemeColor(Slider.ThumbColorProperty, (Color)Application.Current.Resources["LightActivityColor"], (Color)Application.Current.Resources["DarkActivityColor"]);
                 slider.SetBinding(Slider.ValueProperty, "ParameterValue");
 
                 var decButton = new Button()
@@ -55,7 +57,7 @@ namespace Velmeto.Apps.EAS3
                 Grid.SetColumn(valueLabel, 1);
                 valueLabel.SetBinding(VisualElement.IsVisibleProperty, "ShowCurrent");
                 valueLabel.SetBinding(Label.TextProperty, "ParameterValue");
-                valueLabel.SetAppThemeColor(Label.TextColorProperty, Res.GetColor("LightSecondaryColor"), Res.GetColor("DarkSecondaryColor"));
+                valueLabel.SetAppThemeColor(Label.TextColorProperty, (Color)Application.Current.Resources["LightSecondaryColor"], (Color)Application.Current.Resources["DarkSecondaryColor"]);
 
                 var incButton = new Button()
                 {

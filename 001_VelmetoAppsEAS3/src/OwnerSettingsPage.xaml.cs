@@ -1,6 +1,3 @@
-using Velmeto.Apps.EAS3.ViewModels;
-
-
 using Xamarin.Forms.Xaml;
 
 namespace Velmeto.Apps.EAS3

@@ -15,6 +15,16 @@ namespace Velmeto.Apps.EAS3
     public class ProtocolService : IProtocolService
     {
         protected ConcurrentBag<string> mItems = new ConcurrentBag<string>();
+
+        /// <summary>
+        /// Protocol levels of communication, critical and error entries.
+        /// </summary>
+        public enum ProtocolType
+        {
+            protCOM = Eas3Globals.PROT_INF,
+            protCRIT = Eas3Globals.PROT_WARN,
+            protERR = Eas3Globals.PROT_ERR,
+        }
         
         #region IProtocol-Implementierung
 

@@ -1,4 +1,3 @@
-using Velmeto.Apps.EAS3.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;

@@ -1,4 +1,3 @@
-using Velmeto.Apps.EAS3.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

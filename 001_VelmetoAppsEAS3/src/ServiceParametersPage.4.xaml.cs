@@ -17,7 +17,7 @@ namespace Velmeto.Apps.EAS3
           HorizontalOptions = LayoutOptions.StartAndExpand,
         };
         Grid.SetColumn(nameLabel, 0);
-        nameLabel.SetBinding(Label.TextProperty, nameof(ParameterViewModel.Name));
+        nameLabel.SetBinding(Label.TextProperty, nameof(ParameterSettings.Name));
 
         var valueLabel = new Label
         {
@@ -26,7 +26,7 @@ namespace Velmeto.Apps.EAS3
           HorizontalOptions = LayoutOptions.StartAndExpand,
         };
         Grid.SetColumn(valueLabel, 1);
-        valueLabel.SetBinding(Label.TextProperty, nameof(ParameterViewModel.DisplayValue));
+        valueLabel.SetBinding(Label.TextProperty, nameof(ParameterSettings.DisplayValue));
 
         var grid = new Grid
         {

@@ -9,6 +9,10 @@ namespace Velmeto.Apps.EAS3
         public ServiceParametersPage()
         {
             InitializeComponent();
+            // parameter cell and reset popup content are built by the template pieces
+            parameterView.ItemTemplate = new DataTemplate(new ParameterCellTemplate().LoadDataTemplate);
+            resetPopup.PopupView.ContentTemplate = new DataTemplate(LoadResetToFactoryDefaultsTemplate);
+
             this.BindingContext = Resolver.Resolve<ServiceParametersViewModel>();
         }
 

@@ -1,6 +1,5 @@
 using Velmeto.Apps.EAS3;
 using Velmeto.Apps.EAS3.Resources;
-using Em.Tools.Log;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -1,5 +1,4 @@
 using Velmeto.Apps.EAS3.Resources;
-using Em.Tools.Log;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

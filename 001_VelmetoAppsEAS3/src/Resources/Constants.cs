@@ -19,6 +19,10 @@ namespace Velmeto.Apps.EAS3.Resources
 
         public static string ErrorString { get; set; } = "";
 
+        public static string DefaultErrorString => "Error";
+        public static string LogsFolderName => "Logs";
+        public static string LogFilesFormatStringWithPlaceholders => "eas3-log{0}.txt";
+
         #endregion
     }
 }

@@ -1,0 +1,83 @@
+// Stands in for the Syncfusion control library (paid, not served): Syncfusion.XForms.PopupLayout.SfPopupLayout from
+// Syncfusion.SfPopupLayout.XForms. This is not the real control: a content view that shows its PopupView as its
+// content while IsOpen is true and raises Closed when IsOpen turns false. No renderer overlays it on the page.
+using System;
+using Xamarin.Forms;
+
+namespace Syncfusion.XForms.PopupLayout
+{
+    /// <summary>Shows a <see cref="PopupView"/> while <see cref="IsOpen"/> is true.</summary>
+    public class SfPopupLayout : ContentView
+    {
+        public static readonly BindableProperty IsOpenProperty =
+            BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(SfPopupLayout), false, BindingMode.TwoWay,
+                propertyChanged: OnIsOpenChanged);
+
+        public static readonly BindableProperty PopupViewProperty =
+            BindableProperty.Create(nameof(PopupView), typeof(PopupView), typeof(SfPopupLayout), null,
+                propertyChanged: OnPopupViewChanged);
+
+        /// <summary>Raised when the popup has been closed (<see cref="IsOpen"/> turned false).</summary>
+        public event EventHandler Closed;
+
+        public bool IsOpen
+        {
+            get => (bool)GetValue(IsOpenProperty);
+            set => SetValue(IsOpenProperty, value);
+        }
+
+        public PopupView PopupView
+        {
+            get => (PopupView)GetValue(PopupViewProperty);
+            set => SetValue(PopupViewProperty, value);
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            base.OnBindingContextChanged();
+            if (PopupView != null && Content != PopupView)
+            {
+                SetInheritedBindingContext(PopupView, BindingContext);
+            }
+        }
+
+        private static void OnPopupViewChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var layout = (SfPopupLayout)bindable;
+            if (newValue is PopupView popupView)
+            {
+                popupView.PopupLayout = layout;
+                SetInheritedBindingContext(popupView, layout.BindingContext);
+            }
+            if (layout.IsOpen)
+            {
+                layout.Content = layout.ShowPopupView();
+            }
+        }
+
+        private static void OnIsOpenChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var layout = (SfPopupLayout)bindable;
+            if ((bool)newValue)
+            {
+                layout.Content = layout.ShowPopupView();
+            }
+            else
+            {
+                layout.Content = null;
+                if (layout.PopupView != null)
+                {
+                    // taken out of the layout, the popup keeps the layout's binding context
+                    SetInheritedBindingContext(layout.PopupView, layout.BindingContext);
+                }
+                layout.Closed?.Invoke(layout, EventArgs.Empty);
+            }
+        }
+
+        private View ShowPopupView()
+        {
+            PopupView?.CreateContent();
+            return PopupView;
+        }
+    }
+}

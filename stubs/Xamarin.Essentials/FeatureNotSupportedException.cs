@@ -1,0 +1,22 @@
+// Stands in for Xamarin.Essentials' FeatureNotSupportedException (the phone platform's "not on this device" error).
+using System;
+
+namespace Xamarin.Essentials
+{
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException()
+        {
+        }
+
+        public FeatureNotSupportedException(string message)
+            : base(message)
+        {
+        }
+
+        public FeatureNotSupportedException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+}
