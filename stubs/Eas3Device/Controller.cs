@@ -1,0 +1,581 @@
+// Stands in for the EAS3 controller (a device, not rebuilt): its state and the answers to the app's action calls,
+// in the forms the app's own parsers read (Eas3ActionService.CheckEasResult, Eas3BroadcastData.Parse,
+// Eas3Gui1BundleData.Parse). Parameters it is sent are returned later, bundles are built from the current values,
+// PINs are checked against its stored ones, a firmware upload is taken record by record and checked.
+using System.Globalization;
+using System.Net;
+using System.Security;
+using System.Text;
+using System.Text.RegularExpressions;
+using Velmeto.Apps.EAS3;
+
+namespace Eas3Device;
+
+public sealed class Controller
+{
+    const int Ambient = 20;
+    const int MaxSamples = 2000;
+
+    /// <summary>One engine calibration: its command ids and the motor position in percent.</summary>
+    sealed class Calibration
+    {
+        public int Get, Start, Step, Enter, Reset;
+        public int Value = 50;
+        public int Target = -1;
+    }
+
+    readonly object mLock = new();
+    readonly int mOwnerPin, mServicePin, mSampleSeconds, mPhaseSeconds, mBroadcastMs, mUpdateFirmware, mHeaterParam, mAddressPart;
+    readonly int[] mGui1Params;
+    readonly Dictionary<int, (bool Heater, int Id)[]> mBundles = new();
+    readonly Dictionary<int, int> mResetCommands = new();
+    readonly List<Calibration> mCalibrations = new();
+    readonly Dictionary<int, int> mParams = new(), mFactoryParams = new();
+    readonly Dictionary<(int Heater, int Id), int> mHeaterParams = new();
+    readonly Dictionary<int, int> mFactoryHeaterParams = new();
+    readonly Dictionary<int, string> mGeneric = new();
+    readonly List<int> mSamples = new();
+    readonly int[] mCounters = new int[6];   // burn-offs, refills, heat-up errors, heating errors, total hours, too-hot errors
+
+    int mPin, mParamVersion, mStatus, mStatus1, mStatus2, mTemperature = Ambient, mSpeed, mCalls;
+    int mWlanMode, mActiveWlanMode, mWlanRestarts;
+    string mHomeSsid = "", mHomePassword = "", mLastCall = "";
+    bool mDoorOpen = true;
+    DateTime mBurnStart, mNextSample;
+    double mBurnSeconds;
+    int mUpdateLast = -1, mUpdateLines, mUpdateRecords, mUpdateBytes, mUpdateErrors, mUpdateVersion, mUpdatesDone;
+
+    public int EasNo { get; private set; }
+    public string Ssid { get; private set; }
+    public int Firmware { get; private set; }
+    public int BroadcastPeriod { get { lock (mLock) { return mBroadcastMs * (mSpeed + 1); } } }
+
+    public Controller(Settings settings)
+    {
+        Ssid = settings.Get("SSID", "EAS3-0001");
+        mOwnerPin = settings.Int("OWNER_PIN", 9999);
+        mServicePin = settings.Int("SERVICE_PIN", 84307);
+        EasNo = settings.Int("NO", 0);
+        Firmware = settings.Int("FIRMWARE", 300);
+        mUpdateFirmware = settings.Int("UPDATE_FIRMWARE", 325);
+        mParamVersion = settings.Int("PARAM_VERSION", 12);
+        mBroadcastMs = settings.Int("BROADCAST_MS", 1000);
+        mSampleSeconds = Math.Max(1, settings.Int("SAMPLE_S", 8));
+        mPhaseSeconds = Math.Max(1, settings.Int("PHASE_S", 60));
+        mHeaterParam = settings.Int("HEATER_PARAM", 100);
+        mAddressPart = IPAddress.Parse(settings.Get("LISTEN_ADDRESS", "127.0.0.1")).GetAddressBytes()[3];
+        mGui1Params = Ints(settings.Get("GUI1_PARAMS", "5,6,0,7,8,9,10"), ',');
+
+        // The defaults below follow the app's Eas3Constants tables (AllParameterSettings, AllBundleSettings,
+        // AllCalibrationSettings, EAS3_PARAMETER_ANALYSER_SELECT_HEATER); a setting overrides each.
+        // Bundle layouts: a parameter id, or h<id> for a heater parameter of the current heater.
+        var layouts = new Dictionary<int, string>
+        {
+            [412] = "h1,h2,h3,h4,h5,h6,h7,h8,h9,h10,h11,h12",
+            [413] = "18,19,20,21",
+            [414] = "22,23,24",
+            [415] = "25,26,27",
+            [416] = "33,h13,h14,h15",
+        };
+        foreach (var bundle in layouts.Keys.ToList())
+        {
+            mBundles[bundle] = settings.Get($"BUNDLE_{bundle}", layouts[bundle]).Split(',', StringSplitOptions.RemoveEmptyEntries)
+                .Select(e => e.StartsWith('h') ? (true, int.Parse(e[1..])) : (false, int.Parse(e))).ToArray();
+        }
+        foreach (var pair in Pairs(settings.Get("RESET_CMDS", "521:412,522:413,523:414,524:415,525:416")))
+        {
+            mResetCommands[pair.Key] = pair.Value;
+        }
+        foreach (var entry in settings.Get("CALIBRATIONS", "501:502:503:504:505,511:512:513:514:515").Split(',', StringSplitOptions.RemoveEmptyEntries))
+        {
+            var ids = Ints(entry, ':');
+            mCalibrations.Add(new Calibration { Get = ids[0], Start = ids[1], Step = ids[2], Enter = ids[3], Reset = ids[4] });
+        }
+
+        // Factory values: built-in, then the settings. S+ off, Oeko on, backlight 80 %, buzzer 1, has throttle, heater 1.
+        var factory = new Dictionary<int, int> { [5] = 0, [6] = 1, [33] = 1, [mHeaterParam] = 1 };
+        foreach (var (id, value) in mGui1Params.Zip(new[] { 0, 1, 0, 80, 1, 0, 1 }))
+        {
+            factory.TryAdd(id, value);
+        }
+        foreach (var pair in Pairs(settings.Get("PARAMS", "")))
+        {
+            factory[pair.Key] = pair.Value;
+        }
+        foreach (var pair in factory)
+        {
+            mFactoryParams[pair.Key] = mParams[pair.Key] = pair.Value;
+        }
+        var heaterFactory = mBundles[412];
+        if (heaterFactory.Length > 8) { mFactoryHeaterParams[heaterFactory[8].Id] = 450; }   // heating-off temperature
+        if (heaterFactory.Length > 11) { mFactoryHeaterParams[heaterFactory[11].Id] = 0; }   // 0: calibration possible
+        foreach (var pair in Pairs(settings.Get("HEATER_PARAMS", "")))
+        {
+            mFactoryHeaterParams[pair.Key] = pair.Value;
+        }
+    }
+
+    static int[] Ints(string text, char separator) =>
+        text.Split(separator, StringSplitOptions.RemoveEmptyEntries).Select(s => int.Parse(s.Trim())).ToArray();
+
+    static IEnumerable<KeyValuePair<int, int>> Pairs(string text) =>
+        text.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => Ints(p, ':')).Select(p => KeyValuePair.Create(p[0], p[1]));
+
+    int Param(int id) => mParams.TryGetValue(id, out var v) ? v : 0;
+    int Heater => Param(mHeaterParam);
+    int HeaterParam(int heater, int id) =>
+        mHeaterParams.TryGetValue((heater, id), out var v) ? v : mFactoryHeaterParams.GetValueOrDefault(id);
+    int Value((bool Heater, int Id) entry) => entry.Heater ? HeaterParam(Heater, entry.Id) : Param(entry.Id);
+    int HeatingOffTemperature => mBundles[412].Length > 8 ? Value(mBundles[412][8]) : 450;
+
+    #region action calls
+
+    /// <summary>Answers one action call: HTTP status and the html body.</summary>
+    public (int Status, string Body) Call(int cmd, int paramId, string val, IPAddress peer)
+    {
+        lock (mLock)
+        {
+            mCalls++;
+            mLastCall = $"{cmd} {paramId} {(cmd == (int)ActionCodeExt.HOME_WLAN_PASSWORD_SET ? "***" : val)}";
+            if (mPin < NeededPin(cmd))
+            {
+                return Forbidden();
+            }
+            var calibration = mCalibrations.FirstOrDefault(c => new[] { c.Get, c.Start, c.Step, c.Enter, c.Reset }.Contains(cmd));
+            if (calibration != null)
+            {
+                return Calibrate(calibration, cmd, val);
+            }
+            if (mResetCommands.TryGetValue(cmd, out var resetBundle))
+            {
+                return Par(cmd, ResetBundle(resetBundle));
+            }
+            if (cmd == (int)Eas3Commands.Commands.cmdSetSpeed)
+            {
+                if (!int.TryParse(val, out var speed) || speed < 0) { return BadRequest(); }
+                mSpeed = speed;
+                return Par(cmd, speed);
+            }
+            if (cmd >= 410 && cmd <= 416)
+            {
+                return Bundle(cmd, BundleValues(cmd));
+            }
+            if (cmd >= (int)ActionCodeExt.HEATER_PARAM_GET_1 && cmd < (int)ActionCodeExt.HEATER_PARAM_SET_1)
+            {
+                return Par(cmd, HeaterParam(cmd - (int)ActionCodeExt.HEATER_PARAM_GET_1 + 1, paramId));
+            }
+            if (cmd >= (int)ActionCodeExt.HEATER_PARAM_SET_1 && cmd < (int)ActionCodeExt.HEATER_PARAM_SET_1 + 100)
+            {
+                if (!int.TryParse(val, out var value)) { return BadRequest(); }
+                mHeaterParams[(cmd - (int)ActionCodeExt.HEATER_PARAM_SET_1 + 1, paramId)] = value;
+                return Par(cmd, value);
+            }
+
+            switch (cmd)
+            {
+                case (int)ActionCodeExt.GET_USER_LEVEL:
+                    return Par(cmd, mPin);
+                case (int)ActionCodeExt.USER_LOGIN:
+                    if (val != "" && val != mOwnerPin.ToString()) { return Forbidden(); }
+                    mPin = 1;
+                    return Par(cmd, mPin);
+                case (int)ActionCodeExt.SPECIALIST_LOGIN:
+                    var octet = peer?.GetAddressBytes().Last() ?? 0;
+                    if (val != "" && val != mServicePin.ToString() && val != (mServicePin + octet).ToString()) { return Forbidden(); }
+                    mPin = paramId == 3 ? 3 : 2;
+                    return Par(cmd, mPin);
+                case (int)ActionCodeExt.SET_EAS_NO:
+                    if (!int.TryParse(val, out var no) || no < 0 || no > 4) { return BadRequest(); }
+                    EasNo = no;
+                    return Par(cmd, no);
+                case (int)ActionCodeExt.GET_EAS_NO:
+                    return Par(cmd, EasNo);
+                case (int)ActionCodeExt.EAS_CLEAR_ERRORS:
+                    mStatus1 = 0;
+                    mStatus2 &= ~0b11;                                  // door-open and too-hot errors
+                    return Par(cmd, 0);
+                case (int)ActionCodeExt.GET_TEMPERATURE:
+                    return Par(cmd, paramId switch { 3 => Ambient, 4 or 5 => mStatus, _ => mTemperature });
+                case (int)ActionCodeExt.HWG:
+                    return paramId == 11 ? Par(cmd, Heater) : BadRequest();
+                case (int)ActionCodeExt.HOME_WLAN_SSID_SET:
+                    mHomeSsid = val;
+                    return Par(cmd, val);
+                case (int)ActionCodeExt.HOME_WLAN_PASSWORD_SET:
+                    mHomePassword = Uri.UnescapeDataString(val);        // the app's EncodeWlanPassword
+                    return Par(cmd, mHomePassword.Length);
+                case (int)ActionCodeExt.WLAN_MODE_SET:
+                    if (!int.TryParse(val, out var mode)) { return BadRequest(); }
+                    mWlanMode = mode;
+                    return Par(cmd, mode);
+                case (int)ActionCodeExt.WLAN_RESTART:
+                    mActiveWlanMode = mWlanMode;
+                    mWlanRestarts++;
+                    return Par(cmd, mActiveWlanMode);
+                case (int)ActionCodeExt.EAS_UPDATE_POS:
+                    return Par(cmd, Math.Max(mUpdateLast, 0));
+                case (int)ActionCodeExt.EAS_UPDATE:
+                    return Par(cmd, Update(paramId, val));
+                case 101:                                               // test request
+                    return Par(cmd, Firmware);
+                case 400:
+                    return Par(cmd, Param(paramId));
+                case 401:
+                    if (!int.TryParse(val, out var set)) { return BadRequest(); }
+                    mParams[paramId] = set;
+                    return Par(cmd, set);
+                default:                                                // any other command: kept and echoed
+                    mGeneric[cmd] = val;
+                    return Par(cmd, val == "" ? "0" : val);
+            }
+        }
+    }
+
+    /// <summary>PIN level a command needs: reads 0, owner writes 1, service writes 2.</summary>
+    int NeededPin(int cmd)
+    {
+        if (mCalibrations.Any(c => c.Get == cmd) || (cmd >= 413 && cmd <= 416) ||
+            (cmd >= (int)ActionCodeExt.HEATER_PARAM_GET_1 && cmd < (int)ActionCodeExt.HEATER_PARAM_SET_1))
+        {
+            return 1;
+        }
+        if (mCalibrations.Any(c => new[] { c.Start, c.Step, c.Enter, c.Reset }.Contains(cmd)) || mResetCommands.ContainsKey(cmd) ||
+            (cmd >= (int)ActionCodeExt.HEATER_PARAM_SET_1 && cmd < (int)ActionCodeExt.HEATER_PARAM_SET_1 + 100))
+        {
+            return 2;
+        }
+        return cmd switch
+        {
+            (int)ActionCodeExt.SET_EAS_NO or 401 or (>= (int)ActionCodeExt.HOME_WLAN_SSID_SET and <= (int)ActionCodeExt.WLAN_RESTART) => 1,
+            _ => 0,
+        };
+    }
+
+    (int, string) Par(int cmd, object value) =>
+        (200, $"<html><body><par i=\"{cmd}\" v=\"{SecurityElement.Escape(Convert.ToString(value, CultureInfo.InvariantCulture))}\" p=\"{mPin}\"/></body></html>");
+
+    (int, string) Bundle(int cmd, int[] values) =>
+        (200, $"<html><body><par i=\"{cmd}\" v=\"{values.Length}\" p=\"{mPin}\"/>{BundleXml(values)}</body></html>");
+
+    static (int, string) Forbidden() => (403, "<html><body><h1>403 Forbidden</h1></body></html>");
+
+    static (int, string) BadRequest() => (400, "<html><body><h1>400 Bad Request</h1></body></html>");
+
+    string BundleXml(int[] values) =>
+        $"<bdle eas=\"{EasNo}\" pin=\"{mPin}\" stat=\"{mStatus}\">{string.Concat(values.Select(v => v + ";"))}</bdle>";
+
+    int[] BundleValues(int bundle)
+    {
+        switch (bundle)
+        {
+            case 410:
+                int P(int index) => index < mGui1Params.Length ? Param(mGui1Params[index]) : 0;
+                return new[] { P(0), P(1), P(2), P(3), P(4), P(5), mDoorOpen ? 1 : 0, Firmware, mParamVersion, mStatus1, mStatus2,
+                    Param(33) == 1 ? P(6) : 0, mTemperature, Heater };
+            case 411:
+                var hours = mCounters[4] + (int)(mBurnSeconds / 3600);
+                return mCounters.Select((c, i) => i == 4 ? hours : c).SelectMany(c => new[] { c % 1000, c / 1000 }).ToArray();
+            default:
+                return mBundles[bundle].Select(Value).ToArray();
+        }
+    }
+
+    /// <summary>Restores the factory values of a bundle's parameters; returns how many.</summary>
+    int ResetBundle(int bundle)
+    {
+        if (!mBundles.TryGetValue(bundle, out var entries))
+        {
+            return 0;
+        }
+        foreach (var (heater, id) in entries)
+        {
+            if (heater)
+            {
+                mHeaterParams.Remove((Heater, id));
+            }
+            else if (mFactoryParams.TryGetValue(id, out var v))
+            {
+                mParams[id] = v;
+            }
+            else
+            {
+                mParams.Remove(id);
+            }
+        }
+        return entries.Length;
+    }
+
+    (int, string) Calibrate(Calibration c, int cmd, string val)
+    {
+        if (cmd == c.Start)
+        {
+            c.Target = 0;                                               // the motor runs to its zero position
+        }
+        else if (cmd == c.Step)
+        {
+            c.Value = Math.Clamp(c.Value + (val == "1" ? 1 : -1), 0, 100);
+        }
+        else if (cmd == c.Enter || cmd == c.Reset)
+        {
+            c.Target = 100;                                             // saved (or reset), the motor runs back open
+        }
+        return Par(cmd, cmd == c.Get ? c.Value : (object)(val == "" ? "0" : val));
+    }
+
+    /// <summary>Takes one (possibly merged) S-record line; returns the index now accepted, else the last one.</summary>
+    int Update(int index, string line)
+    {
+        if (index == 0)
+        {
+            mUpdateLast = -1;
+            mUpdateLines = mUpdateRecords = mUpdateBytes = mUpdateVersion = 0;
+        }
+        if (index <= mUpdateLast)
+        {
+            return index;                                               // repeated after a lost answer
+        }
+        if (index != mUpdateLast + 1)
+        {
+            return mUpdateLast;
+        }
+        var records = new List<(char Type, byte[] Data)>();
+        foreach (var text in line.Trim().Split('S', StringSplitOptions.RemoveEmptyEntries))
+        {
+            var record = ParseRecord(text);
+            if (record == null)
+            {
+                mUpdateErrors++;
+                return mUpdateLast;
+            }
+            records.Add(record.Value);
+        }
+        if (records.Count == 0)
+        {
+            mUpdateErrors++;
+            return mUpdateLast;
+        }
+        mUpdateLast = index;
+        mUpdateLines++;
+        foreach (var (type, data) in records)
+        {
+            mUpdateRecords++;
+            if (type == '0')
+            {
+                var match = Regex.Match(Encoding.ASCII.GetString(data), @"(\d+)[._](\d{2})(?!\d)", RegexOptions.RightToLeft);
+                mUpdateVersion = match.Success ? int.Parse(match.Groups[1].Value) * 100 + int.Parse(match.Groups[2].Value) : 0;
+            }
+            else if (type >= '1' && type <= '3')
+            {
+                mUpdateBytes += data.Length;
+            }
+            else if (type >= '7' && type <= '9')
+            {
+                Firmware = mUpdateVersion > 0 ? mUpdateVersion : mUpdateFirmware;   // end record: the new firmware runs
+                mUpdatesDone++;
+                Console.WriteLine($"firmware update done: {mUpdateLines} lines, {mUpdateBytes} bytes, version {Firmware}");
+                var last = index;
+                mUpdateLast = -1;                                       // a next upload starts at 0
+                return last;
+            }
+        }
+        return index;
+    }
+
+    /// <summary>Checks one S-record (type digit, then hex: count, address, data, checksum); returns its data.</summary>
+    static (char Type, byte[] Data)? ParseRecord(string text)
+    {
+        if (text.Length < 4 || !char.IsDigit(text[0]) || text.Length % 2 == 0)
+        {
+            return null;
+        }
+        byte[] bytes;
+        try
+        {
+            bytes = Convert.FromHexString(text[1..]);
+        }
+        catch (FormatException)
+        {
+            return null;
+        }
+        var addressLength = text[0] switch { '2' or '6' or '8' => 3, '3' or '7' => 4, _ => 2 };
+        if (bytes[0] != bytes.Length - 1 || bytes.Length < addressLength + 2 || (bytes.Sum(b => b) & 0xFF) != 0xFF)
+        {
+            return null;
+        }
+        return (text[0], bytes[(1 + addressLength)..^1]);
+    }
+
+    #endregion
+
+    #region broadcasts and simulation
+
+    /// <summary>The temperature broadcast and the GUI1 bundle broadcast.</summary>
+    public IEnumerable<string> Broadcasts()
+    {
+        lock (mLock)
+        {
+            var burning = mStatus >= 1 && mStatus < 5 && mSamples.Count > 0;
+            var text = new StringBuilder();
+            for (var i = 0; burning && i < mSamples.Count; i++)
+            {
+                var delta = i == 0 ? 0 : mSamples[i] - mSamples[i - 1];            // |delta| <= 15: no '#', '<' or '>'
+                text.Append((char)(delta >= 0 ? 40 + delta : 101 - delta));
+            }
+            var value = burning ? mSamples[0] : mTemperature;
+            return new[]
+            {
+                $"<b i=\"{EasNo}\" n=\"0\" v=\"{value}\" f=\"{mSampleSeconds}\" s=\"{mStatus}\" a=\"{mAddressPart}\" p=\"{mPin}\">{text}</b>",
+                BundleXml(BundleValues(410)),
+            };
+        }
+    }
+
+    public void Step(DateTime now)
+    {
+        lock (mLock)
+        {
+            if (mStatus >= 1 && mStatus < 5)
+            {
+                var phase = 1 + (int)((now - mBurnStart).TotalSeconds / mPhaseSeconds);
+                if (phase > 4)
+                {
+                    mStatus = 5;
+                    mCounters[0]++;
+                    mBurnSeconds += (now - mBurnStart).TotalSeconds;
+                }
+                else
+                {
+                    mStatus = phase;
+                }
+            }
+            if (now >= mNextSample)
+            {
+                mNextSample = now.AddSeconds(mSampleSeconds);
+                var target = mStatus switch { 1 or 2 => HeatingOffTemperature, 3 => HeatingOffTemperature * 2 / 3, 4 => 80, _ => Ambient };
+                mTemperature += Math.Clamp(target - mTemperature, -15, 15);
+                if (mStatus >= 1 && mStatus < 5 && mSamples.Count < MaxSamples)
+                {
+                    mSamples.Add(mTemperature);
+                }
+            }
+            foreach (var c in mCalibrations.Where(c => c.Target >= 0))
+            {
+                c.Value += Math.Clamp(c.Target - c.Value, -5, 5);
+                c.Target = c.Value == c.Target ? -1 : c.Target;
+            }
+        }
+    }
+
+    public void Burn(bool start)
+    {
+        lock (mLock)
+        {
+            mSamples.Clear();
+            mStatus = start ? 1 : 0;
+            if (start)
+            {
+                mDoorOpen = false;
+                mBurnStart = DateTime.Now;
+                mNextSample = mBurnStart;
+            }
+        }
+    }
+
+    #endregion
+
+    #region control port
+
+    static readonly string[] Keys =
+    {
+        "pin", "eas_no", "ssid", "firmware", "param_version", "status", "door", "status1", "status2", "temperature", "heater",
+        "speed", "broadcast_ms", "home_ssid", "home_password", "wlan_mode", "active_wlan_mode", "wlan_restarts", "samples",
+        "update_pos", "update_lines", "update_records", "update_bytes", "update_errors", "updates_done", "calls", "last_call",
+    };
+
+    public string Get(string key)
+    {
+        lock (mLock)
+        {
+            var parts = key.Split('.');
+            switch (parts[0])
+            {
+                case "param": return Param(int.Parse(parts[1])).ToString();
+                case "hparam": return parts.Length > 2 ? HeaterParam(int.Parse(parts[1]), int.Parse(parts[2])).ToString() : HeaterParam(Heater, int.Parse(parts[1])).ToString();
+                case "counter": return mCounters[int.Parse(parts[1])].ToString();
+                case "cal": return mCalibrations.First(c => c.Get == int.Parse(parts[1])).Value.ToString();
+                case "cmd": return mGeneric.GetValueOrDefault(int.Parse(parts[1]));
+                case "bundle": return string.Join(";", BundleValues(int.Parse(parts[1])));
+            }
+            return key switch
+            {
+                "pin" => mPin.ToString(), "eas_no" => EasNo.ToString(), "ssid" => Ssid, "firmware" => Firmware.ToString(),
+                "param_version" => mParamVersion.ToString(), "status" => mStatus.ToString(), "door" => mDoorOpen ? "1" : "0",
+                "status1" => mStatus1.ToString(), "status2" => mStatus2.ToString(), "temperature" => mTemperature.ToString(),
+                "heater" => Heater.ToString(), "speed" => mSpeed.ToString(), "broadcast_ms" => mBroadcastMs.ToString(),
+                "home_ssid" => mHomeSsid, "home_password" => mHomePassword, "wlan_mode" => mWlanMode.ToString(),
+                "active_wlan_mode" => mActiveWlanMode.ToString(), "wlan_restarts" => mWlanRestarts.ToString(),
+                "samples" => mSamples.Count.ToString(), "update_pos" => Math.Max(mUpdateLast, 0).ToString(),
+                "update_lines" => mUpdateLines.ToString(), "update_records" => mUpdateRecords.ToString(),
+                "update_bytes" => mUpdateBytes.ToString(), "update_errors" => mUpdateErrors.ToString(),
+                "updates_done" => mUpdatesDone.ToString(), "calls" => mCalls.ToString(), "last_call" => mLastCall,
+                _ => throw new ArgumentException($"unknown key '{key}'"),
+            };
+        }
+    }
+
+    public void Set(string key, string value)
+    {
+        lock (mLock)
+        {
+            var parts = key.Split('.');
+            int Number() => int.Parse(value);
+            switch (parts[0])
+            {
+                case "param": mParams[int.Parse(parts[1])] = Number(); return;
+                case "hparam":
+                    var (heater, id) = parts.Length > 2 ? (int.Parse(parts[1]), int.Parse(parts[2])) : (Heater, int.Parse(parts[1]));
+                    mHeaterParams[(heater, id)] = Number();
+                    return;
+                case "counter": mCounters[int.Parse(parts[1])] = Number(); return;
+                case "cal": mCalibrations.First(c => c.Get == int.Parse(parts[1])).Value = Number(); return;
+            }
+            switch (key)
+            {
+                case "pin": mPin = Math.Clamp(Number(), 0, 3); break;
+                case "eas_no": EasNo = Number(); break;
+                case "ssid": Ssid = value; break;
+                case "firmware": Firmware = Number(); break;
+                case "param_version": mParamVersion = Number(); break;
+                case "status": mStatus = Number(); break;
+                case "door": mDoorOpen = value == "1" || value == "open"; break;
+                case "status1": mStatus1 = Number(); break;
+                case "status2": mStatus2 = Number(); break;
+                case "temperature": mTemperature = Number(); break;
+                case "heater": mParams[mHeaterParam] = Number(); break;
+                case "speed": mSpeed = Number(); break;
+                case "home_ssid": mHomeSsid = value; break;
+                case "home_password": mHomePassword = value; break;
+                case "wlan_mode": mWlanMode = Number(); break;
+                default: throw new ArgumentException($"unknown or read-only key '{key}'");
+            }
+        }
+    }
+
+    /// <summary>All state as key=value lines.</summary>
+    public IEnumerable<string> Dump()
+    {
+        lock (mLock)
+        {
+            var lines = Keys.Select(k => $"{k}={Get(k)}").ToList();
+            lines.AddRange(mParams.OrderBy(p => p.Key).Select(p => $"param.{p.Key}={p.Value}"));
+            lines.AddRange(mHeaterParams.OrderBy(p => p.Key).Select(p => $"hparam.{p.Key.Heater}.{p.Key.Id}={p.Value}"));
+            lines.AddRange(mCounters.Select((c, i) => $"counter.{i}={c}"));
+            lines.AddRange(mCalibrations.Select(c => $"cal.{c.Get}={c.Value}"));
+            lines.AddRange(mGeneric.OrderBy(p => p.Key).Select(p => $"cmd.{p.Key}={p.Value}"));
+            lines.AddRange(new[] { 410, 411, 412, 413, 414, 415, 416 }.Select(b => $"bundle.{b}={string.Join(";", BundleValues(b))}"));
+            return lines;
+        }
+    }
+
+    #endregion
+}
