@@ -1,0 +1,127 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Velmeto.Apps.EAS3.Droid;
+using Xamarin.Forms;
+using Xunit;
+using XamarinForms.Platform;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Velmeto.Apps.EAS3.Tests
+{
+    /// <summary>
+    /// Starts the controller stand-in and the app the way the head does (once for all tests), and gives the tests
+    /// the controller's control port, shell navigation and command execution on the main thread.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        private readonly Process mDevice;
+
+        public App App { get; }
+
+        public string AppData { get; }
+
+        public AppFixture()
+        {
+            AppData = Path.Combine(Path.GetTempPath(), "eas3-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("EAS3_ADDRESS", "127.0.0.1");
+            Environment.SetEnvironmentVariable("EAS3_APPDATA", AppData);
+
+            var dll = Path.Combine(AppContext.BaseDirectory, "Eas3Device.dll");
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --sample-s=1 --phase-s=4 --broadcast-ms=300")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            mDevice = Process.Start(info);
+            mDevice.OutputDataReceived += (s, e) => { };
+            mDevice.BeginOutputReadLine();
+            mDevice.BeginErrorReadLine();
+            Until(() => TryDevice("get pin") != null, 20, "the controller stand-in answers");
+
+            App = MainActivity.Start();
+            Until(() => Eas3Globals.IsConnected, 30, "the app connects to the controller");
+        }
+
+        /// <summary>Sends one command to the controller stand-in's control port and returns its answer.</summary>
+        public string Device(string command)
+        {
+            return TryDevice(command) ?? throw new InvalidOperationException("controller stand-in does not answer");
+        }
+
+        private static string TryDevice(string command)
+        {
+            try
+            {
+                using (var client = new TcpClient("127.0.0.1", 8090))
+                using (var stream = client.GetStream())
+                using (var reader = new StreamReader(stream))
+                using (var writer = new StreamWriter(stream) { AutoFlush = true })
+                {
+                    writer.WriteLine(command);
+                    return reader.ReadLine();
+                }
+            }
+            catch (SocketException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>Navigates the shell as the app does and returns the page shown.</summary>
+        public Page GoTo(string route)
+        {
+            Platform.RunOnMainThreadAsync(() => Shell.Current.GoToAsync(route)).Wait(TimeSpan.FromSeconds(20));
+            return Shell.Current.CurrentPage;
+        }
+
+        /// <summary>Opens the page by its route and returns its view model (the page's binding context).</summary>
+        public T Open<T>(string route)
+        {
+            var page = GoTo(route);
+            Assert.IsType<T>(page.BindingContext);
+            return (T)page.BindingContext;
+        }
+
+        /// <summary>Executes a bound command on the main thread, as a tap does.</summary>
+        public void Execute(ICommand command, object parameter = null)
+        {
+            Platform.InvokeOnMainThread(() => command.Execute(parameter));
+        }
+
+        /// <summary>Waits until the condition holds; fails the test with the description after the timeout.</summary>
+        public static void Until(Func<bool> condition, int seconds = 20, string what = "condition")
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                {
+                    throw new TimeoutException("timed out waiting until " + what);
+                }
+                Thread.Sleep(100);
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                mDevice.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
+        }
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}
