@@ -94,6 +94,8 @@ namespace Velmeto.Apps.EAS3
 
             Routing.RegisterRoute("CalibrationParametersPage", typeof(CalibrationParametersPage));
 
+            Routing.RegisterRoute("ServiceLoginPage", typeof(ServiceLoginPage));
+
             MessagingCenter.Subscribe<Eas3BroadcastService, Eas3BroadcastData>(this, "broadcast", (sender, arg) => { AdjustMenuItems(arg); });
 
             MessagingCenter.Subscribe<Eas3BroadcastService, Eas3BundleData>(this, "bundle", (sender, arg) => { AdjustMenuItems(arg); });
