@@ -28,7 +28,7 @@ namespace Velmeto.Apps.EAS3
         protected bool? mResetSuccess = null;
         protected DateTime mResetTimeStamp = DateTime.MinValue;
         protected DateTime mResetHintTimeStamp = DateTime.MinValue;
-        public ICommand CloseResetHintCommand;
+        public ICommand CloseResetHintCommand { get; set; }
         protected bool mResetHintOpen = false;
         protected bool mArrowIndicatorActive = false;
         protected bool mPlayingBeeps = false;
