@@ -105,8 +105,8 @@ namespace Velmeto.Apps.EAS3
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                OekoEnabled = false;
-                SplusEnabled = false;
+                OekoEnabled = Eas3Globals.CurrentPinLevel >= (int)EasPinLevel.Installer;
+                SplusEnabled = Eas3Globals.CurrentPinLevel >= (int)EasPinLevel.Installer;
             });
 
             Device.InvokeOnMainThreadAsync(async () =>
