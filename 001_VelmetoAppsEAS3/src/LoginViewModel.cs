@@ -437,7 +437,7 @@ namespace Velmeto.Apps.EAS3
             if (!connect)
             {
                 mProtocolService.Add($"TryToGetAndStoreEas3IP: Store id/name for {uiNO} (UI No.!), address must be set later on.", 2);
-                mConnectService.UpdateControlPreferences(UniqueControlNO, null, controlName);
+                mConnectService.UpdateControlPreferences(uiNO - 1, null, controlName);
 
                 if (UiNoConflict)
                 {
