@@ -14,7 +14,7 @@ namespace Velmeto.Apps.EAS3
 {
     public class ProtocolService : IProtocolService
     {
-        protected ConcurrentBag<string> mItems = new ConcurrentBag<string>();
+        protected ConcurrentQueue<string> mItems = new ConcurrentQueue<string>();
 
         /// <summary>
         /// Protocol levels of communication, critical and error entries.
@@ -43,11 +43,11 @@ namespace Velmeto.Apps.EAS3
 
                 if (mItems.Count() > 1000)
                 {
-                    mItems.TryTake(out string removedItem);
+                    mItems.TryDequeue(out string removedItem);
                     Console.WriteLine($"Removed: {removedItem}");
                 }
 
-                mItems.Add(item);
+                mItems.Enqueue(item);
                 Console.WriteLine(item);
             }
             catch (Exception ex)
