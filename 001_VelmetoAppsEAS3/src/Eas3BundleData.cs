@@ -131,7 +131,8 @@ namespace Velmeto.Apps.EAS3
         return data
           .Split(';')
           .Where(p => !string.IsNullOrEmpty(p))
-          .Select(p => int.Parse(p?.Trim()));
+          .Select(p => int.Parse(p?.Trim()))
+          .ToList();
       }
       catch
       {
