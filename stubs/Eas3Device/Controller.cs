@@ -246,7 +246,7 @@ public sealed class Controller
         }
         return cmd switch
         {
-            (int)ActionCodeExt.SET_EAS_NO or 401 or (>= (int)ActionCodeExt.HOME_WLAN_SSID_SET and <= (int)ActionCodeExt.WLAN_RESTART) => 1,
+            (int)ActionCodeExt.SET_EAS_NO or 401 or (>= (int)ActionCodeExt.HOME_WLAN_SSID_SET and <= (int)ActionCodeExt.WLAN_MODE_SET) => 1,
             _ => 0,
         };
     }
