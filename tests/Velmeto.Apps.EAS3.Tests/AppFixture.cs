@@ -76,7 +76,15 @@ namespace Velmeto.Apps.EAS3.Tests
         /// <summary>Navigates the shell as the app does and returns the page shown.</summary>
         public Page GoTo(string route)
         {
-            Platform.RunOnMainThreadAsync(() => Shell.Current.GoToAsync(route)).Wait(TimeSpan.FromSeconds(20));
+            Platform.RunOnMainThreadAsync(async () =>
+            {
+                await Shell.Current.GoToAsync(route);
+                if (route.StartsWith("//"))
+                {
+                    // A shell item keeps the pages pushed on it: start from its root page, as a tap in the flyout does.
+                    await Shell.Current.Navigation.PopToRootAsync(false);
+                }
+            }).Wait(TimeSpan.FromSeconds(20));
             return Shell.Current.CurrentPage;
         }
 

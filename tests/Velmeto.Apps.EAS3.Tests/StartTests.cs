@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
 
@@ -20,9 +21,36 @@ namespace Velmeto.Apps.EAS3.Tests
             Assert.Equal("127.0.0.1", Eas3Globals.Eas3Address.ToString());
             Assert.Equal(WlanMode.UserStation, Eas3Globals.CurrentWlanMode);
 
-            var vm = mApp.Open<StartViewModel>("//StartPage");
+            mApp.Device("set firmware 325");
+            AppFixture.Until(() => !Eas3Globals.EasUpdateNecessary(), 10, "the controller's firmware is current");
+            mApp.GoTo("//InfoPage");
+            mApp.GoTo("//StartPage");
+            var vm = StartConnectionTests.Start();
+            AppFixture.Until(() => !vm.IsRunning, 30, "the start is idle");
+            var running = false;
+            vm.PropertyChanged += (s, e) => running |= e.PropertyName == nameof(vm.IsRunning) && vm.IsRunning;
             mApp.Execute(vm.ReconnectCommand);
-            AppFixture.Until(() => vm.Success && !vm.IsRunning, 30, "the reconnect succeeds");
+            AppFixture.Until(() => running && vm.Success && !vm.IsRunning, 30, "the reconnect succeeds");
+        }
+
+        [Fact]
+        public async Task ActionServiceSetsAParameterAndReadsItBackAndAWriteNeedsTheOwnerLevel()
+        {
+            mApp.Device("burn stop");
+            mApp.Device("set pin 1");
+            AppFixture.Until(() => !Eas3Globals.BurningPhase, 10, "the burning phase ends");
+            var service = Resolver.Resolve<IEas3ActionService>();
+
+            var (rc, value, pinLevel) = await service.CallAction(401, 18, "42");
+            Assert.Equal((Eas3Globals.RC_SUCCESS, "42", 1), (rc, value, pinLevel));
+            Assert.Equal("42", mApp.Device("get param.18"));
+            (rc, value, _) = await service.CallAction(400, 18);
+            Assert.Equal((Eas3Globals.RC_SUCCESS, "42"), (rc, value));
+
+            mApp.Device("set pin 0");
+            (rc, _, _) = await service.CallAction(401, 18, "7");
+            Assert.Equal(Eas3Globals.RC_FORBIDDEN, rc);
+            Assert.Equal("42", mApp.Device("get param.18"));
         }
     }
 }

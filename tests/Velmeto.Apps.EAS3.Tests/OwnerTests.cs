@@ -1,0 +1,346 @@
+using System;
+using System.Linq;
+using Syncfusion.XForms.PopupLayout;
+using Syncfusion.XForms.ProgressBar;
+using Velmeto.Apps.EAS3.Resources;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using XamarinForms.Platform;
+
+namespace Velmeto.Apps.EAS3.Tests
+{
+    /// <summary>Owner jobs: burn-off diagram (J6), owner login (J8), owner settings (J9), burn-up memory (J19).</summary>
+    [Collection("App")]
+    public class OwnerTests
+    {
+        private readonly AppFixture mApp;
+
+        public OwnerTests(AppFixture app)
+        {
+            mApp = app;
+        }
+
+        /// <summary>Reads view model state on the main thread, where the app changes it.</summary>
+        private static T Main<T>(Func<T> read)
+        {
+            var value = default(T);
+            Platform.InvokeOnMainThread(() => value = read());
+            return value;
+        }
+
+        /// <summary>Idle controller number 0 at ambient temperature, door open, no errors, PIN level as given (device and app).</summary>
+        private void Reset(int pin = 0)
+        {
+            mApp.Device("burn stop");
+            mApp.Device("door open");
+            mApp.Device("error 0");
+            mApp.Device("warning 0");
+            mApp.Device("set temperature 20");
+            mApp.Device($"set pin {pin}");
+            mApp.Device("set eas_no 0");
+            Eas3Globals.ActiveEas3NO = 0;
+            Eas3Globals.CurrentPinLevel = pin;
+            AppFixture.Until(() => !Eas3Globals.BurningPhase && Eas3Globals.LastBroadcast?.PinLevel == pin, 10, "the app sees the controller idle");
+        }
+
+        /// <summary>Opens a flyout item's page once the menu shows it (by the controller's PIN level).</summary>
+        private T OpenItem<T>(string route)
+        {
+            AppFixture.Until(() => Main(() => Shell.Current.Items.Any(i => i.Route == route && i.IsVisible)), 10, route + " is in the menu");
+            return mApp.Open<T>("//" + route);
+        }
+
+        [Fact]
+        public void J6_BurnShowsChartPointsBurningStepsAndRefillHints()
+        {
+            Reset();
+            mApp.Device("set param.9 3");
+            try
+            {
+                var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+                mApp.Device("burn start");
+
+                // samples every second from 20 °C: +15 °C each; phases of 4 s
+                AppFixture.Until(() => Main(() => vm.BurningSteps.Any(s => s.Step == 3)), 20, "burning step 3 is shown");
+                var ys = Main(() => vm.DiagramData.Select(p => p.Y).ToArray());
+                Assert.True(ys.Length >= 8, $"{ys.Length} chart points");
+                Assert.Equal(new[] { 35, 50, 65, 80 }, ys.Take(4));
+                var steps = Main(() => vm.BurningSteps.Select(s => (s.Step, s.Status)).ToArray());
+                Assert.Equal(new[] { (0, StepStatus.Completed), (1, StepStatus.Completed), (2, StepStatus.Completed),
+                    (3, StepStatus.InProgress), (5, StepStatus.NotStarted) }, steps);
+
+                // refill: start bit shows the start time and the arrow, the stop bit the stop time
+                mApp.Device("warning 16");
+                AppFixture.Until(() => vm.RefillStartVisible && vm.RefillArrow != DateTime.MinValue, 10, "the refill start is shown");
+                Assert.False(vm.RefillStopVisible);
+                mApp.Device("warning 48");
+                AppFixture.Until(() => vm.RefillStopVisible && vm.RefillArrow == DateTime.MinValue && !vm.RefillArrowVisible, 10, "the refill stop is shown");
+                Assert.True(vm.RefillStartVisible);
+            }
+            finally
+            {
+                mApp.Device("set param.9 0");
+                Reset();
+            }
+        }
+
+        [Theory]
+        [InlineData("warningPopup", "warning 1")]   // door open
+        [InlineData("warningPopup", "warning 2")]   // too hot
+        [InlineData("errorPopup", "error 5")]       // F01 F11
+        public void J6_WarningDoorAndErrorPopupsOpenAndCloseThroughThePage(string popupName, string command)
+        {
+            Reset();
+            try
+            {
+                var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+                var popup = Main(() => Shell.Current.CurrentPage.FindByName<SfPopupLayout>(popupName));
+                mApp.Device(command);
+                AppFixture.Until(() => Main(() => popup.IsOpen), 10, popupName + " opens");
+                var header = Main(() => popup.PopupView.HeaderTitle);
+                Assert.Equal(command switch { "warning 1" => AppResource.DoorOpen, "warning 2" => AppResource.TooHotError, _ => "F01 F11" }, header);
+
+                mApp.Execute(popup.PopupView.AcceptCommand);
+                AppFixture.Until(() => !vm.WarningOpen && !vm.ErrorOpen && !Main(() => popup.IsOpen), 10, popupName + " closes");
+                Assert.Equal("0 0", mApp.Device("get status1") + " " + mApp.Device("get status2"));
+            }
+            finally
+            {
+                Eas3Globals.ClosedErrors.Remove("F01 F11");
+                Eas3Globals.ClosedErrors.Remove(string.Empty);
+                Reset();
+            }
+        }
+
+        [Fact]
+        public void J6_ResetHintClosesThroughThePage()
+        {
+            Reset();
+            var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+            var popup = Main(() => Shell.Current.CurrentPage.FindByName<SfPopupLayout>("resetHintPopup"));
+            Platform.InvokeOnMainThread(() => vm.ResetHintOpen = true);
+            Assert.True(Main(() => popup.IsOpen));
+
+            Assert.Same(vm.CloseResetHintCommand, popup.PopupView.AcceptCommand);
+            mApp.Execute(popup.PopupView.AcceptCommand);
+            AppFixture.Until(() => !vm.ResetHintOpen && !Main(() => popup.IsOpen), 10, "the reset hint closes");
+        }
+
+        [Fact]
+        public void J6_AcceptingAnIpChangeSwitchesTheAddress()
+        {
+            Reset();
+            var key = "PrefControlAddress" + (Eas3Globals.ActiveEas3NO + 1);
+            var stored = Preferences.Get(key, null);
+            try
+            {
+                mApp.GoTo("//HelpPage");
+                Preferences.Set(key, "127.0.0.9");
+                var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+                AppFixture.Until(() => vm.IpChangeOpen, 10, "the IP change popup opens");
+                Assert.Equal("127.0.0.9 -> 127.0.0.1", vm.PreviousIP + " -> " + vm.NewIP);
+
+                var popup = Main(() => Shell.Current.CurrentPage.FindByName<SfPopupLayout>("ipChangePopup"));
+                mApp.Execute(popup.PopupView.AcceptCommand);
+                Assert.False(vm.IpChangeOpen);
+                Assert.Equal("127.0.0.1", Preferences.Get(key, null));
+            }
+            finally
+            {
+                if (stored == null) { Preferences.Remove(key); } else { Preferences.Set(key, stored); }
+            }
+        }
+
+        [Fact]
+        public void J6_ChoosingAnotherControlFromTheList()
+        {
+            Reset();
+            var keys = new[] { "PrefMultipleControls", "PrefControlNO1", "PrefControlName1", "PrefControlAddress1", "PrefControlNO2", "PrefControlName2", "PrefControlAddress2" };
+            var stored = keys.Select(k => Preferences.Get(k, null)).ToArray();
+            try
+            {
+                Preferences.Set("PrefMultipleControls", true);
+                Preferences.Set("PrefControlNO1", "1");
+                Preferences.Set("PrefControlName1", "Kessel A");
+                Preferences.Set("PrefControlAddress1", "127.0.0.1");
+                Preferences.Set("PrefControlNO2", "2");
+                Preferences.Set("PrefControlName2", "Kessel B");
+                Preferences.Set("PrefControlAddress2", "127.0.0.1");
+                mApp.GoTo("//HelpPage");
+                var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+                AppFixture.Until(() => vm.CanSelectControl, 10, "the control can be chosen");
+
+                mApp.Execute(vm.SelectControlCommand);
+                AppFixture.Until(() => vm.SelectControlOpen, 10, "the control list opens");
+                Assert.Equal(new[] { "1.Kessel A", "2.Kessel B" }, Main(() => vm.Controls.ToArray()));
+
+                // a label without a number is refused with its message
+                mApp.Execute(vm.SetControlCommand, "Kessel B");
+                AppFixture.Until(() => vm.Message == string.Format(AppResource.ErrorWhileChangingControl, "Kessel B"), 10, "the wrong label is refused");
+                Assert.Equal(0, Eas3Globals.ActiveEas3NO);
+
+                mApp.Device("set eas_no 1");
+                mApp.Execute(vm.SetControlCommand, "2.Kessel B");
+                AppFixture.Until(() => Eas3Globals.ActiveEas3NO == 1 && !vm.SelectControlOpen, 10, "control 2 is chosen");
+                Assert.Equal(2, vm.UIActiveControlNO);
+                AppFixture.Until(() => vm.Message == string.Format(AppResource.ChangedToControl, 2), 10, "the change is reported");
+            }
+            finally
+            {
+                Reset();
+                for (var i = 0; i < keys.Length; i++)
+                {
+                    if (stored[i] == null) { Preferences.Remove(keys[i]); } else { Preferences.Set(keys[i], stored[i]); }
+                }
+            }
+        }
+
+        [Fact]
+        public void J8_OwnerPinRaisesThePinLevelAndOpensTheDiagram()
+        {
+            Reset();
+            try
+            {
+                var vm = OpenItem<OwnerLoginViewModel>("OwnerLoginPage");
+                vm.OwnerPin = "1234";
+                mApp.Execute(vm.LoginCommand);
+                AppFixture.Until(() => vm.Message == AppResource.InvalidPin, 10, "the wrong PIN is refused");
+                Assert.Equal("0", mApp.Device("get pin"));
+
+                vm.OwnerPin = "9999";
+                mApp.Execute(vm.LoginCommand);
+                AppFixture.Until(() => !vm.LoginRunning && vm.Message != AppResource.DoLogin, 20, "the login ends");
+                Assert.Equal(AppResource.LoginSuccessful, vm.Message);
+                Assert.Equal("1", mApp.Device("get pin"));
+                Assert.Equal(1, Eas3Globals.CurrentPinLevel);
+                AppFixture.Until(() => Main(() => Shell.Current.CurrentPage) is BurnOffDiagramPage, 10, "the diagram opens");
+                Assert.True(vm.EntryMode);
+            }
+            finally
+            {
+                Reset();
+            }
+        }
+
+        [Fact]
+        public void J9_OwnerSettingsShowTheControllerAndSetAValueThroughTheSlider()
+        {
+            Reset(pin: 1);
+            mApp.Device("set param.5 1");
+            mApp.Device("set param.6 0");
+            mApp.Device("set param.7 60");
+            mApp.Device("set param.8 2");
+            mApp.Device("set param.9 4");
+            mApp.Device("set param.10 1");
+            mApp.Device("set param.33 1");
+            try
+            {
+                var vm = OpenItem<OwnerSettingsViewModel>("OwnerSettingsPage");
+                AppFixture.Until(() => vm.Backlight == 60 && vm.Refill == 4, 10, "the settings are shown");
+                Assert.Equal((1, AppResource.On), (vm.Splus, vm.FormattedSplus));
+                Assert.Equal((0, AppResource.Off), (vm.Oeko, vm.FormattedOeko));
+                Assert.Equal("60%", vm.FormattedBacklight);
+                Assert.Equal((2, AppResource.Loud), (vm.Buzzer, vm.FormattedBuzzer));
+                Assert.Equal($"{AppResource.On} (4)", vm.FormattedRefill);
+                Assert.Equal((1, AppResource.Summer), (vm.Throttle, vm.FormattedThrottle));
+
+                mApp.Execute(vm.OpenSliderCommand, "BACKLIGHT");
+                Assert.True(vm.IsSliderPopupOpen);
+                Assert.Equal((0, 100, 60), (vm.Minimum, vm.Maximum, vm.ParameterValue));
+                mApp.Execute(vm.IncValueCommand);
+                mApp.Execute(vm.IncValueCommand);
+                mApp.Execute(vm.DecValueCommand);
+                mApp.Execute(vm.AcceptCommand);
+                AppFixture.Until(() => !vm.IsSliderPopupOpen, 10, "the slider popup closes");
+                Assert.Equal("61", mApp.Device("get param.7"));
+                AppFixture.Until(() => vm.FormattedBacklight == "61%", 10, "the new value is shown");
+            }
+            finally
+            {
+                mApp.Device("set param.5 0");
+                mApp.Device("set param.6 1");
+                mApp.Device("set param.7 80");
+                mApp.Device("set param.8 1");
+                mApp.Device("set param.9 0");
+                Reset();
+            }
+        }
+
+        [Theory]
+        [InlineData("BUZZER", true, 2)]     // at its maximum 2: held
+        [InlineData("SPLUS", false, 0)]     // at its minimum 0: held
+        public void J9_SliderHoldsValuesAtTheLimits(string name, bool increase, int held)
+        {
+            Reset(pin: 1);
+            mApp.Device("set param.8 2");
+            try
+            {
+                var vm = OpenItem<OwnerSettingsViewModel>("OwnerSettingsPage");
+                AppFixture.Until(() => vm.Buzzer == 2 && vm.Splus == 0, 10, "the settings are shown");
+                mApp.Execute(vm.OpenSliderCommand, name);
+                mApp.Execute(increase ? vm.IncValueCommand : vm.DecValueCommand);
+                Assert.Equal(held, vm.ParameterValue);
+                mApp.Execute(vm.AcceptCommand);
+                AppFixture.Until(() => !vm.IsSliderPopupOpen, 10, "the slider popup closes");
+                Assert.Equal(held.ToString(), mApp.Device(name == "BUZZER" ? "get param.8" : "get param.5"));
+            }
+            finally
+            {
+                mApp.Device("set param.8 1");
+                Reset();
+            }
+        }
+
+        [Fact]
+        public void J9_UnknownParameterAndSettingWithoutOwnerLevelAreRefused()
+        {
+            Reset(pin: 1);
+            var vm = OpenItem<OwnerSettingsViewModel>("OwnerSettingsPage");
+            mApp.Execute(vm.OpenSliderCommand, "NOPE");
+            AppFixture.Until(() => vm.Message == $"{AppResource.InvalidParameter}: 'NOPE'!", 10, "the unknown parameter is refused");
+            Assert.False(vm.IsSliderPopupOpen);
+
+            // the controller still at owner level (menu shown), the app not logged in
+            Eas3Globals.CurrentPinLevel = 0;
+            mApp.Execute(vm.OpenSliderCommand, "BACKLIGHT");
+            mApp.Execute(vm.IncValueCommand);
+            mApp.Execute(vm.AcceptCommand);
+            AppFixture.Until(() => vm.Message == AppResource.PleaseLoginAsOwner, 10, "setting without owner level is refused");
+            Assert.Equal("80", mApp.Device("get param.7"));
+            Platform.InvokeOnMainThread(() => vm.IsSliderPopupOpen = false);
+            Reset();
+        }
+
+        [Fact]
+        public void J19_BurnUpMemoryShowsAndRefreshesTheCounters()
+        {
+            Reset();
+            var counters = new[] { 1234, 56, 7, 8, 2001, 3 };
+            try
+            {
+                for (var i = 0; i < counters.Length; i++)
+                {
+                    mApp.Device($"set counter.{i} {counters[i]}");
+                }
+                mApp.GoTo("//HelpPage");
+                var vm = mApp.Open<LogViewModel>("//LogPage");
+                AppFixture.Until(() => vm.BurnOffCounter == 1234, 10, "the counters are shown");
+                Assert.Equal(counters, new[] { vm.BurnOffCounter, vm.RefillCounter, vm.HeatUpErrorCounter, vm.HeatingErrorCounter,
+                    vm.OverallHoursCounter, vm.TooHotErrorCounter });
+
+                mApp.Device("set counter.0 1235");
+                mApp.GoTo("//HelpPage");
+                mApp.Open<LogViewModel>("//LogPage");
+                AppFixture.Until(() => vm.BurnOffCounter == 1235, 10, "the counters are refreshed");
+            }
+            finally
+            {
+                for (var i = 0; i < counters.Length; i++)
+                {
+                    mApp.Device($"set counter.{i} 0");
+                }
+            }
+        }
+    }
+}
