@@ -1,15 +1,14 @@
 // Stands in for the EAS3 controller (a device, not rebuilt): a line-based control port on which tests read the
 // controller's state and drive scenarios (a real controller has its keys, its door and its sensors for this).
 //   state                   all state as key=value lines, then "end"
-//   get <key>               one value (keys as in `state`: pin, eas_no, firmware, param.<id>, hparam.<id>, hparam.<heater>.<id>,
-//                           counter.<0..5>, cal.<get cmd>, cmd.<id>, bundle.<410..416>, update_lines, last_call ...)
-//   set <key> <value>       change a value (pin, eas_no, ssid, firmware, status, door, status1, status2, temperature,
-//                           heater, speed, param.<id>, hparam.<id>, counter.<i>, cal.<get cmd> ...)
+//   get <key>               one value (keys as in `state`: pin, eas_no, firmware, param.<id>, hparam.<id> (current heater),
+//                           counter.<0..5>, cal.<get cmd>, cmd.<id>, bundle.<410..416>, update_pos, last_call ...)
+//   set <key> <value>       change a value (pin, eas_no, firmware, door, status1, status2, temperature, heater, speed,
+//                           param.<id>, hparam.<id>, counter.<i>, cal.<get cmd>)
 //   burn start|stop         start a burn (door closes; status 1..4 by time, then 5) / back to idle (status 0)
 //   door open|close         the door (GUI1 index 6)
 //   error <bits>            status1 error bits (GUI1 index 9)
 //   warning <bits>          status2 bits (GUI1 index 10)
-//   quit                    close this connection
 // Answers: the value, "ok", or "error <message>".
 using System.Net;
 using System.Net.Sockets;
@@ -22,20 +21,7 @@ public static class Control
     {
         var listener = new TcpListener(address, port);
         listener.Start();
-        using var reg = token.Register(listener.Stop);
-        while (!token.IsCancellationRequested)
-        {
-            TcpClient client;
-            try
-            {
-                client = await listener.AcceptTcpClientAsync(token);
-            }
-            catch (Exception) when (token.IsCancellationRequested)
-            {
-                return;
-            }
-            _ = Task.Run(() => Serve(controller, client, token));
-        }
+        await Servers.Accept(listener, client => Serve(controller, client, token), token);
     }
 
     static async Task Serve(Controller controller, TcpClient client, CancellationToken token)
@@ -54,10 +40,6 @@ public static class Control
                     if (words.Length == 0)
                     {
                         continue;
-                    }
-                    if (words[0] == "quit")
-                    {
-                        return;
                     }
                     string answer;
                     try

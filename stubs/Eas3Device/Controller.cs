@@ -15,6 +15,37 @@ public sealed class Controller
 {
     const int Ambient = 20;
     const int MaxSamples = 2000;
+    const int UpdateFirmware = 325;     // version taken after an upload whose S0 header names none
+    const int ParamVersion = 12;        // parameter version (GUI1 index 8)
+    const int HeaterParameter = 100;    // the parameter that selects the heater (HWG 11, GUI1 index 13)
+    const int AddressPart = 1;          // last octet of the listen address 127.0.0.1 (the broadcasts' a)
+
+    // The tables below follow the app's Eas3Constants tables (AllParameterSettings, AllBundleSettings,
+    // AllCalibrationSettings, EAS3_PARAMETER_ANALYSER_SELECT_HEATER).
+    /// <summary>Parameter ids shown at GUI1 indexes 0..5 and 11: S+, Oeko, summer (none), backlight, buzzer, refill, throttle.</summary>
+    static readonly int[] Gui1Params = { 5, 6, 0, 7, 8, 9, 10 };
+
+    /// <summary>Bundle layouts: (false, id) a parameter, (true, id) a heater parameter of the current heater.</summary>
+    static readonly Dictionary<int, (bool Heater, int Id)[]> Bundles = new()
+    {
+        [412] = Enumerable.Range(1, 12).Select(id => (true, id)).ToArray(),
+        [413] = new[] { (false, 18), (false, 19), (false, 20), (false, 21) },
+        [414] = new[] { (false, 22), (false, 23), (false, 24) },
+        [415] = new[] { (false, 25), (false, 26), (false, 27) },
+        [416] = new[] { (false, 33), (true, 13), (true, 14), (true, 15) },
+    };
+
+    /// <summary>Bundle reset commands: command id, bundle.</summary>
+    static readonly Dictionary<int, int> ResetCommands = new() { [521] = 412, [522] = 413, [523] = 414, [524] = 415, [525] = 416 };
+
+    /// <summary>Factory values: S+ off, Oeko on, backlight 80 %, buzzer 1, refill 0, throttle 1, has throttle, heater 1.</summary>
+    static readonly Dictionary<int, int> FactoryParams = new()
+    {
+        [5] = 0, [6] = 1, [7] = 80, [8] = 1, [9] = 0, [10] = 1, [33] = 1, [HeaterParameter] = 1,
+    };
+
+    /// <summary>Factory heater values: 9 (bundle 412 index 8) heating-off temperature; others 0 (12: calibration possible).</summary>
+    static readonly Dictionary<int, int> FactoryHeaterParams = new() { [9] = 450 };
 
     /// <summary>One engine calibration: its command ids and the motor position in percent.</summary>
     sealed class Calibration
@@ -25,28 +56,28 @@ public sealed class Controller
     }
 
     readonly object mLock = new();
-    readonly int mOwnerPin, mServicePin, mSampleSeconds, mPhaseSeconds, mBroadcastMs, mUpdateFirmware, mHeaterParam, mAddressPart;
-    readonly int[] mGui1Params;
-    readonly Dictionary<int, (bool Heater, int Id)[]> mBundles = new();
-    readonly Dictionary<int, int> mResetCommands = new();
-    readonly List<Calibration> mCalibrations = new();
-    readonly Dictionary<int, int> mParams = new(), mFactoryParams = new();
+    readonly int mOwnerPin, mServicePin, mSampleSeconds, mPhaseSeconds, mBroadcastMs;
+    readonly Calibration[] mCalibrations =
+    {
+        new() { Get = 501, Start = 502, Step = 503, Enter = 504, Reset = 505 },
+        new() { Get = 511, Start = 512, Step = 513, Enter = 514, Reset = 515 },
+    };
+    readonly Dictionary<int, int> mParams = new(FactoryParams);
     readonly Dictionary<(int Heater, int Id), int> mHeaterParams = new();
-    readonly Dictionary<int, int> mFactoryHeaterParams = new();
     readonly Dictionary<int, string> mGeneric = new();
     readonly List<int> mSamples = new();
     readonly int[] mCounters = new int[6];   // burn-offs, refills, heat-up errors, heating errors, total hours, too-hot errors
 
-    int mPin, mParamVersion, mStatus, mStatus1, mStatus2, mTemperature = Ambient, mSpeed, mCalls;
+    int mPin, mStatus, mStatus1, mStatus2, mTemperature = Ambient, mSpeed;
     int mWlanMode, mActiveWlanMode, mWlanRestarts;
     string mHomeSsid = "", mHomePassword = "", mLastCall = "";
     bool mDoorOpen = true;
     DateTime mBurnStart, mNextSample;
     double mBurnSeconds;
-    int mUpdateLast = -1, mUpdateLines, mUpdateRecords, mUpdateBytes, mUpdateErrors, mUpdateVersion, mUpdatesDone;
+    int mUpdateLast = -1, mUpdateVersion;
 
     public int EasNo { get; private set; }
-    public string Ssid { get; private set; }
+    public string Ssid { get; }
     public int Firmware { get; private set; }
     public int BroadcastPeriod { get { lock (mLock) { return mBroadcastMs * (mSpeed + 1); } } }
 
@@ -57,76 +88,17 @@ public sealed class Controller
         mServicePin = settings.Int("SERVICE_PIN", 84307);
         EasNo = settings.Int("NO", 0);
         Firmware = settings.Int("FIRMWARE", 300);
-        mUpdateFirmware = settings.Int("UPDATE_FIRMWARE", 325);
-        mParamVersion = settings.Int("PARAM_VERSION", 12);
         mBroadcastMs = settings.Int("BROADCAST_MS", 1000);
         mSampleSeconds = Math.Max(1, settings.Int("SAMPLE_S", 8));
         mPhaseSeconds = Math.Max(1, settings.Int("PHASE_S", 60));
-        mHeaterParam = settings.Int("HEATER_PARAM", 100);
-        mAddressPart = IPAddress.Parse(settings.Get("LISTEN_ADDRESS", "127.0.0.1")).GetAddressBytes()[3];
-        mGui1Params = Ints(settings.Get("GUI1_PARAMS", "5,6,0,7,8,9,10"), ',');
-
-        // The defaults below follow the app's Eas3Constants tables (AllParameterSettings, AllBundleSettings,
-        // AllCalibrationSettings, EAS3_PARAMETER_ANALYSER_SELECT_HEATER); a setting overrides each.
-        // Bundle layouts: a parameter id, or h<id> for a heater parameter of the current heater.
-        var layouts = new Dictionary<int, string>
-        {
-            [412] = "h1,h2,h3,h4,h5,h6,h7,h8,h9,h10,h11,h12",
-            [413] = "18,19,20,21",
-            [414] = "22,23,24",
-            [415] = "25,26,27",
-            [416] = "33,h13,h14,h15",
-        };
-        foreach (var bundle in layouts.Keys.ToList())
-        {
-            mBundles[bundle] = settings.Get($"BUNDLE_{bundle}", layouts[bundle]).Split(',', StringSplitOptions.RemoveEmptyEntries)
-                .Select(e => e.StartsWith('h') ? (true, int.Parse(e[1..])) : (false, int.Parse(e))).ToArray();
-        }
-        foreach (var pair in Pairs(settings.Get("RESET_CMDS", "521:412,522:413,523:414,524:415,525:416")))
-        {
-            mResetCommands[pair.Key] = pair.Value;
-        }
-        foreach (var entry in settings.Get("CALIBRATIONS", "501:502:503:504:505,511:512:513:514:515").Split(',', StringSplitOptions.RemoveEmptyEntries))
-        {
-            var ids = Ints(entry, ':');
-            mCalibrations.Add(new Calibration { Get = ids[0], Start = ids[1], Step = ids[2], Enter = ids[3], Reset = ids[4] });
-        }
-
-        // Factory values: built-in, then the settings. S+ off, Oeko on, backlight 80 %, buzzer 1, has throttle, heater 1.
-        var factory = new Dictionary<int, int> { [5] = 0, [6] = 1, [33] = 1, [mHeaterParam] = 1 };
-        foreach (var (id, value) in mGui1Params.Zip(new[] { 0, 1, 0, 80, 1, 0, 1 }))
-        {
-            factory.TryAdd(id, value);
-        }
-        foreach (var pair in Pairs(settings.Get("PARAMS", "")))
-        {
-            factory[pair.Key] = pair.Value;
-        }
-        foreach (var pair in factory)
-        {
-            mFactoryParams[pair.Key] = mParams[pair.Key] = pair.Value;
-        }
-        var heaterFactory = mBundles[412];
-        if (heaterFactory.Length > 8) { mFactoryHeaterParams[heaterFactory[8].Id] = 450; }   // heating-off temperature
-        if (heaterFactory.Length > 11) { mFactoryHeaterParams[heaterFactory[11].Id] = 0; }   // 0: calibration possible
-        foreach (var pair in Pairs(settings.Get("HEATER_PARAMS", "")))
-        {
-            mFactoryHeaterParams[pair.Key] = pair.Value;
-        }
     }
 
-    static int[] Ints(string text, char separator) =>
-        text.Split(separator, StringSplitOptions.RemoveEmptyEntries).Select(s => int.Parse(s.Trim())).ToArray();
-
-    static IEnumerable<KeyValuePair<int, int>> Pairs(string text) =>
-        text.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => Ints(p, ':')).Select(p => KeyValuePair.Create(p[0], p[1]));
-
     int Param(int id) => mParams.TryGetValue(id, out var v) ? v : 0;
-    int Heater => Param(mHeaterParam);
+    int Heater => Param(HeaterParameter);
     int HeaterParam(int heater, int id) =>
-        mHeaterParams.TryGetValue((heater, id), out var v) ? v : mFactoryHeaterParams.GetValueOrDefault(id);
+        mHeaterParams.TryGetValue((heater, id), out var v) ? v : FactoryHeaterParams.GetValueOrDefault(id);
     int Value((bool Heater, int Id) entry) => entry.Heater ? HeaterParam(Heater, entry.Id) : Param(entry.Id);
-    int HeatingOffTemperature => mBundles[412].Length > 8 ? Value(mBundles[412][8]) : 450;
+    int HeatingOffTemperature => Value(Bundles[412][8]);
 
     #region action calls
 
@@ -135,7 +107,6 @@ public sealed class Controller
     {
         lock (mLock)
         {
-            mCalls++;
             mLastCall = $"{cmd} {paramId} {(cmd == (int)ActionCodeExt.HOME_WLAN_PASSWORD_SET ? "***" : val)}";
             if (mPin < NeededPin(cmd))
             {
@@ -146,7 +117,7 @@ public sealed class Controller
             {
                 return Calibrate(calibration, cmd, val);
             }
-            if (mResetCommands.TryGetValue(cmd, out var resetBundle))
+            if (ResetCommands.TryGetValue(cmd, out var resetBundle))
             {
                 return Par(cmd, ResetBundle(resetBundle));
             }
@@ -239,7 +210,7 @@ public sealed class Controller
         {
             return 1;
         }
-        if (mCalibrations.Any(c => new[] { c.Start, c.Step, c.Enter, c.Reset }.Contains(cmd)) || mResetCommands.ContainsKey(cmd) ||
+        if (mCalibrations.Any(c => new[] { c.Start, c.Step, c.Enter, c.Reset }.Contains(cmd)) || ResetCommands.ContainsKey(cmd) ||
             (cmd >= (int)ActionCodeExt.HEATER_PARAM_SET_1 && cmd < (int)ActionCodeExt.HEATER_PARAM_SET_1 + 100))
         {
             return 2;
@@ -269,31 +240,28 @@ public sealed class Controller
         switch (bundle)
         {
             case 410:
-                int P(int index) => index < mGui1Params.Length ? Param(mGui1Params[index]) : 0;
-                return new[] { P(0), P(1), P(2), P(3), P(4), P(5), mDoorOpen ? 1 : 0, Firmware, mParamVersion, mStatus1, mStatus2,
+                int P(int index) => Param(Gui1Params[index]);
+                return new[] { P(0), P(1), P(2), P(3), P(4), P(5), mDoorOpen ? 1 : 0, Firmware, ParamVersion, mStatus1, mStatus2,
                     Param(33) == 1 ? P(6) : 0, mTemperature, Heater };
             case 411:
                 var hours = mCounters[4] + (int)(mBurnSeconds / 3600);
                 return mCounters.Select((c, i) => i == 4 ? hours : c).SelectMany(c => new[] { c % 1000, c / 1000 }).ToArray();
             default:
-                return mBundles[bundle].Select(Value).ToArray();
+                return Bundles[bundle].Select(Value).ToArray();
         }
     }
 
     /// <summary>Restores the factory values of a bundle's parameters; returns how many.</summary>
     int ResetBundle(int bundle)
     {
-        if (!mBundles.TryGetValue(bundle, out var entries))
-        {
-            return 0;
-        }
+        var entries = Bundles[bundle];
         foreach (var (heater, id) in entries)
         {
             if (heater)
             {
                 mHeaterParams.Remove((Heater, id));
             }
-            else if (mFactoryParams.TryGetValue(id, out var v))
+            else if (FactoryParams.TryGetValue(id, out var v))
             {
                 mParams[id] = v;
             }
@@ -328,7 +296,7 @@ public sealed class Controller
         if (index == 0)
         {
             mUpdateLast = -1;
-            mUpdateLines = mUpdateRecords = mUpdateBytes = mUpdateVersion = 0;
+            mUpdateVersion = 0;
         }
         if (index <= mUpdateLast)
         {
@@ -344,35 +312,26 @@ public sealed class Controller
             var record = ParseRecord(text);
             if (record == null)
             {
-                mUpdateErrors++;
                 return mUpdateLast;
             }
             records.Add(record.Value);
         }
         if (records.Count == 0)
         {
-            mUpdateErrors++;
             return mUpdateLast;
         }
         mUpdateLast = index;
-        mUpdateLines++;
         foreach (var (type, data) in records)
         {
-            mUpdateRecords++;
             if (type == '0')
             {
                 var match = Regex.Match(Encoding.ASCII.GetString(data), @"(\d+)[._](\d{2})(?!\d)", RegexOptions.RightToLeft);
                 mUpdateVersion = match.Success ? int.Parse(match.Groups[1].Value) * 100 + int.Parse(match.Groups[2].Value) : 0;
             }
-            else if (type >= '1' && type <= '3')
-            {
-                mUpdateBytes += data.Length;
-            }
             else if (type >= '7' && type <= '9')
             {
-                Firmware = mUpdateVersion > 0 ? mUpdateVersion : mUpdateFirmware;   // end record: the new firmware runs
-                mUpdatesDone++;
-                Console.WriteLine($"firmware update done: {mUpdateLines} lines, {mUpdateBytes} bytes, version {Firmware}");
+                Firmware = mUpdateVersion > 0 ? mUpdateVersion : UpdateFirmware;    // end record: the new firmware runs
+                Console.WriteLine($"firmware update done: version {Firmware}");
                 var last = index;
                 mUpdateLast = -1;                                       // a next upload starts at 0
                 return last;
@@ -424,7 +383,7 @@ public sealed class Controller
             var value = burning ? mSamples[0] : mTemperature;
             return new[]
             {
-                $"<b i=\"{EasNo}\" n=\"0\" v=\"{value}\" f=\"{mSampleSeconds}\" s=\"{mStatus}\" a=\"{mAddressPart}\" p=\"{mPin}\">{text}</b>",
+                $"<b i=\"{EasNo}\" n=\"0\" v=\"{value}\" f=\"{mSampleSeconds}\" s=\"{mStatus}\" a=\"{AddressPart}\" p=\"{mPin}\">{text}</b>",
                 BundleXml(BundleValues(410)),
             };
         }
@@ -487,9 +446,9 @@ public sealed class Controller
 
     static readonly string[] Keys =
     {
-        "pin", "eas_no", "ssid", "firmware", "param_version", "status", "door", "status1", "status2", "temperature", "heater",
-        "speed", "broadcast_ms", "home_ssid", "home_password", "wlan_mode", "active_wlan_mode", "wlan_restarts", "samples",
-        "update_pos", "update_lines", "update_records", "update_bytes", "update_errors", "updates_done", "calls", "last_call",
+        "pin", "eas_no", "ssid", "firmware", "status", "door", "status1", "status2", "temperature", "heater", "speed",
+        "broadcast_ms", "home_ssid", "home_password", "wlan_mode", "active_wlan_mode", "wlan_restarts", "samples",
+        "update_pos", "last_call",
     };
 
     public string Get(string key)
@@ -500,7 +459,7 @@ public sealed class Controller
             switch (parts[0])
             {
                 case "param": return Param(int.Parse(parts[1])).ToString();
-                case "hparam": return parts.Length > 2 ? HeaterParam(int.Parse(parts[1]), int.Parse(parts[2])).ToString() : HeaterParam(Heater, int.Parse(parts[1])).ToString();
+                case "hparam": return HeaterParam(Heater, int.Parse(parts[1])).ToString();
                 case "counter": return mCounters[int.Parse(parts[1])].ToString();
                 case "cal": return mCalibrations.First(c => c.Get == int.Parse(parts[1])).Value.ToString();
                 case "cmd": return mGeneric.GetValueOrDefault(int.Parse(parts[1]));
@@ -509,15 +468,12 @@ public sealed class Controller
             return key switch
             {
                 "pin" => mPin.ToString(), "eas_no" => EasNo.ToString(), "ssid" => Ssid, "firmware" => Firmware.ToString(),
-                "param_version" => mParamVersion.ToString(), "status" => mStatus.ToString(), "door" => mDoorOpen ? "1" : "0",
+                "status" => mStatus.ToString(), "door" => mDoorOpen ? "1" : "0",
                 "status1" => mStatus1.ToString(), "status2" => mStatus2.ToString(), "temperature" => mTemperature.ToString(),
                 "heater" => Heater.ToString(), "speed" => mSpeed.ToString(), "broadcast_ms" => mBroadcastMs.ToString(),
                 "home_ssid" => mHomeSsid, "home_password" => mHomePassword, "wlan_mode" => mWlanMode.ToString(),
                 "active_wlan_mode" => mActiveWlanMode.ToString(), "wlan_restarts" => mWlanRestarts.ToString(),
-                "samples" => mSamples.Count.ToString(), "update_pos" => Math.Max(mUpdateLast, 0).ToString(),
-                "update_lines" => mUpdateLines.ToString(), "update_records" => mUpdateRecords.ToString(),
-                "update_bytes" => mUpdateBytes.ToString(), "update_errors" => mUpdateErrors.ToString(),
-                "updates_done" => mUpdatesDone.ToString(), "calls" => mCalls.ToString(), "last_call" => mLastCall,
+                "samples" => mSamples.Count.ToString(), "update_pos" => Math.Max(mUpdateLast, 0).ToString(), "last_call" => mLastCall,
                 _ => throw new ArgumentException($"unknown key '{key}'"),
             };
         }
@@ -532,10 +488,7 @@ public sealed class Controller
             switch (parts[0])
             {
                 case "param": mParams[int.Parse(parts[1])] = Number(); return;
-                case "hparam":
-                    var (heater, id) = parts.Length > 2 ? (int.Parse(parts[1]), int.Parse(parts[2])) : (Heater, int.Parse(parts[1]));
-                    mHeaterParams[(heater, id)] = Number();
-                    return;
+                case "hparam": mHeaterParams[(Heater, int.Parse(parts[1]))] = Number(); return;
                 case "counter": mCounters[int.Parse(parts[1])] = Number(); return;
                 case "cal": mCalibrations.First(c => c.Get == int.Parse(parts[1])).Value = Number(); return;
             }
@@ -543,19 +496,13 @@ public sealed class Controller
             {
                 case "pin": mPin = Math.Clamp(Number(), 0, 3); break;
                 case "eas_no": EasNo = Number(); break;
-                case "ssid": Ssid = value; break;
                 case "firmware": Firmware = Number(); break;
-                case "param_version": mParamVersion = Number(); break;
-                case "status": mStatus = Number(); break;
                 case "door": mDoorOpen = value == "1" || value == "open"; break;
                 case "status1": mStatus1 = Number(); break;
                 case "status2": mStatus2 = Number(); break;
                 case "temperature": mTemperature = Number(); break;
-                case "heater": mParams[mHeaterParam] = Number(); break;
+                case "heater": mParams[HeaterParameter] = Number(); break;
                 case "speed": mSpeed = Number(); break;
-                case "home_ssid": mHomeSsid = value; break;
-                case "home_password": mHomePassword = value; break;
-                case "wlan_mode": mWlanMode = Number(); break;
                 default: throw new ArgumentException($"unknown or read-only key '{key}'");
             }
         }

@@ -8,33 +8,14 @@
 //                                     (also accepted: PIN + last octet of the caller's address, as Eas3Globals.ServiceCommand)
 //   EAS3_NO              0            controller number (0..4), the broadcasts' i / eas attribute
 //   EAS3_FIRMWARE        300          firmware version x 100 (3.00; older than the app's bundled 3.25)
-//   EAS3_UPDATE_FIRMWARE 325          version taken after an upload whose S0 header names none
-//   EAS3_PARAM_VERSION   12           parameter version (GUI1 index 8)
 //   EAS3_BROADCAST_MS    1000         broadcast period; the broadcast-speed command sets period x (speed + 1)
-//   EAS3_LISTEN_ADDRESS  127.0.0.1    address of all listeners and the broadcasts' source
-//   EAS3_BROADCAST_ADDRESS 127.0.0.1  where the broadcasts go (unicast)
-//   EAS3_BROADCAST_PORT  8082         = Eas3Globals.BROADCAST_PORT
-//   EAS3_ACTION_PORT     8081         action calls (raw TCP and HTTP GET)
 //   EAS3_TEST_PORT       80           test request port (same answers as the action port; 0 = off)
-//   EAS3_CONTROL_PORT    8090         line-based control port for tests (see Control.cs)
 //   EAS3_SAMPLE_S        8            seconds per temperature sample during a burn (broadcast f)
 //   EAS3_PHASE_S         60           seconds per burning phase (status 1..4, then 5 = finished)
-//   EAS3_PARAMS          ""           factory parameter values "id:value,..." over the built-in ones (Controller.cs)
-//   EAS3_HEATER_PARAMS   ""           factory heater parameter values "id:value,..." (every heater)
-//   EAS3_GUI1_PARAMS     5,6,0,7,8,9,10  parameter ids shown at GUI1 indexes 0..5 and 11 (S+, Oeko, summer, backlight,
-//                                     buzzer, refill, throttle; 0 = none)
-//   EAS3_BUNDLE_412      h1,...,h12   bundle layouts "id,h<id>,..." (h = heater parameter of the current heater);
-//   EAS3_BUNDLE_413      18,19,20,21  the defaults follow the app's Eas3Constants.AllParameterSettings
-//   EAS3_BUNDLE_414      22,23,24
-//   EAS3_BUNDLE_415      25,26,27
-//   EAS3_BUNDLE_416      33,h13,h14,h15
-//   EAS3_RESET_CMDS      521:412,522:413,523:414,524:415,525:416   bundle reset commands "cmd:bundle,..."
-//   EAS3_CALIBRATIONS    501:502:503:504:505,511:512:513:514:515   calibrations "get:start:step:enter:reset,..."
-//   EAS3_HEATER_PARAM    100          parameter that selects the heater (HWG 11, GUI1 index 13), factory value 1
-// The broadcast-speed command is the app's Eas3Commands.Commands.cmdSetSpeed (compiled in).
-// Factory values: parameter 5 (S+) 0, 6 (Oeko) 1, 7 (backlight) 80, 8 (buzzer) 1, 9 (refill) 0, 10 (throttle) 1,
-// 33 (has throttle) 1, 100 (heater) 1; heater parameter 9 (bundle 412 index 8, heating-off temperature) 450,
-// heater parameter 12 (412 index 11) 0 = calibration possible; others 0.
+// Fixed: all listeners on 127.0.0.1, broadcasts to 127.0.0.1:8082 (= Eas3Globals.BROADCAST_PORT), action calls
+// (raw TCP and HTTP GET) on 8081, the control port for tests on 8090 (see Control.cs). The factory values, bundle
+// layouts, reset and calibration commands are tables in Controller.cs. The broadcast-speed command is the app's
+// Eas3Commands.Commands.cmdSetSpeed (compiled in).
 using System.Net;
 using System.Runtime.InteropServices;
 
@@ -69,7 +50,7 @@ public static class Program
     {
         var settings = new Settings(args);
         var controller = new Controller(settings);
-        var listen = IPAddress.Parse(settings.Get("LISTEN_ADDRESS", "127.0.0.1"));
+        var listen = IPAddress.Loopback;
         using var cts = new CancellationTokenSource();
 
         using var sigInt = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => { c.Cancel = true; cts.Cancel(); });
@@ -77,11 +58,10 @@ public static class Program
 
         var tasks = new List<Task>
         {
-            Servers.RunActionPort(controller, listen, settings.Int("ACTION_PORT", 8081), cts.Token),
-            Servers.RunBroadcasts(controller, listen, IPAddress.Parse(settings.Get("BROADCAST_ADDRESS", "127.0.0.1")),
-                settings.Int("BROADCAST_PORT", 8082), cts.Token),
+            Servers.RunActionPort(controller, listen, 8081, cts.Token),
+            Servers.RunBroadcasts(controller, listen, 8082, cts.Token),
             Servers.RunSimulation(controller, cts.Token),
-            Control.Run(controller, listen, settings.Int("CONTROL_PORT", 8090), cts.Token),
+            Control.Run(controller, listen, 8090, cts.Token),
         };
         var testPort = settings.Int("TEST_PORT", 80);
         if (testPort > 0)
@@ -90,8 +70,7 @@ public static class Program
         }
 
         Console.WriteLine($"controller stand-in: no {controller.EasNo}, ssid '{controller.Ssid}', firmware {controller.Firmware}, " +
-            $"actions {listen}:{settings.Int("ACTION_PORT", 8081)}, test {testPort}, control {settings.Int("CONTROL_PORT", 8090)}, " +
-            $"broadcasts to {settings.Get("BROADCAST_ADDRESS", "127.0.0.1")}:{settings.Int("BROADCAST_PORT", 8082)}");
+            $"actions {listen}:8081, test {testPort}, control 8090, broadcasts to {listen}:8082");
 
         try
         {

@@ -22,6 +22,12 @@ public static class Servers
             Console.Error.WriteLine($"port {port} not opened: {ex.Message}");
             return;
         }
+        await Accept(listener, client => Answer(controller, client, port), token);
+    }
+
+    /// <summary>Hands each connection of the started listener to serve, until the token is cancelled.</summary>
+    public static async Task Accept(TcpListener listener, Func<TcpClient, Task> serve, CancellationToken token)
+    {
         using var reg = token.Register(listener.Stop);
         while (!token.IsCancellationRequested)
         {
@@ -34,7 +40,7 @@ public static class Servers
             {
                 return;
             }
-            _ = Task.Run(() => Answer(controller, client, port));
+            _ = Task.Run(() => serve(client));
         }
     }
 
@@ -136,10 +142,10 @@ public static class Servers
     }
 
     /// <summary>Sends the temperature broadcast and the GUI1 bundle broadcast every broadcast period.</summary>
-    public static async Task RunBroadcasts(Controller controller, IPAddress source, IPAddress target, int port, CancellationToken token)
+    public static async Task RunBroadcasts(Controller controller, IPAddress address, int port, CancellationToken token)
     {
-        using var udp = new UdpClient(new IPEndPoint(source, 0));
-        var endPoint = new IPEndPoint(target, port);
+        using var udp = new UdpClient(new IPEndPoint(address, 0));
+        var endPoint = new IPEndPoint(address, port);
         while (!token.IsCancellationRequested)
         {
             foreach (var datagram in controller.Broadcasts())
