@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
@@ -28,6 +29,8 @@ namespace Velmeto.Apps.EAS3.Tests
 
         public AppFixture()
         {
+            // The tests block pool threads while they wait; keep enough for the app's own work.
+            ThreadPool.SetMinThreads(64, 64);
             AppData = Path.Combine(Path.GetTempPath(), "eas3-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("EAS3_ADDRESS", "127.0.0.1");
             Environment.SetEnvironmentVariable("EAS3_APPDATA", AppData);
@@ -45,6 +48,8 @@ namespace Velmeto.Apps.EAS3.Tests
             Until(() => TryDevice("get pin") != null, 20, "the controller stand-in answers");
 
             App = MainActivity.Start();
+            // Protocol level info, as set in the options: the debug entries of every open page would flood the protocol.
+            Eas3Globals.ProtocolLevel = Eas3Globals.PROT_INF;
             Until(() => Eas3Globals.IsConnected, 30, "the app connects to the controller");
         }
 
@@ -91,7 +96,12 @@ namespace Velmeto.Apps.EAS3.Tests
         /// <summary>Opens the page by its route and returns its view model (the page's binding context).</summary>
         public T Open<T>(string route)
         {
-            var page = GoTo(route);
+            if (route.StartsWith("//"))
+            {
+                // Again while the item is not shown yet, or a navigation the app started before takes the page away.
+                Until(() => GoTo(route).BindingContext is T, 20, route + " shows its page");
+            }
+            var page = route.StartsWith("//") ? Shell.Current.CurrentPage : GoTo(route);
             Assert.IsType<T>(page.BindingContext);
             return (T)page.BindingContext;
         }
@@ -106,13 +116,32 @@ namespace Velmeto.Apps.EAS3.Tests
         public static void Until(Func<bool> condition, int seconds = 20, string what = "condition")
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
+            Exception last = null;
+            while (!Holds(condition, ref last))
             {
                 if (DateTime.UtcNow > end)
                 {
-                    throw new TimeoutException("timed out waiting until " + what);
+                    if (last != null)
+                    {
+                        throw new TimeoutException("timed out waiting until " + what, last);
+                    }
+                    var protocol = string.Join("\n", Resolver.Resolve<IProtocolService>().Get().Where(e => !e.Contains(" DBG ") && !e.Contains(" TRA ")).Take(40).Reverse());
+                    throw new TimeoutException("timed out waiting until " + what + "; the protocol's last entries:\n" + protocol);
                 }
                 Thread.Sleep(100);
+            }
+        }
+
+        private static bool Holds(Func<bool> condition, ref Exception last)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (Exception ex)
+            {
+                last = ex;
+                return false;
             }
         }
 

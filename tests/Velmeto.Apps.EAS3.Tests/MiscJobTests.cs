@@ -173,7 +173,9 @@ namespace Velmeto.Apps.EAS3.Tests
 
                 // the active control gets number 3: the controller takes it and stays the active one
                 mApp.Execute(vm.OpenCommand, vm.MyControls[0]);
+                AppFixture.Until(() => vm.SettingsOpen && Chosen(vm) == 1, 10, "the settings show the number");
                 Platform.InvokeOnMainThread(() => vm.SetUniqueControlIndex(3));
+                AppFixture.Until(() => Chosen(vm) == 3, 10, "number 3 is chosen");
                 mApp.Execute(vm.SetControlNoCommand);
                 AppFixture.Until(() => vm.MyControls.Any(c => c.UIControlNO == 3), 20, "the number is changed");
                 Assert.Equal("2", mApp.Device("get eas_no"));
@@ -384,6 +386,9 @@ namespace Velmeto.Apps.EAS3.Tests
         }
 
         /// <summary>Fills the settings popup of a new control and confirms it, as the add button and the popup's OK do.</summary>
+        private static int Chosen(MyControlsViewModel vm) =>
+            Platform.RunOnMainThreadAsync(() => Task.FromResult(vm.FreeControlNOs.ElementAt(vm.UniqueControlIndex).no)).Result;
+
         private void AddControl(MyControlsViewModel vm, string name, string address)
         {
             mApp.Execute(vm.AddControlCommand);
