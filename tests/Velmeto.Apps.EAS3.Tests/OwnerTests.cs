@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.ProgressBar;
@@ -171,20 +172,25 @@ namespace Velmeto.Apps.EAS3.Tests
                 var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
                 AppFixture.Until(() => vm.CanSelectControl, 10, "the control can be chosen");
 
+                // the messages shown (a later broadcast may replace one before it is read)
+                var messages = new List<string>();
+                vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.Message)) { lock (messages) { messages.Add(vm.Message); } } };
+                Func<string, Func<bool>> shown = text => () => { lock (messages) { return messages.Contains(text); } };
+
                 mApp.Execute(vm.SelectControlCommand);
                 AppFixture.Until(() => vm.SelectControlOpen, 10, "the control list opens");
                 Assert.Equal(new[] { "1.Kessel A", "2.Kessel B" }, Main(() => vm.Controls.ToArray()));
 
                 // a label without a number is refused with its message
                 mApp.Execute(vm.SetControlCommand, "Kessel B");
-                AppFixture.Until(() => vm.Message == string.Format(AppResource.ErrorWhileChangingControl, "Kessel B"), 10, "the wrong label is refused");
+                AppFixture.Until(shown(string.Format(AppResource.ErrorWhileChangingControl, "Kessel B")), 10, "the wrong label is refused");
                 Assert.Equal(0, Eas3Globals.ActiveEas3NO);
 
                 mApp.Device("set eas_no 1");
                 mApp.Execute(vm.SetControlCommand, "2.Kessel B");
                 AppFixture.Until(() => Eas3Globals.ActiveEas3NO == 1 && !vm.SelectControlOpen, 10, "control 2 is chosen");
                 Assert.Equal(2, vm.UIActiveControlNO);
-                AppFixture.Until(() => vm.Message == string.Format(AppResource.ChangedToControl, 2), 10, "the change is reported");
+                AppFixture.Until(shown(string.Format(AppResource.ChangedToControl, 2)), 10, "the change is reported");
             }
             finally
             {
