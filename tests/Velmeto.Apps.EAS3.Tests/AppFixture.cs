@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -22,6 +24,8 @@ namespace Velmeto.Apps.EAS3.Tests
     public sealed class AppFixture : IDisposable
     {
         private readonly Process mDevice;
+
+        private readonly ConditionalWeakTable<BaseViewModel, List<string>> mMessages = new ConditionalWeakTable<BaseViewModel, List<string>>();
 
         public App App { get; }
 
@@ -90,7 +94,47 @@ namespace Velmeto.Apps.EAS3.Tests
                     await Shell.Current.Navigation.PopToRootAsync(false);
                 }
             }).Wait(TimeSpan.FromSeconds(20));
-            return Shell.Current.CurrentPage;
+            var page = Shell.Current.CurrentPage;
+            if (page?.BindingContext is BaseViewModel vm)
+            {
+                Record(vm);
+            }
+            return page;
+        }
+
+        /// <summary>Starts recording the messages the view model shows.</summary>
+        private void Record(BaseViewModel vm)
+        {
+            lock (mMessages)
+            {
+                if (mMessages.TryGetValue(vm, out var shown))
+                {
+                    shown.Clear();
+                    return;
+                }
+                shown = new List<string>();
+                mMessages.Add(vm, shown);
+                vm.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(vm.Message))
+                    {
+                        lock (mMessages)
+                        {
+                            shown.Add(vm.Message);
+                        }
+                    }
+                };
+            }
+        }
+
+        /// <summary>Whether the view model shows, or showed since its page was opened, the text (a later message may
+        /// replace one before it is read).</summary>
+        public bool Showed(BaseViewModel vm, string text)
+        {
+            lock (mMessages)
+            {
+                return vm.Message == text || (mMessages.TryGetValue(vm, out var shown) && shown.Contains(text));
+            }
         }
 
         /// <summary>Opens the page by its route and returns its view model (the page's binding context).</summary>

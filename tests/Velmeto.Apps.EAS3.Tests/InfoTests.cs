@@ -35,20 +35,20 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Device("door close");
             AppFixture.Until(() => !Eas3Globals.Eas3DoorOpen, 10, "the door is closed");
             mApp.Execute(vm.SendTestRequestCommand);
-            AppFixture.Until(() => vm.Message == AppResource.BurnupActive, 10, "the test request is refused");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.BurnupActive), 10, "the test request is refused");
             mApp.Device("door open");
             AppFixture.Until(() => Eas3Globals.Eas3DoorOpen, 10, "the door is open");
             mApp.Execute(vm.SendTestRequestCommand);
-            AppFixture.Until(() => vm.Message == AppResource.TcpSuccessfullyTested, 10, "the test request is answered");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.TcpSuccessfullyTested), 10, "the test request is answered");
             Assert.StartsWith("101 ", mApp.Device("get last_call"));
 
             mApp.Execute(vm.DetectWlanModeCommand);
             var detected = $"{AppResource.DetectedMode}: {Eas3Globals.GetWlanModeText(Eas3Globals.CurrentWlanMode)}.";
-            AppFixture.Until(() => vm.Message == detected, 30, "the WLAN mode is detected");
+            AppFixture.Until(() => mApp.Showed(vm, detected), 30, "the WLAN mode is detected");
 
             var counter = Eas3Globals.Eas3BroadcastCounter;
             mApp.Execute(vm.StartReceiverCommand);
-            AppFixture.Until(() => vm.Message == AppResource.Restart, 10, "the receiver restarts");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.Restart), 10, "the receiver restarts");
             AppFixture.Until(() => Eas3Globals.Eas3BroadcastCounter > counter + 3 && Resolver.Resolve<IEas3BroadcastService>().IsRunning(), 10, "broadcasts arrive again");
 
             var plays = SimpleAudioPlayerImplementation.TotalPlayCount;
@@ -62,7 +62,7 @@ namespace Velmeto.Apps.EAS3.Tests
             Assert.True(Preferences.ContainsKey("GridLines"));
             mApp.Execute(vm.ClearPreferencesCommand);
             Assert.False(Preferences.ContainsKey("GridLines"));
-            AppFixture.Until(() => vm.Message == AppResource.PreferencesCleared, 10, "the preferences are cleared");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.PreferencesCleared), 10, "the preferences are cleared");
 
             mApp.Execute(vm.WlanLoginCommand);
             AppFixture.Until(() => Shell.Current.CurrentPage is WlanLoginPage, 10, "the WLAN login opens");

@@ -78,7 +78,7 @@ namespace Velmeto.Apps.EAS3.Tests
                 var before = Directory.Exists(outbox) ? Directory.GetFiles(outbox, "*.eml").Length : 0;
                 mApp.Execute(vm.ShowErrorsCommand);
                 mApp.Execute(vm.SendAsEmailCommand);
-                AppFixture.Until(() => vm.Message == AppResource.EmailSent, 10, "the e-mail is sent");
+                AppFixture.Until(() => mApp.Showed(vm, AppResource.EmailSent), 10, "the e-mail is sent");
                 var mail = File.ReadAllLines(Directory.GetFiles(outbox, "*.eml").OrderBy(f => f).Skip(before).Single());
                 Assert.Contains("Subject: EAS3 Protocol data", mail);
                 var attachment = mail.Single(l => l.StartsWith("Attachment: ")).Substring("Attachment: ".Length);
@@ -168,7 +168,7 @@ namespace Velmeto.Apps.EAS3.Tests
 
                 // an invalid address is refused
                 AddControl(vm, "Kessel C", "300.1.2.3");
-                AppFixture.Until(() => vm.Message == string.Format(AppResource.InvalidIpAddress, "300.1.2.3"), 10, "the address is refused");
+                AppFixture.Until(() => mApp.Showed(vm, string.Format(AppResource.InvalidIpAddress, "300.1.2.3")), 10, "the address is refused");
                 Assert.Equal(2, vm.MyControls.Count);
 
                 // the active control gets number 3: the controller takes it and stays the active one
@@ -220,7 +220,7 @@ namespace Velmeto.Apps.EAS3.Tests
                 Assert.False(vm.SettingsOpen);
 
                 vm.MultipleControls = false;
-                AppFixture.Until(() => vm.Message == AppResource.PleaseDeleteAControlFirst, 10, "switching off is refused");
+                AppFixture.Until(() => mApp.Showed(vm, AppResource.PleaseDeleteAControlFirst), 10, "switching off is refused");
                 Assert.True(vm.MultipleControls);
                 Assert.Equal(5, vm.MyControls.Count);
             }
@@ -281,13 +281,13 @@ namespace Velmeto.Apps.EAS3.Tests
                 Thread.Sleep(500);
                 options.BroadcastSpeed = 2;
                 await options.ApplyOptions();
-                AppFixture.Until(() => options.Message == AppResource.BurnupActive, 10, "the speed is refused");
+                AppFixture.Until(() => mApp.Showed(options, AppResource.BurnupActive), 10, "the speed is refused");
                 Assert.Equal("0", mApp.Device("get speed"));
 
                 var update = mApp.Open<UpdateViewModel>("//UpdatePage");
                 Thread.Sleep(500);
                 mApp.Execute(update.UpdateCommand);
-                AppFixture.Until(() => update.Message == AppResource.BurnupActive, 10, "the update is refused");
+                AppFixture.Until(() => mApp.Showed(update, AppResource.BurnupActive), 10, "the update is refused");
                 Assert.False(update.UpdateRunning);
                 Assert.Equal("300", mApp.Device("get firmware"));
             }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.ProgressBar;
@@ -172,25 +171,20 @@ namespace Velmeto.Apps.EAS3.Tests
                 var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
                 AppFixture.Until(() => vm.CanSelectControl, 10, "the control can be chosen");
 
-                // the messages shown (a later broadcast may replace one before it is read)
-                var messages = new List<string>();
-                vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.Message)) { lock (messages) { messages.Add(vm.Message); } } };
-                Func<string, Func<bool>> shown = text => () => { lock (messages) { return messages.Contains(text); } };
-
                 mApp.Execute(vm.SelectControlCommand);
                 AppFixture.Until(() => vm.SelectControlOpen, 10, "the control list opens");
                 Assert.Equal(new[] { "1.Kessel A", "2.Kessel B" }, Main(() => vm.Controls.ToArray()));
 
                 // a label without a number is refused with its message
                 mApp.Execute(vm.SetControlCommand, "Kessel B");
-                AppFixture.Until(shown(string.Format(AppResource.ErrorWhileChangingControl, "Kessel B")), 10, "the wrong label is refused");
+                AppFixture.Until(() => mApp.Showed(vm, string.Format(AppResource.ErrorWhileChangingControl, "Kessel B")), 10, "the wrong label is refused");
                 Assert.Equal(0, Eas3Globals.ActiveEas3NO);
 
                 mApp.Device("set eas_no 1");
                 mApp.Execute(vm.SetControlCommand, "2.Kessel B");
                 AppFixture.Until(() => Eas3Globals.ActiveEas3NO == 1 && !vm.SelectControlOpen, 10, "control 2 is chosen");
                 Assert.Equal(2, vm.UIActiveControlNO);
-                AppFixture.Until(shown(string.Format(AppResource.ChangedToControl, 2)), 10, "the change is reported");
+                AppFixture.Until(() => mApp.Showed(vm, string.Format(AppResource.ChangedToControl, 2)), 10, "the change is reported");
             }
             finally
             {
@@ -211,7 +205,7 @@ namespace Velmeto.Apps.EAS3.Tests
                 var vm = OpenItem<OwnerLoginViewModel>("OwnerLoginPage");
                 vm.OwnerPin = "1234";
                 mApp.Execute(vm.LoginCommand);
-                AppFixture.Until(() => vm.Message == AppResource.InvalidPin, 10, "the wrong PIN is refused");
+                AppFixture.Until(() => mApp.Showed(vm, AppResource.InvalidPin), 10, "the wrong PIN is refused");
                 Assert.Equal("0", mApp.Device("get pin"));
 
                 vm.OwnerPin = "9999";
@@ -304,7 +298,7 @@ namespace Velmeto.Apps.EAS3.Tests
             Reset(pin: 1);
             var vm = OpenItem<OwnerSettingsViewModel>("OwnerSettingsPage");
             mApp.Execute(vm.OpenSliderCommand, "NOPE");
-            AppFixture.Until(() => vm.Message == $"{AppResource.InvalidParameter}: 'NOPE'!", 10, "the unknown parameter is refused");
+            AppFixture.Until(() => mApp.Showed(vm, $"{AppResource.InvalidParameter}: 'NOPE'!"), 10, "the unknown parameter is refused");
             Assert.False(vm.IsSliderPopupOpen);
 
             // the controller still at owner level (menu shown), the app not logged in
@@ -312,7 +306,7 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Execute(vm.OpenSliderCommand, "BACKLIGHT");
             mApp.Execute(vm.IncValueCommand);
             mApp.Execute(vm.AcceptCommand);
-            AppFixture.Until(() => vm.Message == AppResource.PleaseLoginAsOwner, 10, "setting without owner level is refused");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.PleaseLoginAsOwner), 10, "setting without owner level is refused");
             Assert.Equal("80", mApp.Device("get param.7"));
             Platform.InvokeOnMainThread(() => vm.IsSliderPopupOpen = false);
             Reset();

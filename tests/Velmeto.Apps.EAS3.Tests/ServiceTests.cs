@@ -88,7 +88,7 @@ namespace Velmeto.Apps.EAS3.Tests
             var vm = Root<ServiceAuthViewModel>("//ServiceAuthPage");
             vm.ServicePin = "84308";
             mApp.Execute(vm.LoginCommand);
-            AppFixture.Until(() => vm.Message == AppResource.InvalidPin, 10, "the wrong password is refused");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.InvalidPin), 10, "the wrong password is refused");
             Assert.False(Eas3Globals.ServiceAuthenticated);
 
             vm.ServicePin = "84307";
@@ -105,7 +105,7 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Device("burn start");
             AppFixture.Until(() => Eas3Globals.BurningPhase, 10, "the burning phase is broadcast");
             mApp.Execute(vm.LoginCommand);
-            AppFixture.Until(() => vm.Message == AppResource.BurnupActive, 10, "the login is refused while burning");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.BurnupActive), 10, "the login is refused while burning");
             Assert.Equal("0", mApp.Device("get pin"));
 
             mApp.Device("burn stop");
@@ -152,7 +152,7 @@ namespace Velmeto.Apps.EAS3.Tests
             AppFixture.Until(() => vm.Parameters.Count == 4 && P("P403")?.ParameterValue == 7 && P("P404").ParameterValue == 9, 20, "the burn-up parameters are listed");
 
             mApp.Execute(vm.OpenSliderCommand, "P999");
-            AppFixture.Until(() => vm.Message == AppResource.InvalidParameter, 10, "an unknown parameter is refused");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.InvalidParameter), 10, "an unknown parameter is refused");
             Assert.False(vm.IsSliderPopupOpen);
 
             mApp.Execute(vm.OpenSliderCommand, "P403");
@@ -211,7 +211,7 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Execute(vm.AcceptCommand);
             AppFixture.Until(() => vm.CurrentHeater == 4 && !vm.IsSliderPopupOpen, 20, "the heater is set");
             Assert.Equal("4", mApp.Device("get heater"));
-            Assert.Equal(4, Eas3Globals.CurrentHeaterNO);
+            AppFixture.Until(() => Eas3Globals.CurrentHeaterNO == 4, 10, "the app takes the heater");
         }
 
         [Fact]
@@ -248,7 +248,7 @@ namespace Velmeto.Apps.EAS3.Tests
             AppFixture.Until(() => vm.FormattedValue == "40%", 20, "the controller's position is shown");
 
             mApp.Execute(vm.CalibrationCommand, "1");
-            AppFixture.Until(() => vm.Message == AppResource.CalibrationNotPossible, 10, "a step before the start is refused");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.CalibrationNotPossible), 10, "a step before the start is refused");
             Assert.Equal("40", mApp.Device("get cal.501"));
 
             mApp.Execute(vm.StartCommand);
@@ -261,13 +261,13 @@ namespace Velmeto.Apps.EAS3.Tests
             AppFixture.Until(() => vm.PercentValue == 1 && vm.CalibrationEnabled, 10, "one step down");
 
             mApp.Execute(vm.EnterCommand);
-            AppFixture.Until(() => vm.Message == AppResource.SettingsSaved && vm.FormattedValue == "100%", 30, "the calibration is saved");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.SettingsSaved) && vm.FormattedValue == "100%", 30, "the calibration is saved");
             Assert.False(vm.CalibrationEnabled);
 
             mApp.Execute(vm.StartCommand);
             AppFixture.Until(() => vm.CalibrationEnabled && vm.PercentValue == 0, 30, "the motor is back at its start position");
             mApp.Execute(vm.ResetCommand);
-            AppFixture.Until(() => vm.Message == AppResource.SettingsResetted && vm.PercentValue == 100, 30, "the calibration is reset");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.SettingsResetted) && vm.PercentValue == 100, 30, "the calibration is reset");
             Assert.Equal("100", mApp.Device("get cal.501"));
         }
     }

@@ -102,7 +102,7 @@ namespace Velmeto.Apps.EAS3.Tests
             AppFixture.Until(() => vm.OekoActive && !vm.SplusActive, 10, "the header shows the controller's Oeko and S+");
 
             mApp.Execute(vm.ToggleOekoCommand);
-            AppFixture.Until(() => vm.Message == AppResource.PleaseLoginAsOwner, 10, "the toggle asks for the owner login");
+            AppFixture.Until(() => mApp.Showed(vm, AppResource.PleaseLoginAsOwner), 10, "the toggle asks for the owner login");
             Assert.Equal("1", mApp.Device("get param.6"));
 
             mApp.Device("set pin 1");
@@ -191,11 +191,11 @@ namespace Velmeto.Apps.EAS3.Tests
                     vm.Ssid = "EAS3-0001";
                     vm.WlanType = "UserAP";
                     mApp.Execute(vm.LoginCommand);
-                    AppFixture.Until(() => vm.Message == AppResource.PasswordMustNotBeEmpty, 10, "an empty password is refused");
+                    AppFixture.Until(() => mApp.Showed(vm, AppResource.PasswordMustNotBeEmpty), 10, "an empty password is refused");
                     vm.Ssid = string.Empty;
                     vm.WlanPassword = "ap-secret";
                     mApp.Execute(vm.LoginCommand);
-                    AppFixture.Until(() => vm.Message == AppResource.SsidMustNotBeEmpty, 10, "an empty SSID is refused");
+                    AppFixture.Until(() => mApp.Showed(vm, AppResource.SsidMustNotBeEmpty), 10, "an empty SSID is refused");
 
                     vm.Ssid = "EAS3-0001";
                     mApp.Execute(vm.LoginCommand);

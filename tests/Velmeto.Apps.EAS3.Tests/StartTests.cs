@@ -1,3 +1,4 @@
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
@@ -26,6 +27,7 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.GoTo("//InfoPage");
             mApp.GoTo("//StartPage");
             var vm = StartConnectionTests.Start();
+            Thread.Sleep(1000);   // the start page runs Init on appearing once a route asked for it (init=true)
             AppFixture.Until(() => !vm.IsRunning, 30, "the start is idle");
             var running = false;
             vm.PropertyChanged += (s, e) => running |= e.PropertyName == nameof(vm.IsRunning) && vm.IsRunning;
