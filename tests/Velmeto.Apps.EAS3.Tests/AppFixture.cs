@@ -140,12 +140,12 @@ namespace Velmeto.Apps.EAS3.Tests
         /// <summary>Opens the page by its route and returns its view model (the page's binding context).</summary>
         public T Open<T>(string route)
         {
-            if (route.StartsWith("//"))
+            if (route != "..")
             {
                 // Again while the item is not shown yet, or a navigation the app started before takes the page away.
                 Until(() => GoTo(route).BindingContext is T, 20, route + " shows its page");
             }
-            var page = route.StartsWith("//") ? Shell.Current.CurrentPage : GoTo(route);
+            var page = route != ".." ? Shell.Current.CurrentPage : GoTo(route);
             Assert.IsType<T>(page.BindingContext);
             return (T)page.BindingContext;
         }

@@ -64,14 +64,7 @@ namespace Velmeto.Apps.EAS3.Tests
         {
             ServicePin();
             Eas3Globals.ServiceAuthenticated = true;
-            return Root<ServiceSettingsViewModel>("//ServiceSettingsPage");
-        }
-
-        /// <summary>Opens a flyout page, again while a navigation the app started before takes it away.</summary>
-        private T Root<T>(string route)
-        {
-            AppFixture.Until(() => mApp.GoTo(route).BindingContext is T, 10, route + " is shown");
-            return (T)Shell.Current.CurrentPage.BindingContext;
+            return mApp.Open<ServiceSettingsViewModel>("//ServiceSettingsPage");
         }
 
         /// <summary>Waits until the shell shows the page of the view model and returns it.</summary>
@@ -85,7 +78,7 @@ namespace Velmeto.Apps.EAS3.Tests
         public void J10_ServicePasswordOpensTheServiceSettingsAndAWrongOneIsRefused()
         {
             ServicePin();
-            var vm = Root<ServiceAuthViewModel>("//ServiceAuthPage");
+            var vm = mApp.Open<ServiceAuthViewModel>("//ServiceAuthPage");
             vm.ServicePin = "84308";
             mApp.Execute(vm.LoginCommand);
             AppFixture.Until(() => mApp.Showed(vm, AppResource.InvalidPin), 10, "the wrong password is refused");
@@ -100,7 +93,7 @@ namespace Velmeto.Apps.EAS3.Tests
         [Fact]
         public void J11_ServiceLoginRaisesThePinLevelInTheServiceAccessPoint()
         {
-            Root<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+            mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
             var vm = mApp.Open<ServiceLoginViewModel>("ServiceLoginPage");
             mApp.Device("burn start");
             AppFixture.Until(() => Eas3Globals.BurningPhase, 10, "the burning phase is broadcast");

@@ -32,7 +32,9 @@ namespace Velmeto.Apps.EAS3.Tests
             var running = false;
             vm.PropertyChanged += (s, e) => running |= e.PropertyName == nameof(vm.IsRunning) && vm.IsRunning;
             mApp.Execute(vm.ReconnectCommand);
-            AppFixture.Until(() => running && vm.Success && !vm.IsRunning, 30, "the reconnect succeeds");
+            AppFixture.Until(() => running && !vm.IsRunning, 30, "the reconnect ends");
+            Assert.False(vm.HasError);
+            Assert.True(Eas3Globals.IsConnected);
         }
 
         [Fact]
