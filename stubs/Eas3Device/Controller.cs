@@ -79,7 +79,7 @@ public sealed class Controller
     public int EasNo { get; private set; }
     public string Ssid { get; }
     public int Firmware { get; private set; }
-    public int BroadcastPeriod { get { lock (mLock) { return mBroadcastMs * (mSpeed + 1); } } }
+    public int BroadcastPeriod { get { lock (mLock) { return mBroadcastMs / (mSpeed + 1); } } }
 
     public Controller(Settings settings)
     {

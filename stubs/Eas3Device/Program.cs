@@ -8,7 +8,7 @@
 //                                     (also accepted: PIN + last octet of the caller's address, as Eas3Globals.ServiceCommand)
 //   EAS3_NO              0            controller number (0..4), the broadcasts' i / eas attribute
 //   EAS3_FIRMWARE        300          firmware version x 100 (3.00; older than the app's bundled 3.25)
-//   EAS3_BROADCAST_MS    1000         broadcast period; the broadcast-speed command sets period x (speed + 1)
+//   EAS3_BROADCAST_MS    1000         broadcast period; the broadcast-speed command sets period / (speed + 1): 0 slow, 2 fast
 //   EAS3_TEST_PORT       80           test request port (same answers as the action port; 0 = off)
 //   EAS3_SAMPLE_S        8            seconds per temperature sample during a burn (broadcast f)
 //   EAS3_PHASE_S         60           seconds per burning phase (status 1..4, then 5 = finished)

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Syncfusion.XForms.PopupLayout;
 using Velmeto.Apps.EAS3.Droid;
 using Xamarin.Forms;
 using Xunit;
@@ -155,6 +156,20 @@ namespace Velmeto.Apps.EAS3.Tests
         {
             Platform.InvokeOnMainThread(() => command.Execute(parameter));
         }
+
+        /// <summary>Moves the open popup's slider to the value and taps the popup's accept button ("Set value"), as a user does.</summary>
+        public void SetThroughPopup(int value)
+        {
+            Platform.InvokeOnMainThread(() =>
+            {
+                var popup = Descendants(Shell.Current.CurrentPage).OfType<SfPopupLayout>().Single(p => p.IsOpen);
+                Descendants(popup.PopupView).OfType<Slider>().Single().Value = value;
+                ((IButtonController)Descendants(popup.PopupView).OfType<Button>().Last()).SendClicked();
+            });
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(c => Descendants(c).Prepend(c));
 
         /// <summary>Waits until the condition holds; fails the test with the description after the timeout.</summary>
         public static void Until(Func<bool> condition, int seconds = 20, string what = "condition")

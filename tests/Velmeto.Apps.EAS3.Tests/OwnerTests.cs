@@ -248,13 +248,19 @@ namespace Velmeto.Apps.EAS3.Tests
                 mApp.Execute(vm.OpenSliderCommand, "BACKLIGHT");
                 Assert.True(vm.IsSliderPopupOpen);
                 Assert.Equal((0, 100, 60), (vm.Minimum, vm.Maximum, vm.ParameterValue));
-                mApp.Execute(vm.IncValueCommand);
-                mApp.Execute(vm.IncValueCommand);
-                mApp.Execute(vm.DecValueCommand);
-                mApp.Execute(vm.AcceptCommand);
-                AppFixture.Until(() => !vm.IsSliderPopupOpen, 10, "the slider popup closes");
-                Assert.Equal("61", mApp.Device("get param.7"));
-                AppFixture.Until(() => vm.FormattedBacklight == "61%", 10, "the new value is shown");
+
+                // three values one after another through the popup's slider and its "Set value"
+                foreach (var value in new[] { 28, 95, 61 })
+                {
+                    if (!vm.IsSliderPopupOpen)
+                    {
+                        mApp.Execute(vm.OpenSliderCommand, "BACKLIGHT");
+                    }
+                    mApp.SetThroughPopup(value);
+                    AppFixture.Until(() => vm.FormattedBacklight == value + "%" && !vm.IsSliderPopupOpen, 10, $"{value} is set and shown");
+                    Assert.Equal(value.ToString(), mApp.Device("get param.7"));
+                }
+                Assert.False(mApp.Showed(vm, AppResource.ErrorWhileCheckingParameter));
             }
             finally
             {

@@ -148,14 +148,16 @@ namespace Velmeto.Apps.EAS3.Tests
             AppFixture.Until(() => mApp.Showed(vm, AppResource.InvalidParameter), 10, "an unknown parameter is refused");
             Assert.False(vm.IsSliderPopupOpen);
 
-            mApp.Execute(vm.OpenSliderCommand, "P403");
-            Assert.True(vm.IsSliderPopupOpen);
-            mApp.Execute(vm.IncValueCommand);
-            mApp.Execute(vm.IncValueCommand);
-            mApp.Execute(vm.DecValueCommand);
-            mApp.Execute(vm.AcceptCommand);
-            AppFixture.Until(() => !vm.IsSliderPopupOpen && P("P403")?.ParameterValue == 8, 20, "the value is set");
-            Assert.Equal("8", mApp.Device("get param.20"));
+            // three values one after another through the popup's slider and its "Set value"
+            foreach (var value in new[] { 12, 3, 8 })
+            {
+                mApp.Execute(vm.OpenSliderCommand, "P403");
+                Assert.True(vm.IsSliderPopupOpen);
+                mApp.SetThroughPopup(value);
+                AppFixture.Until(() => !vm.IsSliderPopupOpen && P("P403")?.ParameterValue == value, 20, $"{value} is set");
+                Assert.Equal(value.ToString(), mApp.Device("get param.20"));
+            }
+            Assert.False(mApp.Showed(vm, AppResource.ErrorWhileCheckingParameter));
 
             mApp.Execute(vm.OpenResetConfirmCommand, vm.BundleSettings.ResetCommand);
             Assert.True(vm.ResetConfirmationOpen);
@@ -198,13 +200,20 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Execute(vm.DecHeaterCommand);
             Assert.Equal(1, vm.SelectedHeater);
             mApp.Execute(vm.IncHeaterCommand);
-            mApp.Execute(vm.IncHeaterCommand);
-            mApp.Execute(vm.IncHeaterCommand);
-            Assert.Equal("4", vm.SelectedValue);
-            mApp.Execute(vm.AcceptCommand);
-            AppFixture.Until(() => vm.CurrentHeater == 4 && !vm.IsSliderPopupOpen, 20, "the heater is set");
-            Assert.Equal("4", mApp.Device("get heater"));
-            AppFixture.Until(() => Eas3Globals.CurrentHeaterNO == 4, 10, "the app takes the heater");
+            Assert.Equal("2", vm.SelectedValue);
+
+            // three heaters one after another through the popup's slider and its "Set value"
+            foreach (var heater in new[] { 4, 1, 3 })
+            {
+                if (!vm.IsSliderPopupOpen)
+                {
+                    mApp.Execute(vm.OpenSliderCommand);
+                }
+                mApp.SetThroughPopup(heater);
+                AppFixture.Until(() => vm.CurrentHeater == heater && !vm.IsSliderPopupOpen, 20, $"heater {heater} is set");
+                AppFixture.Until(() => mApp.Device("get heater") == heater.ToString() && Eas3Globals.CurrentHeaterNO == heater, 10, "the controller and the app take it");
+            }
+            Assert.False(mApp.Showed(vm, AppResource.ErrorWhileCheckingParameter));
         }
 
         [Fact]

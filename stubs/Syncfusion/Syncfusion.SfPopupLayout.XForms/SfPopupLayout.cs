@@ -1,6 +1,7 @@
 // Stands in for the Syncfusion control library (paid, not served): Syncfusion.XForms.PopupLayout.SfPopupLayout from
 // Syncfusion.SfPopupLayout.XForms. This is not the real control: a content view that shows its PopupView as its
-// content while IsOpen is true and raises Closed when IsOpen turns false. No renderer overlays it on the page.
+// content while IsOpen is true, hides it (keeping its binding context) and raises Closed when IsOpen turns false.
+// No renderer overlays it on the page.
 using System;
 using Xamarin.Forms;
 
@@ -64,11 +65,10 @@ namespace Syncfusion.XForms.PopupLayout
             }
             else
             {
-                layout.Content = null;
-                if (layout.PopupView != null)
+                if (layout.Content != null)
                 {
-                    // taken out of the layout, the popup keeps the layout's binding context
-                    SetInheritedBindingContext(layout.PopupView, layout.BindingContext);
+                    // hidden, not taken out: the popup's bindings keep their context while it closes
+                    layout.Content.IsVisible = false;
                 }
                 layout.Closed?.Invoke(layout, EventArgs.Empty);
             }
@@ -76,7 +76,11 @@ namespace Syncfusion.XForms.PopupLayout
 
         private View ShowPopupView()
         {
-            PopupView?.CreateContent();
+            if (PopupView != null)
+            {
+                PopupView.CreateContent();
+                PopupView.IsVisible = true;
+            }
             return PopupView;
         }
     }
