@@ -165,6 +165,10 @@ namespace Velmeto.Apps.EAS3
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    // the toggles follow the PIN level the bundles carry, not only when a page appears
+                    OekoEnabled = newData.PinLevel >= (int)EasPinLevel.Installer;
+                    SplusEnabled = newData.PinLevel >= (int)EasPinLevel.Installer;
+
                     if (SplusActive != newData.SplusActive)
                     {
                         SplusActive = newData.SplusActive;

@@ -253,7 +253,11 @@ namespace Velmeto.Apps.EAS3
                     SetMessage(Resources.AppResource.Restart);
 
                     mEas3BroadcastService.Cancel();
-                    await Task.Delay(500);
+                    // the old receiver ends with the next broadcast it gets; a new one starts only then
+                    while (mEas3BroadcastService.IsRunning())
+                    {
+                        await Task.Delay(100);
+                    }
                 }
                 else
                 {

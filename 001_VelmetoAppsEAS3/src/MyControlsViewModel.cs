@@ -238,7 +238,7 @@ namespace Velmeto.Apps.EAS3
               CanSetEas3NO   = true;
               ControlAddress = string.Empty;
               PrevUIControlNO= -1;
-              LoadFreeControls(FreeControlNOs, UniqueControlIndex); // add prev EAS3 NO
+              LoadFreeControls(FreeControlNOs, PrevUIControlNO - 1); // a new control has no previous EAS3 NO
               SetUniqueControlIndex(freeNO);
             }
           });

@@ -38,13 +38,13 @@ namespace Velmeto.Apps.EAS3
     public string InitRequired { get { return mInitRequired; } set { SetProperty(ref mInitRequired, (value != null) ? Uri.UnescapeDataString(value) : value); } }
     public string InitServiceRequired { get { return mInitServiceRequired; } set { SetProperty(ref mInitServiceRequired, (value != null) ? Uri.UnescapeDataString(value) : value); } }
 
-    public bool IsRunning { get { return mIsRunning; } set { SetProperty(ref mIsRunning, value); } }
+    public bool IsRunning { get { return mIsRunning; } set { SetProperty(ref mIsRunning, value, onChanged: () => OnPropertyChanged(nameof(ServiceNotAuthenticated))); } }
     public bool ServiceNotAuthenticated { get { return !Eas3Globals.ServiceAuthenticated && !IsRunning && HasServiceAP; } }
     public bool HasError { get { return mHasError; } set { SetProperty(ref mHasError, value); } }
     public bool Success { get { return mSuccess; } set { SetProperty(ref mSuccess, value); } }
 
     public bool HasUserAP { get { return mHasUserAP; } set { SetProperty(ref mHasUserAP, value); } }
-    public bool HasServiceAP { get { return mHasServiceAP; } set { SetProperty(ref mHasServiceAP, value); } }
+    public bool HasServiceAP { get { return mHasServiceAP; } set { SetProperty(ref mHasServiceAP, value, onChanged: () => OnPropertyChanged(nameof(ServiceNotAuthenticated))); } }
     public bool UpdateNecessary { get { return mUpdateNecessary; } set { SetProperty(ref mUpdateNecessary, value); } }
 
     public bool DoorOpen { get { return mDoorOpen; } set { SetProperty(ref mDoorOpen, value); } }
@@ -191,6 +191,8 @@ namespace Velmeto.Apps.EAS3
           Task.Run(async () => await Init());
         if (InitServiceRequired == "true")
           Task.Run(async () => await Init());
+        // the Init just started decides on the page, not the state from before it
+        IsRunning |= InitRequired == "true" || InitServiceRequired == "true";
 
         Device.BeginInvokeOnMainThread(() =>
         {

@@ -4,7 +4,7 @@
 //   get <key>               one value (keys as in `state`: pin, eas_no, firmware, param.<id>, hparam.<id> (current heater),
 //                           counter.<0..5>, cal.<get cmd>, cmd.<id>, bundle.<410..416>, update_pos, last_call ...)
 //   set <key> <value>       change a value (pin, eas_no, firmware, door, status1, status2, temperature, heater, speed,
-//                           param.<id>, hparam.<id>, counter.<i>, cal.<get cmd>)
+//                           broadcast_ms, param.<id>, hparam.<id>, counter.<i>, cal.<get cmd>)
 //   burn start|stop         start a burn (door closes; status 1..4 by time, then 5) / back to idle (status 0)
 //   door open|close         the door (GUI1 index 6)
 //   error <bits>            status1 error bits (GUI1 index 9)

@@ -56,7 +56,7 @@ public sealed class Controller
     }
 
     readonly object mLock = new();
-    readonly int mOwnerPin, mServicePin, mSampleSeconds, mPhaseSeconds, mBroadcastMs;
+    readonly int mOwnerPin, mServicePin, mSampleSeconds, mPhaseSeconds;
     readonly Calibration[] mCalibrations =
     {
         new() { Get = 501, Start = 502, Step = 503, Enter = 504, Reset = 505 },
@@ -68,7 +68,7 @@ public sealed class Controller
     readonly List<int> mSamples = new();
     readonly int[] mCounters = new int[6];   // burn-offs, refills, heat-up errors, heating errors, total hours, too-hot errors
 
-    int mPin, mStatus, mStatus1, mStatus2, mTemperature = Ambient, mSpeed;
+    int mPin, mStatus, mStatus1, mStatus2, mTemperature = Ambient, mSpeed, mBroadcastMs;
     int mWlanMode, mActiveWlanMode, mWlanRestarts;
     string mHomeSsid = "", mHomePassword = "", mLastCall = "";
     bool mDoorOpen = true;
@@ -503,6 +503,7 @@ public sealed class Controller
                 case "temperature": mTemperature = Number(); break;
                 case "heater": mParams[HeaterParameter] = Number(); break;
                 case "speed": mSpeed = Number(); break;
+                case "broadcast_ms": mBroadcastMs = Number(); break;
                 default: throw new ArgumentException($"unknown or read-only key '{key}'");
             }
         }

@@ -168,7 +168,8 @@ namespace Velmeto.Apps.EAS3.Tests
             });
         }
 
-        private static IEnumerable<Element> Descendants(Element element) =>
+        /// <summary>The element's views, all levels down.</summary>
+        public static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(c => Descendants(c).Prepend(c));
 
         /// <summary>Waits until the condition holds; fails the test with the description after the timeout.</summary>

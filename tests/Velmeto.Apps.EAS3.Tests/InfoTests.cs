@@ -46,10 +46,21 @@ namespace Velmeto.Apps.EAS3.Tests
             var detected = $"{AppResource.DetectedMode}: {Eas3Globals.GetWlanModeText(Eas3Globals.CurrentWlanMode)}.";
             AppFixture.Until(() => mApp.Showed(vm, detected), 30, "the WLAN mode is detected");
 
-            var counter = Eas3Globals.Eas3BroadcastCounter;
-            mApp.Execute(vm.StartReceiverCommand);
-            AppFixture.Until(() => mApp.Showed(vm, AppResource.Restart), 10, "the receiver restarts");
-            AppFixture.Until(() => Eas3Globals.Eas3BroadcastCounter > counter + 3 && Resolver.Resolve<IEas3BroadcastService>().IsRunning(), 10, "broadcasts arrive again");
+            // a slow controller: the next broadcast comes seconds after the tap, while the receiver restarts
+            mApp.Device("set broadcast_ms 4000");
+            try
+            {
+                var counter = Eas3Globals.Eas3BroadcastCounter;
+                AppFixture.Until(() => Eas3Globals.Eas3BroadcastCounter > counter, 10, "a broadcast arrives");
+                mApp.Execute(vm.StartReceiverCommand);
+                AppFixture.Until(() => mApp.Showed(vm, AppResource.Restart), 10, "the receiver restarts");
+            }
+            finally
+            {
+                mApp.Device("set broadcast_ms 300");
+            }
+            var received = Eas3Globals.Eas3BroadcastCounter;
+            AppFixture.Until(() => Eas3Globals.Eas3BroadcastCounter > received + 3 && Resolver.Resolve<IEas3BroadcastService>().IsRunning(), 20, "broadcasts arrive again");
 
             var plays = SimpleAudioPlayerImplementation.TotalPlayCount;
             mApp.Execute(vm.TestAudioCommand);

@@ -166,6 +166,10 @@ namespace Velmeto.Apps.EAS3.Tests
                 Assert.Equal(new[] { "1 Kessel A", "2 Kessel B" }, vm.MyControls.Select(c => c.UIControlNO + " " + c.ControlName));
                 Assert.True(vm.MyControls[0].ActiveControl);
 
+                // the next Add offers the free numbers only
+                mApp.Execute(vm.AddControlCommand);
+                Assert.Equal(new[] { 3, 4, 5 }, Platform.RunOnMainThreadAsync(() => Task.FromResult(vm.FreeControlNOs.Select(c => c.no).ToArray())).Result);
+
                 // an invalid address is refused
                 AddControl(vm, "Kessel C", "300.1.2.3");
                 AppFixture.Until(() => mApp.Showed(vm, string.Format(AppResource.InvalidIpAddress, "300.1.2.3")), 10, "the address is refused");

@@ -215,6 +215,8 @@ namespace Velmeto.Apps.EAS3.Tests
                 Assert.Equal("1", mApp.Device("get pin"));
                 Assert.Equal(1, Eas3Globals.CurrentPinLevel);
                 AppFixture.Until(() => Main(() => Shell.Current.CurrentPage) is BurnOffDiagramPage, 10, "the diagram opens");
+                var diagram = (BurnOffDiagramViewModel)Main(() => Shell.Current.CurrentPage.BindingContext);
+                AppFixture.Until(() => diagram.OekoEnabled && diagram.SplusEnabled, 10, "the header toggles are enabled");
                 Assert.True(vm.EntryMode);
             }
             finally

@@ -30,6 +30,12 @@ namespace Velmeto.Apps.EAS3.Tests
             return (StartViewModel)((IShellContentController)Item("StartPage").Items[0].Items[0]).Page.BindingContext;
         }
 
+        /// <summary>The start page's button bound to the command.</summary>
+        private static Button StartButton(System.Windows.Input.ICommand command)
+        {
+            return AppFixture.Descendants(((IShellContentController)Item("StartPage").Items[0].Items[0]).Page).OfType<Button>().Single(b => b.Command == command);
+        }
+
         private static ShellItem Item(string route)
         {
             return Shell.Current.Items.First(i => i.Route == route);
@@ -97,27 +103,33 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Device("set param.5 0");
             mApp.Device("set pin 0");
             Eas3Globals.CurrentPinLevel = 0;
-            mApp.GoTo("//InfoPage");
-            var vm = mApp.Open<HelpViewModel>("//HelpPage");
-            AppFixture.Until(() => vm.OekoActive && !vm.SplusActive, 10, "the header shows the controller's Oeko and S+");
+            try
+            {
+                mApp.GoTo("//InfoPage");
+                var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+                AppFixture.Until(() => vm.OekoActive && !vm.SplusActive, 10, "the header shows the controller's Oeko and S+");
 
-            mApp.Execute(vm.ToggleOekoCommand);
-            AppFixture.Until(() => mApp.Showed(vm, AppResource.PleaseLoginAsOwner), 10, "the toggle asks for the owner login");
-            Assert.Equal("1", mApp.Device("get param.6"));
+                mApp.Execute(vm.ToggleOekoCommand);
+                AppFixture.Until(() => mApp.Showed(vm, AppResource.PleaseLoginAsOwner), 10, "the toggle asks for the owner login");
+                Assert.Equal("1", mApp.Device("get param.6"));
 
-            mApp.Device("set pin 1");
-            Eas3Globals.CurrentPinLevel = 1;
-            mApp.GoTo("//InfoPage");
-            mApp.GoTo("//HelpPage");
-            AppFixture.Until(() => vm.OekoEnabled && vm.SplusEnabled, 10, "the toggles are enabled for the owner");
-            mApp.Execute(vm.ToggleOekoCommand);
-            AppFixture.Until(() => mApp.Device("get param.6") == "0", 10, "Oeko switched off");
-            mApp.Execute(vm.ToggleSplusCommand);
-            AppFixture.Until(() => mApp.Device("get param.5") == "1", 10, "S+ switched on");
-            AppFixture.Until(() => !vm.OekoActive && vm.SplusActive, 10, "the header follows");
+                // the controller at owner level (the bundles carry it): the open page's toggles follow
+                mApp.Device("set pin 1");
+                AppFixture.Until(() => vm.OekoEnabled && vm.SplusEnabled, 10, "the toggles are enabled for the owner");
+                mApp.Execute(vm.ToggleOekoCommand);
+                AppFixture.Until(() => mApp.Device("get param.6") == "0", 10, "Oeko switched off");
+                mApp.Execute(vm.ToggleSplusCommand);
+                AppFixture.Until(() => mApp.Device("get param.5") == "1", 10, "S+ switched on");
+                AppFixture.Until(() => !vm.OekoActive && vm.SplusActive, 10, "the header follows");
 
-            mApp.Device("set param.6 1");
-            AppFixture.Until(() => vm.OekoActive, 10, "the header follows the controller");
+                mApp.Device("set param.6 1");
+                AppFixture.Until(() => vm.OekoActive, 10, "the header follows the controller");
+            }
+            finally
+            {
+                mApp.Device("set pin 0");
+                Eas3Globals.CurrentPinLevel = 0;
+            }
         }
 
         [Fact]
@@ -201,9 +213,20 @@ namespace Velmeto.Apps.EAS3.Tests
                     mApp.Execute(vm.LoginCommand);
                     AppFixture.Until(() => Eas3Globals.CurrentWlanMode == WlanMode.UserAP, 30, "the phone is in the controller's access point");
                     AppFixture.Until(() => start.HasUserAP && !start.IsRunning, 30, "the start shows the access point");
-                    Assert.Contains(locations, l => l.StartsWith("//StartPage"));
+                    Assert.StartsWith("//StartPage", locations.Last());
+                    Assert.True(StartButton(start.HomeWlanCommand).IsVisible, "the start page offers the home WLAN");
                     Assert.Equal("false", Preferences.Get("HomeWlanActive", string.Empty));
                     Assert.Equal(IPAddress.Loopback, Eas3Globals.Eas3Address);
+
+                    // the service access point: the start page offers the installer authentication
+                    mApp.GoTo("//InfoPage");
+                    vm = mApp.Open<WlanLoginViewModel>("WlanLoginPage");
+                    vm.Ssid = "EAS3SERVICE";
+                    vm.WlanPassword = "service-ap";
+                    vm.WlanType = "ServiceAP";
+                    mApp.Execute(vm.LoginCommand);
+                    AppFixture.Until(() => start.HasServiceAP && !start.IsRunning, 30, "the start shows the service access point");
+                    AppFixture.Until(() => StartButton(start.ServiceAuthCommand).IsVisible, 10, "the installer authentication is offered");
 
                     // back into the home WLAN through the same page
                     mApp.GoTo("//InfoPage");
@@ -218,6 +241,7 @@ namespace Velmeto.Apps.EAS3.Tests
                 finally
                 {
                     Shell.Current.Navigated -= navigated;
+                    Eas3Globals.CurrentPinLevel = 0;
                     mApp.GoTo("//InfoPage");
                 }
             });
