@@ -110,7 +110,13 @@ namespace Velmeto.Apps.EAS3
             {
                 mProtocolService.Add($"Connect: no EAS3 found (reset needed: {resetNeeded}, reset result: {resetResult}).", Eas3Globals.PROT_WARN);
 
-                return (Eas3Globals.RC_SELECT_WLAN_TYPE, AppResource.PleaseConnectToEasWlan, null);
+                // the login to the last known WLAN failed: the WLAN is to be chosen by hand
+                if (resetNeeded == 1 && resetResult == Eas3Globals.RC_CONNECTION_FAILED)
+                {
+                    return (Eas3Globals.RC_SELECT_WLAN_TYPE, AppResource.PleaseConnectToEasWlan, null);
+                }
+
+                return (Eas3Globals.RC_NOT_AVAILABLE, Eas3Globals.GetTextForRC(Eas3Globals.RC_NOT_AVAILABLE), null);
             }
 
             Eas3Globals.Eas3Address = address;
@@ -118,6 +124,13 @@ namespace Velmeto.Apps.EAS3
             if (!mEas3BroadcastService.IsRunning())
             {
                 mEas3BroadcastService.Run();
+            }
+
+            // the firmware version is known before the start decides on the update
+            var (rcBundle, values) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_GUI1);
+            if (rcBundle == Eas3Globals.RC_SUCCESS)
+            {
+                Eas3Globals.Eas3FirmwareVersion = Eas3Gui1BundleData.Create(values, Eas3Globals.CurrentPinLevel).Version;
             }
 
             mProtocolService.Add($"Connect: EAS3 found at {address} in mode '{Eas3Globals.GetWlanModeText(newMode)}'.", Eas3Globals.PROT_INF);
@@ -183,6 +196,12 @@ namespace Velmeto.Apps.EAS3
                     {
                         newMode = WlanMode.UserAP;
                         address = gateway;
+                    }
+                    // (c) the final fall back: the hotspot's gateway address, where an EAS3 answers
+                    else if ((await mEas3ActionService.CallAction((int)ActionCodeExt.GET_USER_LEVEL, address: AccessPointAddress)).RC == Eas3Globals.RC_SUCCESS)
+                    {
+                        newMode = WlanMode.UserAP;
+                        address = AccessPointAddress;
                     }
                 }
             }

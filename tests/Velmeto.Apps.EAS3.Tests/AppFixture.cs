@@ -24,7 +24,7 @@ namespace Velmeto.Apps.EAS3.Tests
     /// </summary>
     public sealed class AppFixture : IDisposable
     {
-        private readonly Process mDevice;
+        private Process mDevice;
 
         private readonly ConditionalWeakTable<BaseViewModel, List<string>> mMessages = new ConditionalWeakTable<BaseViewModel, List<string>>();
 
@@ -40,6 +40,22 @@ namespace Velmeto.Apps.EAS3.Tests
             Environment.SetEnvironmentVariable("EAS3_ADDRESS", "127.0.0.1");
             Environment.SetEnvironmentVariable("EAS3_APPDATA", AppData);
 
+            StartDevice();
+
+            App = MainActivity.Start();
+            // Protocol level info, as set in the options: the debug entries of every open page would flood the protocol.
+            Eas3Globals.ProtocolLevel = Eas3Globals.PROT_INF;
+            Until(() => Eas3Globals.IsConnected, 30, "the app connects to the controller");
+            Until(() => Shell.Current.CurrentPage != null && !(Shell.Current.CurrentPage is StartPage), 30, "the start moves on");
+            StartedOn = Shell.Current.CurrentPage.GetType();
+        }
+
+        /// <summary>The page the app opened by itself at its start (the controller stand-in starts with firmware 3.00).</summary>
+        public Type StartedOn { get; }
+
+        /// <summary>Starts the controller stand-in (with its factory state) and waits until it answers.</summary>
+        public void StartDevice()
+        {
             var dll = Path.Combine(AppContext.BaseDirectory, "Eas3Device.dll");
             var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --sample-s=1 --phase-s=4 --broadcast-ms=300")
             {
@@ -51,11 +67,13 @@ namespace Velmeto.Apps.EAS3.Tests
             mDevice.BeginOutputReadLine();
             mDevice.BeginErrorReadLine();
             Until(() => TryDevice("get pin") != null, 20, "the controller stand-in answers");
+        }
 
-            App = MainActivity.Start();
-            // Protocol level info, as set in the options: the debug entries of every open page would flood the protocol.
-            Eas3Globals.ProtocolLevel = Eas3Globals.PROT_INF;
-            Until(() => Eas3Globals.IsConnected, 30, "the app connects to the controller");
+        /// <summary>Stops the controller stand-in.</summary>
+        public void StopDevice()
+        {
+            mDevice.Kill();
+            mDevice.WaitForExit();
         }
 
         /// <summary>Sends one command to the controller stand-in's control port and returns its answer.</summary>

@@ -31,7 +31,7 @@ namespace Velmeto.Apps.EAS3.Tests
         }
 
         /// <summary>The start page's button bound to the command.</summary>
-        private static Button StartButton(System.Windows.Input.ICommand command)
+        internal static Button StartButton(System.Windows.Input.ICommand command)
         {
             return AppFixture.Descendants(((IShellContentController)Item("StartPage").Items[0].Items[0]).Page).OfType<Button>().Single(b => b.Command == command);
         }
