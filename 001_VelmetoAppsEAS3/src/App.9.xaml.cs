@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+using Syncfusion.SfChart.XForms;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.Border;
 using Syncfusion.XForms.Buttons;

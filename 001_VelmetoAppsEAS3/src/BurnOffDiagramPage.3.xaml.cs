@@ -1,5 +1,6 @@
 namespace Velmeto.Apps.EAS3
 {
+    using Syncfusion.SfChart.XForms;
     using Syncfusion.XForms.PopupLayout;
     using Xamarin.Essentials;
     using Xamarin.Forms;

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using Syncfusion.SfChart.XForms;
 using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.ProgressBar;
 using Velmeto.Apps.EAS3.Resources;
@@ -63,9 +65,13 @@ namespace Velmeto.Apps.EAS3.Tests
 
                 // samples every second from 20 °C: +15 °C each; phases of 4 s
                 AppFixture.Until(() => Main(() => vm.BurningSteps.Any(s => s.Step == 3)), 20, "burning step 3 is shown");
-                var ys = Main(() => vm.DiagramData.Select(p => p.Y).ToArray());
+                // the page's chart: the points, the temperature scale (heating-off temperature + 100), the time interval
+                var chart = Main(() => Shell.Current.CurrentPage.FindByName<SfChart>("chart"));
+                var ys = Main(() => chart.Series.Single().ItemsSource.Cast<ChartPoint>().Select(p => p.Y).ToArray());
                 Assert.True(ys.Length >= 8, $"{ys.Length} chart points");
                 Assert.Equal(new[] { 35, 50, 65, 80 }, ys.Take(4));
+                Assert.Equal(int.Parse(mApp.Device("get bundle.412").Split(';')[8]) + 100, Main(() => ((NumericalAxis)chart.SecondaryAxis).Maximum));
+                Assert.Equal((DateTimeIntervalType.Minutes, vm.Interval), Main(() => (((DateTimeAxis)chart.PrimaryAxis).IntervalType, ((DateTimeAxis)chart.PrimaryAxis).Interval)));
                 var steps = Main(() => vm.BurningSteps.Select(s => (s.Step, s.Status)).ToArray());
                 Assert.Equal(new[] { (0, StepStatus.Completed), (1, StepStatus.Completed), (2, StepStatus.Completed),
                     (3, StepStatus.InProgress), (5, StepStatus.NotStarted) }, steps);
@@ -77,9 +83,25 @@ namespace Velmeto.Apps.EAS3.Tests
                 mApp.Device("warning 48");
                 AppFixture.Until(() => vm.RefillStopVisible && vm.RefillArrow == DateTime.MinValue && !vm.RefillArrowVisible, 10, "the refill stop is shown");
                 Assert.True(vm.RefillStartVisible);
+
+                // grid lines switched on and off in the options show and hide the chart's grid lines
+                foreach (var on in new[] { true, false })
+                {
+                    var options = mApp.GoTo("//OptionsPage");
+                    Thread.Sleep(500);      // the page reads the saved options when it appears
+                    Platform.InvokeOnMainThread(() =>
+                    {
+                        options.FindByName<Switch>("gridLines").IsToggled = on;
+                        ((IButtonController)AppFixture.Descendants(options).OfType<Button>().Single(b => b.Text == AppResource.Ok)).SendClicked();
+                    });
+                    AppFixture.Until(() => Eas3Globals.ShowGridLines == on, 10, "the options are applied");
+                    mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+                    AppFixture.Until(() => Main(() => chart.PrimaryAxis.ShowMajorGridLines && chart.SecondaryAxis.ShowMajorGridLines) == on, 10, "grid lines " + on);
+                }
             }
             finally
             {
+                Preferences.Remove("GridLines");
                 mApp.Device("set param.9 0");
                 Reset();
             }
