@@ -22,6 +22,7 @@ namespace Velmeto.Apps.EAS3
             Resources.Add("MenuButtonControlTemplate", new ControlTemplate(CreateBundleButton));
             Resources.Add("ServiceHeaderControlTemplate", new ControlTemplate(new BundleButtonTemplate().LoadDataTemplate));
             Resources.Add("SelectHeaterControlTemplate", new ControlTemplate(CreateOpenButton));
+            Resources.Add("FooterControlTemplate", new ControlTemplate(() => ((DataTemplate)Resources["ErrorOverlayTemplate"]).CreateContent()));
 
             var savedTheme = Preferences.Get("Theme", string.Empty);
 

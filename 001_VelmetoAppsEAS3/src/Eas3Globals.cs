@@ -44,7 +44,7 @@ namespace Velmeto.Apps.EAS3
         // UDP port the EAS3 broadcasts to
         public const int BROADCAST_PORT = 8082;
         // A reply containing this text is a forbidden action call
-        public const string HTTP_FORBIDDEN = "403 Forbidden";
+        public const string HTTP_FORBIDDEN = "FORBIDDEN:";
 
         public static int Eas3HeaterTempGrad => Eas3HeaterTemp;
         public static IPAddress Eas3Address = null;

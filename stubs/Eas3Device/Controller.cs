@@ -228,7 +228,7 @@ public sealed class Controller
     (int, string) Bundle(int cmd, int[] values) =>
         (200, $"<html><body><par i=\"{cmd}\" v=\"{values.Length}\" p=\"{mPin}\"/>{BundleXml(values)}</body></html>");
 
-    static (int, string) Forbidden() => (403, "<html><body><h1>403 Forbidden</h1></body></html>");
+    static (int, string) Forbidden() => (403, "<html><body><h1>FORBIDDEN: PIN level too low</h1></body></html>");
 
     static (int, string) BadRequest() => (400, "<html><body><h1>400 Bad Request</h1></body></html>");
 

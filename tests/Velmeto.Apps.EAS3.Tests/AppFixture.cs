@@ -204,7 +204,7 @@ namespace Velmeto.Apps.EAS3.Tests
                         throw new TimeoutException("timed out waiting until " + what, last);
                     }
                     var protocol = string.Join("\n", Resolver.Resolve<IProtocolService>().Get().Where(e => !e.Contains(" DBG ") && !e.Contains(" TRA ")).Take(40).Reverse());
-                    throw new TimeoutException("timed out waiting until " + what + "; the protocol's last entries:\n" + protocol);
+                    throw new TimeoutException("timed out waiting until " + what + " (at " + Shell.Current?.CurrentState?.Location + "); the protocol's last entries:\n" + protocol);
                 }
                 Thread.Sleep(100);
             }
