@@ -74,6 +74,10 @@ namespace Velmeto.Apps.EAS3.Tests
                 mApp.Device("set temperature 400");
                 mApp.Device("error 1");
                 AppFixture.Until(() => Temperature(vm) > 300 && vm.Errors.Contains("F01"), 20, "header and footer show temperature and error");
+                // the page's footer shows the errors and the message
+                var footer = AppFixture.Descendants(Shell.Current.CurrentPage).OfType<FooterView>().Single();
+                AppFixture.Until(() => AppFixture.Descendants(footer).OfType<Button>().Single().Text == vm.Errors
+                    && AppFixture.Descendants(footer).OfType<Label>().Single().Text == vm.Message, 10, "the footer shows them");
                 AppFixture.Until(() => Eas3Globals.Eas3DoorOpen && Item("OwnerLoginPage").IsVisible && !Item("OwnerSettingsPage").IsVisible
                     && Item("BurnOffDiagramPage").IsEnabled && Item("LogPage").IsVisible, 20, "user level menu");
 
