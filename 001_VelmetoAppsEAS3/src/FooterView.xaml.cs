@@ -89,11 +89,6 @@ namespace Velmeto.Apps.EAS3
 
 		public FooterView()
 		{
-			// The footer's look is App's FooterControlTemplate unless the page sets another one.
-			if (Application.Current != null && Application.Current.Resources.TryGetValue("FooterControlTemplate", out object template))
-			{
-				ControlTemplate = (ControlTemplate)template;
-			}
 		}
 	}
 }

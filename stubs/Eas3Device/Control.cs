@@ -1,8 +1,9 @@
 // Stands in for the EAS3 controller (a device, not rebuilt): a line-based control port on which tests read the
 // controller's state and drive scenarios (a real controller has its keys, its door and its sensors for this).
-//   state                   all state as key=value lines, then "end"
-//   get <key>               one value (keys as in `state`: pin, eas_no, firmware, param.<id>, hparam.<id> (current heater),
-//                           counter.<0..5>, cal.<get cmd>, cmd.<id>, bundle.<410..416>, update_pos, last_call ...)
+//   get <key>               one value (pin, eas_no, ssid, firmware, status, door, status1, status2, temperature, heater,
+//                           speed, broadcast_ms, home_ssid, home_password, wlan_mode, active_wlan_mode, wlan_restarts,
+//                           samples, update_pos, last_call, param.<id>, hparam.<id> (current heater), counter.<0..5>,
+//                           cal.<get cmd>, bundle.<410..416>)
 //   set <key> <value>       change a value (pin, eas_no, firmware, door, status1, status2, temperature, heater, speed,
 //                           broadcast_ms, param.<id>, hparam.<id>, counter.<i>, cal.<get cmd>)
 //   burn start|stop         start a burn (door closes; status 1..4 by time, then 5) / back to idle (status 0)
@@ -68,8 +69,6 @@ public static class Control
         string Arg(int i) => words.Length > i ? words[i] : throw new ArgumentException($"'{words[0]}' needs an argument");
         switch (words[0])
         {
-            case "state":
-                return string.Join("\n", controller.Dump().Append("end"));
             case "get":
                 return controller.Get(Arg(1));
             case "set":

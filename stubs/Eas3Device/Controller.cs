@@ -1,9 +1,8 @@
 // Stands in for the EAS3 controller (a device, not rebuilt): its state and the answers to the app's action calls,
 // in the forms the app's own parsers read (Eas3ActionService.CheckEasResult, Eas3BroadcastData.Parse,
 // Eas3Gui1BundleData.Parse). Parameters it is sent are returned later, bundles are built from the current values,
-// PINs are checked against its stored ones, a firmware upload is taken record by record and checked.
+// the PIN level follows the login actions, a firmware upload is taken record by record and checked.
 using System.Globalization;
-using System.Net;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -56,7 +55,7 @@ public sealed class Controller
     }
 
     readonly object mLock = new();
-    readonly int mOwnerPin, mServicePin, mSampleSeconds, mPhaseSeconds;
+    readonly int mSampleSeconds, mPhaseSeconds;
     readonly Calibration[] mCalibrations =
     {
         new() { Get = 501, Start = 502, Step = 503, Enter = 504, Reset = 505 },
@@ -64,7 +63,6 @@ public sealed class Controller
     };
     readonly Dictionary<int, int> mParams = new(FactoryParams);
     readonly Dictionary<(int Heater, int Id), int> mHeaterParams = new();
-    readonly Dictionary<int, string> mGeneric = new();
     readonly List<int> mSamples = new();
     readonly int[] mCounters = new int[6];   // burn-offs, refills, heat-up errors, heating errors, total hours, too-hot errors
 
@@ -84,8 +82,6 @@ public sealed class Controller
     public Controller(Settings settings)
     {
         Ssid = settings.Get("SSID", "EAS3-0001");
-        mOwnerPin = settings.Int("OWNER_PIN", 9999);
-        mServicePin = settings.Int("SERVICE_PIN", 84307);
         EasNo = settings.Int("NO", 0);
         Firmware = settings.Int("FIRMWARE", 300);
         mBroadcastMs = settings.Int("BROADCAST_MS", 1000);
@@ -103,7 +99,7 @@ public sealed class Controller
     #region action calls
 
     /// <summary>Answers one action call: HTTP status and the html body.</summary>
-    public (int Status, string Body) Call(int cmd, int paramId, string val, IPAddress peer)
+    public (int Status, string Body) Call(int cmd, int paramId, string val)
     {
         lock (mLock)
         {
@@ -147,12 +143,9 @@ public sealed class Controller
                 case (int)ActionCodeExt.GET_USER_LEVEL:
                     return Par(cmd, mPin);
                 case (int)ActionCodeExt.USER_LOGIN:
-                    if (val != "" && val != mOwnerPin.ToString()) { return Forbidden(); }
                     mPin = 1;
                     return Par(cmd, mPin);
                 case (int)ActionCodeExt.SPECIALIST_LOGIN:
-                    var octet = peer?.GetAddressBytes().Last() ?? 0;
-                    if (val != "" && val != mServicePin.ToString() && val != (mServicePin + octet).ToString()) { return Forbidden(); }
                     mPin = paramId == 3 ? 3 : 2;
                     return Par(cmd, mPin);
                 case (int)ActionCodeExt.SET_EAS_NO:
@@ -195,9 +188,8 @@ public sealed class Controller
                     if (!int.TryParse(val, out var set)) { return BadRequest(); }
                     mParams[paramId] = set;
                     return Par(cmd, set);
-                default:                                                // any other command: kept and echoed
-                    mGeneric[cmd] = val;
-                    return Par(cmd, val == "" ? "0" : val);
+                default:                                                // an unknown command
+                    return BadRequest();
             }
         }
     }
@@ -444,13 +436,6 @@ public sealed class Controller
 
     #region control port
 
-    static readonly string[] Keys =
-    {
-        "pin", "eas_no", "ssid", "firmware", "status", "door", "status1", "status2", "temperature", "heater", "speed",
-        "broadcast_ms", "home_ssid", "home_password", "wlan_mode", "active_wlan_mode", "wlan_restarts", "samples",
-        "update_pos", "last_call",
-    };
-
     public string Get(string key)
     {
         lock (mLock)
@@ -462,7 +447,6 @@ public sealed class Controller
                 case "hparam": return HeaterParam(Heater, int.Parse(parts[1])).ToString();
                 case "counter": return mCounters[int.Parse(parts[1])].ToString();
                 case "cal": return mCalibrations.First(c => c.Get == int.Parse(parts[1])).Value.ToString();
-                case "cmd": return mGeneric.GetValueOrDefault(int.Parse(parts[1]));
                 case "bundle": return string.Join(";", BundleValues(int.Parse(parts[1])));
             }
             return key switch
@@ -506,22 +490,6 @@ public sealed class Controller
                 case "broadcast_ms": mBroadcastMs = Number(); break;
                 default: throw new ArgumentException($"unknown or read-only key '{key}'");
             }
-        }
-    }
-
-    /// <summary>All state as key=value lines.</summary>
-    public IEnumerable<string> Dump()
-    {
-        lock (mLock)
-        {
-            var lines = Keys.Select(k => $"{k}={Get(k)}").ToList();
-            lines.AddRange(mParams.OrderBy(p => p.Key).Select(p => $"param.{p.Key}={p.Value}"));
-            lines.AddRange(mHeaterParams.OrderBy(p => p.Key).Select(p => $"hparam.{p.Key.Heater}.{p.Key.Id}={p.Value}"));
-            lines.AddRange(mCounters.Select((c, i) => $"counter.{i}={c}"));
-            lines.AddRange(mCalibrations.Select(c => $"cal.{c.Get}={c.Value}"));
-            lines.AddRange(mGeneric.OrderBy(p => p.Key).Select(p => $"cmd.{p.Key}={p.Value}"));
-            lines.AddRange(new[] { 410, 411, 412, 413, 414, 415, 416 }.Select(b => $"bundle.{b}={string.Join(";", BundleValues(b))}"));
-            return lines;
         }
     }
 

@@ -3,19 +3,15 @@
 // Settings: command line `--key=value` (key with or without the EAS3_ prefix, any case), else the environment
 // variable EAS3_<KEY>, else the default:
 //   EAS3_SSID            EAS3-0001    access point SSID (state only; the phone's WLAN stand-in reads the same variable)
-//   EAS3_OWNER_PIN       9999         owner PIN, checked on USER_LOGIN when the app sends one
-//   EAS3_SERVICE_PIN     84307        service PIN, checked on SPECIALIST_LOGIN when the app sends one
-//                                     (also accepted: PIN + last octet of the caller's address, as Eas3Globals.ServiceCommand)
 //   EAS3_NO              0            controller number (0..4), the broadcasts' i / eas attribute
 //   EAS3_FIRMWARE        300          firmware version x 100 (3.00; older than the app's bundled 3.25)
 //   EAS3_BROADCAST_MS    1000         broadcast period; the broadcast-speed command sets period / (speed + 1): 0 slow, 2 fast
-//   EAS3_TEST_PORT       80           test request port (same answers as the action port; 0 = off)
 //   EAS3_SAMPLE_S        8            seconds per temperature sample during a burn (broadcast f)
 //   EAS3_PHASE_S         60           seconds per burning phase (status 1..4, then 5 = finished)
 // Fixed: all listeners on 127.0.0.1, broadcasts to 127.0.0.1:8082 (= Eas3Globals.BROADCAST_PORT), action calls
-// (raw TCP and HTTP GET) on 8081, the control port for tests on 8090 (see Control.cs). The factory values, bundle
-// layouts, reset and calibration commands are tables in Controller.cs. The broadcast-speed command is the app's
-// Eas3Commands.Commands.cmdSetSpeed (compiled in).
+// (raw TCP, the test request as action 101 among them) on 8081, the control port for tests on 8090 (see
+// Control.cs). The factory values, bundle layouts, reset and calibration commands are tables in Controller.cs. The
+// broadcast-speed command is the app's Eas3Commands.Commands.cmdSetSpeed (compiled in).
 using System.Net;
 using System.Runtime.InteropServices;
 
@@ -63,14 +59,9 @@ public static class Program
             Servers.RunSimulation(controller, cts.Token),
             Control.Run(controller, listen, 8090, cts.Token),
         };
-        var testPort = settings.Int("TEST_PORT", 80);
-        if (testPort > 0)
-        {
-            tasks.Add(Servers.RunActionPort(controller, listen, testPort, cts.Token));
-        }
 
         Console.WriteLine($"controller stand-in: no {controller.EasNo}, ssid '{controller.Ssid}', firmware {controller.Firmware}, " +
-            $"actions {listen}:8081, test {testPort}, control 8090, broadcasts to {listen}:8082");
+            $"actions {listen}:8081, control 8090, broadcasts to {listen}:8082");
 
         try
         {

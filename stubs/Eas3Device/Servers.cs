@@ -1,6 +1,6 @@
 // Stands in for the EAS3 controller (a device, not rebuilt): its network side - the action calls on TCP (the app's
-// raw `GET /?cmd_id=..&param_id=..&param_val=.. HTTP/1.1\r\n\n` and HttpClient's GET with headers), the UDP
-// broadcasts, and the clock that drives the burn simulation.
+// raw `GET /?cmd_id=..&param_id=..&param_val=.. HTTP/1.1\r\n\n`), the UDP broadcasts, and the clock that drives
+// the burn simulation.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -52,8 +52,7 @@ public static class Servers
             {
                 var stream = client.GetStream();
                 var request = await ReadRequest(stream);
-                var peer = (client.Client.RemoteEndPoint as IPEndPoint)?.Address;
-                var (status, body) = Handle(controller, request, peer, port);
+                var (status, body) = Handle(controller, request, port);
                 var reason = status switch { 200 => "OK", 403 => "Forbidden", _ => "Bad Request" };
                 var bodyBytes = Encoding.UTF8.GetBytes(body);
                 var head = $"HTTP/1.1 {status} {reason}\r\nContent-Type: text/html\r\nContent-Length: {bodyBytes.Length}\r\nConnection: close\r\n\r\n";
@@ -68,7 +67,7 @@ public static class Servers
         }
     }
 
-    /// <summary>Reads up to the empty line (the app ends with "\r\n\n", HttpClient with "\r\n\r\n"), at most 3 s.</summary>
+    /// <summary>Reads up to the empty line (the app ends with "\r\n\n"), at most 3 s.</summary>
     static async Task<string> ReadRequest(NetworkStream stream)
     {
         var text = new StringBuilder();
@@ -85,7 +84,7 @@ public static class Servers
                 }
                 text.Append(Encoding.UTF8.GetString(buffer, 0, n));
                 var s = text.ToString();
-                if (s.Contains("\n\n") || s.Contains("\r\n\r\n"))
+                if (s.Contains("\n\n"))
                 {
                     break;
                 }
@@ -98,7 +97,7 @@ public static class Servers
     }
 
     /// <summary>Parses the request line and lets the controller answer it.</summary>
-    static (int Status, string Body) Handle(Controller controller, string request, IPAddress peer, int port)
+    static (int Status, string Body) Handle(Controller controller, string request, int port)
     {
         var lines = request.Replace("\r\n", "\n").Split('\n');
         var first = lines[0];
@@ -109,13 +108,8 @@ public static class Servers
             return (400, "<html><body>400 Bad Request</body></html>");
         }
 
-        // The app's raw call carries the query already decoded (no headers follow); HttpClient's is URL-encoded.
-        var encoded = lines.Skip(1).Any(l => l.Length > 0);
+        // The app's raw call carries the query already decoded.
         var query = first[4..end].TrimStart('/', '?');
-        while (query.StartsWith("/?"))
-        {
-            query = query[2..];
-        }
         string paramVal = null;
         var valIndex = query.IndexOf("param_val=", StringComparison.Ordinal);
         if (valIndex >= 0)
@@ -125,10 +119,6 @@ public static class Servers
         }
         var fields = query.Split('&', StringSplitOptions.RemoveEmptyEntries)
             .Select(f => f.Split('=', 2)).ToDictionary(f => f[0], f => f.Length > 1 ? f[1] : "");
-        if (encoded && paramVal != null)
-        {
-            paramVal = WebUtility.UrlDecode(paramVal);
-        }
         if (!fields.TryGetValue("cmd_id", out var cmdText) || !int.TryParse(cmdText, out var cmd))
         {
             Console.WriteLine($"[{port}] no cmd_id in '{first}'");
@@ -136,8 +126,8 @@ public static class Servers
         }
         var paramId = fields.TryGetValue("param_id", out var idText) && int.TryParse(idText, out var id) ? id : 0;
 
-        var (status, body) = controller.Call(cmd, paramId, paramVal ?? "", peer);
-        Console.WriteLine($"[{port}] {peer} cmd {cmd} id {paramId} val '{(cmd == (int)Velmeto.Apps.EAS3.ActionCodeExt.HOME_WLAN_PASSWORD_SET ? "***" : paramVal)}' -> {status} {body}");
+        var (status, body) = controller.Call(cmd, paramId, paramVal ?? "");
+        Console.WriteLine($"[{port}] cmd {cmd} id {paramId} val '{(cmd == (int)Velmeto.Apps.EAS3.ActionCodeExt.HOME_WLAN_PASSWORD_SET ? "***" : paramVal)}' -> {status} {body}");
         return (status, body);
     }
 

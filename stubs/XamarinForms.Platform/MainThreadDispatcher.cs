@@ -3,7 +3,6 @@
 // continuations of code started on it come back to it, as they do on the phone's UI thread.
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Threading;
 
 namespace XamarinForms.Platform
@@ -21,19 +20,9 @@ namespace XamarinForms.Platform
 
         public bool IsMainThread => Thread.CurrentThread == mThread;
 
-        // Like a handler of a looper that has quit, a stopped dispatcher drops what it is given (and says so).
-        public bool BeginInvoke(Action action)
+        public void BeginInvoke(Action action)
         {
-            try
-            {
-                mQueue.Add(action);
-                return true;
-            }
-            catch (InvalidOperationException)
-            {
-                Trace.WriteLine("Main thread has stopped: an action posted to it is dropped.");
-                return false;
-            }
+            mQueue.Add(action);
         }
 
         public void Invoke(Action action)
@@ -47,7 +36,7 @@ namespace XamarinForms.Platform
             Exception error = null;
             using (var done = new ManualResetEventSlim())
             {
-                var posted = BeginInvoke(() =>
+                BeginInvoke(() =>
                 {
                     try
                     {
@@ -62,20 +51,11 @@ namespace XamarinForms.Platform
                         done.Set();
                     }
                 });
-                if (!posted)
-                    throw new InvalidOperationException("The main thread has stopped.");
                 done.Wait();
             }
 
             if (error != null)
                 throw error;
-        }
-
-        public void Stop()
-        {
-            mQueue.CompleteAdding();
-            if (!IsMainThread)
-                mThread.Join();
         }
 
         void Run()

@@ -14,30 +14,10 @@ namespace XamarinForms.Platform
     public static class Platform
     {
         static readonly object mLock = new object();
-        static readonly List<Uri> mOpenedUris = new List<Uri>();
         static MainThreadDispatcher mDispatcher;
         static Application mApplication;
         static Page mShownPage;
         static OSAppTheme mRequestedTheme = OSAppTheme.Light;
-
-        /// <summary>Raised (on the main thread) for an exception that nothing on the main thread caught.</summary>
-        public static event EventHandler<UnhandledExceptionEventArgs> UnhandledException;
-
-        public static bool IsMainThread => mDispatcher != null && mDispatcher.IsMainThread;
-
-        /// <summary>The uris the app asked the platform to open (Device.OpenUri).</summary>
-        public static IReadOnlyList<Uri> OpenedUris
-        {
-            get
-            {
-                lock (mLock)
-                {
-                    return mOpenedUris.ToArray();
-                }
-            }
-        }
-
-        public static bool QuitRequested { get; private set; }
 
         /// <summary>The theme of the system (the phone's dark mode setting); Light unless set.</summary>
         public static OSAppTheme RequestedTheme
@@ -70,7 +50,6 @@ namespace XamarinForms.Platform
                 Device.SetFlowDirection(FlowDirection.LeftToRight);
 
                 DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
-                DependencyService.Register<IDeserializer, Deserializer>();
                 // no renderers here: only the dependencies, effects and fonts the loaded assemblies export
                 Registrar.RegisterAll(new Type[0]);
             }
@@ -136,55 +115,9 @@ namespace XamarinForms.Platform
             return completion.Task;
         }
 
-        /// <summary>Sends the application to sleep (as when the phone leaves it) and stops the main thread.</summary>
-        public static void Shutdown()
-        {
-            MainThreadDispatcher dispatcher;
-            lock (mLock)
-            {
-                dispatcher = mDispatcher;
-                if (dispatcher == null)
-                    return;
-            }
-
-            dispatcher.Invoke(() =>
-            {
-                if (mApplication != null)
-                {
-                    mApplication.PropertyChanged -= OnApplicationPropertyChanged;
-                    if (mShownPage != null)
-                        ((IPageController)mShownPage).SendDisappearing();
-                    mApplication.SendSleep();
-                }
-                mShownPage = null;
-                mApplication = null;
-            });
-
-            lock (mLock)
-            {
-                mDispatcher = null;
-            }
-            dispatcher.Stop();
-        }
-
         internal static void OnUnhandledException(Exception exception)
         {
             Console.Error.WriteLine("Unhandled exception on the main thread: " + exception);
-            UnhandledException?.Invoke(null, new UnhandledExceptionEventArgs(exception, false));
-        }
-
-        internal static void OnOpenUri(Uri uri)
-        {
-            lock (mLock)
-            {
-                mOpenedUris.Add(uri);
-            }
-            Console.WriteLine("Open uri: " + uri);
-        }
-
-        internal static void OnQuit()
-        {
-            QuitRequested = true;
         }
 
         static MainThreadDispatcher Dispatcher => mDispatcher ?? throw new InvalidOperationException("Platform.Init has not been called.");

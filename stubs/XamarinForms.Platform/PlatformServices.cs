@@ -1,6 +1,6 @@
 // Stands in for the phone platform (Android) of Xamarin.Forms, headless: the platform services Xamarin.Forms asks
-// the device for (main thread, timers, named sizes, hashes, web streams, isolated storage, theme, opening a uri).
-// There is no native view, so a view's native size is zero.
+// the device for (main thread, timers, named sizes, hashes, web streams, theme). There is no native view, so a view's
+// native size is zero; the isolated storage of Application.Properties, opening a uri and quitting are not supported.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,24 +31,6 @@ namespace XamarinForms.Platform
         public string RuntimePlatform => Device.Android;
 
         public OSAppTheme RequestedTheme => Platform.RequestedTheme;
-
-        // The app data folder: the one the environment variable EAS3_APPDATA names, else a folder named after the
-        // app under the user's local application data (as the app's Xamarin.Essentials stand-in chooses it).
-        internal static string AppDataDirectory
-        {
-            get
-            {
-                var path = Environment.GetEnvironmentVariable("EAS3_APPDATA");
-                if (string.IsNullOrEmpty(path))
-                {
-                    var assembly = Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly();
-                    var title = assembly?.GetCustomAttribute<AssemblyTitleAttribute>()?.Title;
-                    path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
-                                        string.IsNullOrEmpty(title) ? assembly?.GetName().Name ?? "app" : title);
-                }
-                return path;
-            }
-        }
 
         public void BeginInvokeOnMainThread(Action action)
         {
@@ -144,17 +126,17 @@ namespace XamarinForms.Platform
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            return new IsolatedStorageFile(Path.Combine(AppDataDirectory, "isolated-storage"));
+            throw new NotSupportedException();
         }
 
         public void OpenUriAction(Uri uri)
         {
-            Platform.OnOpenUri(uri);
+            throw new NotSupportedException();
         }
 
         public void QuitApplication()
         {
-            Platform.OnQuit();
+            throw new NotSupportedException();
         }
     }
 }

@@ -186,18 +186,5 @@ namespace Velmeto.Apps.EAS3
         }
 
         #endregion
-
-        #region Constructors
-
-        public HeaderView()
-        {
-            // The look is App's HeaderControlTemplate unless the page sets another template.
-            if (Application.Current != null && Application.Current.Resources.TryGetValue("HeaderControlTemplate", out object template))
-            {
-                ControlTemplate = (ControlTemplate)template;
-            }
-        }
-
-        #endregion
     }
 }

@@ -51,18 +51,5 @@ namespace Velmeto.Apps.EAS3
         }
 
         #endregion
-
-        #region Constructors
-
-        public MenuButtonView()
-        {
-            // The look is App's MenuButtonControlTemplate unless the page sets another template.
-            if (Application.Current != null && Application.Current.Resources.TryGetValue("MenuButtonControlTemplate", out object template))
-            {
-                ControlTemplate = (ControlTemplate)template;
-            }
-        }
-
-        #endregion
     }
 }

@@ -60,18 +60,5 @@ namespace Velmeto.Apps.EAS3
         }
 
         #endregion
-
-        #region Constructors
-
-        public ParameterButtonView()
-        {
-            // The look is App's ParameterButtonControlTemplate unless the page sets another template.
-            if (Application.Current != null && Application.Current.Resources.TryGetValue("ParameterButtonControlTemplate", out object template))
-            {
-                ControlTemplate = (ControlTemplate)template;
-            }
-        }
-
-        #endregion
     }
 }

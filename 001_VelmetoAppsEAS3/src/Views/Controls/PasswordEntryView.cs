@@ -32,18 +32,5 @@ namespace Velmeto.Apps.EAS3
         }
 
         #endregion
-
-        #region Constructors
-
-        public PasswordEntryView()
-        {
-            // The look is App's PasswordEntryTemplate unless the page sets another template.
-            if (Application.Current != null && Application.Current.Resources.TryGetValue("PasswordEntryTemplate", out object template))
-            {
-                ControlTemplate = (ControlTemplate)template;
-            }
-        }
-
-        #endregion
     }
 }
