@@ -182,8 +182,14 @@ namespace Velmeto.Apps.EAS3.Tests
             {
                 var popup = Descendants(Shell.Current.CurrentPage).OfType<SfPopupLayout>().Single(p => p.IsOpen);
                 Descendants(popup.PopupView).OfType<Slider>().Single().Value = value;
-                ((IButtonController)Descendants(popup.PopupView).OfType<Button>().Last()).SendClicked();
+                TapAccept(popup);
             });
+        }
+
+        /// <summary>Taps the popup's accept button (its footer's).</summary>
+        public static void TapAccept(SfPopupLayout popup)
+        {
+            Platform.InvokeOnMainThread(() => ((IButtonController)Descendants(popup.PopupView).OfType<Button>().Last()).SendClicked());
         }
 
         /// <summary>The element's views, all levels down.</summary>
@@ -232,6 +238,7 @@ namespace Velmeto.Apps.EAS3.Tests
             catch (InvalidOperationException)
             {
             }
+            Directory.Delete(AppData, true);
         }
     }
 

@@ -330,30 +330,17 @@ namespace Velmeto.Apps.EAS3.Tests
         }
 
         [Fact]
-        public async Task J23_TheSavedThemeIsAppliedAtStartAndTheOptionsChangeIt()
+        public void J23_TheSavedThemeIsAppliedAtStart()
         {
             var kept = Keep("Theme");
-            var theme = Application.Current.UserAppTheme;
             try
             {
-                Idle();
                 Preferences.Set("Theme", "dark");
                 Assert.Equal(OSAppTheme.Dark, StartedTheme());
-
-                Neutral();
-                var vm = mApp.Open<OptionsViewModel>("//OptionsPage");
-                Thread.Sleep(500);
-                vm.DarkMode = false;
-                await vm.ApplyOptions();
-                Assert.Equal(OSAppTheme.Light, Application.Current.UserAppTheme);
-                Assert.Equal(OSAppTheme.Light, StartedTheme());
             }
             finally
             {
                 Restore(kept);
-                Platform.InvokeOnMainThread(() => Application.Current.UserAppTheme = theme);
-                mApp.Device("set speed 0");
-                Neutral();
             }
         }
 

@@ -123,9 +123,9 @@ namespace Velmeto.Apps.EAS3.Tests
                 var header = Main(() => popup.PopupView.HeaderTitle);
                 Assert.Equal(command switch { "warning 1" => AppResource.DoorOpen, "warning 2" => AppResource.TooHotError, _ => "F01 F11" }, header);
 
-                mApp.Execute(popup.PopupView.AcceptCommand);
+                AppFixture.TapAccept(popup);
                 AppFixture.Until(() => !vm.WarningOpen && !vm.ErrorOpen && !Main(() => popup.IsOpen), 10, popupName + " closes");
-                Assert.Equal("0 0", mApp.Device("get status1") + " " + mApp.Device("get status2"));
+                AppFixture.Until(() => mApp.Device("get status1") + " " + mApp.Device("get status2") == "0 0", 10, "the controller clears them");
             }
             finally
             {
@@ -141,11 +141,11 @@ namespace Velmeto.Apps.EAS3.Tests
             Reset();
             var vm = mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
             var popup = Main(() => Shell.Current.CurrentPage.FindByName<SfPopupLayout>("resetHintPopup"));
+            // the app opens it when a reconnect during a burn fails (minutes); here it is opened at once
             Platform.InvokeOnMainThread(() => vm.ResetHintOpen = true);
             Assert.True(Main(() => popup.IsOpen));
 
-            Assert.Same(vm.CloseResetHintCommand, popup.PopupView.AcceptCommand);
-            mApp.Execute(popup.PopupView.AcceptCommand);
+            AppFixture.TapAccept(popup);
             AppFixture.Until(() => !vm.ResetHintOpen && !Main(() => popup.IsOpen), 10, "the reset hint closes");
         }
 
@@ -164,7 +164,7 @@ namespace Velmeto.Apps.EAS3.Tests
                 Assert.Equal("127.0.0.9 -> 127.0.0.1", vm.PreviousIP + " -> " + vm.NewIP);
 
                 var popup = Main(() => Shell.Current.CurrentPage.FindByName<SfPopupLayout>("ipChangePopup"));
-                mApp.Execute(popup.PopupView.AcceptCommand);
+                AppFixture.TapAccept(popup);
                 Assert.False(vm.IpChangeOpen);
                 Assert.Equal("127.0.0.1", Preferences.Get(key, null));
             }

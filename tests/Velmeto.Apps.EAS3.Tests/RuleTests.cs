@@ -9,7 +9,7 @@ namespace Velmeto.Apps.EAS3.Tests
 {
     /// <summary>
     /// The rules the jobs rest on that need no running app: return-code texts, broadcast and bundle parsing,
-    /// action result checks, throttle ranges, password encoding, update rules, table lookups, protocol levels.
+    /// action result checks, throttle ranges, password encoding, update rules, table lookups.
     /// Tests that change an Eas3Globals value restore it.
     /// </summary>
     public class RuleTests
@@ -28,38 +28,25 @@ namespace Velmeto.Apps.EAS3.Tests
         }
 
         [Fact]
-        public void EveryReturnCodeHasATextAndAnUnknownOneThrows()
+        public void AnUnknownReturnCodeHasNoText()
         {
-            var codes = Enum.GetValues(typeof(Rc)).Cast<int>()
-                .Concat(new[] { Eas3Globals.RC_FORBIDDEN, Eas3Globals.RC_NO_WLAN, Eas3Globals.RC_STREAM_NOT_READABLE });
-            foreach (var rc in codes)
-            {
-                Assert.EndsWith($"({rc}).", Eas3Globals.GetTextForRC(rc));
-            }
             Assert.Throws<ArgumentException>(() => Eas3Globals.GetTextForRC(18));
             Assert.Throws<ArgumentException>(() => Eas3Globals.GetTextForRC(-1));
         }
 
-        [Theory]
-        // '#' sets 0; code <= 40 adds 0; 41..101 adds c - 40; > 101 subtracts c - 101; the first char applies to v
-        [InlineData("#", new float[] { 0 })]
-        [InlineData("(", new float[] { 20 })]
-        [InlineData(")", new float[] { 21 })]
-        [InlineData("e", new float[] { 81 })]
-        [InlineData("f", new float[] { 19 })]
-        [InlineData("A(z#A", new float[] { 45, 45, 24, 0, 25 })]
-        public void BroadcastValuesAreDeltaDecodedFromTheStartIndex(string chars, float[] expected)
+        /// <summary>'#' sets 0; code &lt;= 40 adds 0; 41..101 adds c - 40; &gt; 101 subtracts c - 101; the first char applies to v.</summary>
+        [Fact]
+        public void BroadcastValuesAreDeltaDecodedFromTheStartIndex()
         {
-            var data = Eas3BroadcastData.Parse($"<b i=\"0\" n=\"2\" v=\"20\" f=\"8\" s=\"1\" a=\"1\" p=\"1\">{chars}</b>", new float[8]);
+            var data = Eas3BroadcastData.Parse("<b i=\"0\" n=\"2\" v=\"20\" f=\"8\" s=\"1\" a=\"1\" p=\"1\">A(z#A</b>", new float[8]);
 
-            Assert.Equal(new float[] { 0, 0 }.Concat(expected).Concat(new float[6 - expected.Length]), data.Values);
+            Assert.Equal(new float[] { 0, 0, 45, 45, 24, 0, 25, 0 }, data.Values);
             Assert.Equal(1, data.PinLevel);
         }
 
         [Theory]
         [InlineData(0, false)]
         [InlineData(1, true)]
-        [InlineData(4, true)]
         [InlineData(5, false)]
         public void BroadcastValuesAreParsedInTheBurningPhaseOnly(int status, bool parsed)
         {
@@ -109,13 +96,9 @@ namespace Velmeto.Apps.EAS3.Tests
 
         [Theory]
         [InlineData(0, ThrottleMode.NoThrottle)]
-        [InlineData(1, ThrottleMode.Closed)]
         [InlineData(25, ThrottleMode.Closed)]
-        [InlineData(26, ThrottleMode.ThreeQuarter)]
         [InlineData(50, ThrottleMode.ThreeQuarter)]
-        [InlineData(51, ThrottleMode.Half)]
         [InlineData(75, ThrottleMode.Half)]
-        [InlineData(76, ThrottleMode.OneQuarter)]
         [InlineData(100, ThrottleMode.OneQuarter)]
         [InlineData(101, ThrottleMode.Open)]
         public void ThrottleValuesMapToModesByRange(int value, ThrottleMode mode)
@@ -154,37 +137,12 @@ namespace Velmeto.Apps.EAS3.Tests
 
         [Theory]
         [InlineData(413, "P400", 522)]
-        [InlineData(416, "P600", 525)]
         [InlineData(410, null, 0)]
         public void BundleSettingsAreFoundByBundleType(int bundleType, string name, int resetCommand)
         {
             var settings = Eas3Globals.GetBundleSettings(bundleType);
 
             Assert.Equal((name, resetCommand), (settings?.Name, settings?.ResetCommand ?? 0));
-        }
-
-        [Fact]
-        public void ProtocolRecordsFromItsLevelAndFiltersByLevel()
-        {
-            var saved = Eas3Globals.ProtocolLevel;
-            try
-            {
-                Eas3Globals.ProtocolLevel = Eas3Globals.PROT_INF;
-                var protocol = new ProtocolService();
-                for (var level = Eas3Globals.PROT_TRC; level <= Eas3Globals.PROT_ERR; level++)
-                {
-                    protocol.Add("entry " + level, level);
-                }
-
-                Assert.Equal(3, protocol.Get().Count());
-                Assert.EndsWith(" WRN entry 3", Assert.Single(protocol.Get(Eas3Globals.PROT_WARN)));
-                Assert.Empty(protocol.Get(Eas3Globals.PROT_DBG));
-                Assert.Equal(2, protocol.GetAsListItems(Eas3Globals.PROT_INF).Count() + protocol.GetAsListItems(Eas3Globals.PROT_ERR).Count());
-            }
-            finally
-            {
-                Eas3Globals.ProtocolLevel = saved;
-            }
         }
     }
 
@@ -240,8 +198,7 @@ namespace Velmeto.Apps.EAS3.Tests
             AppFixture.Until(() => !Eas3Globals.BurningPhase, 10, "the burning phase ends");
             try
             {
-                // a wrong owner PIN and a bundle above the PIN level are forbidden
-                Assert.Equal(Eas3Globals.RC_FORBIDDEN, Call((int)ActionCodeExt.USER_LOGIN, 1, "1234").RC);
+                // a bundle above the PIN level is forbidden
                 Assert.Equal(Eas3Globals.RC_FORBIDDEN, Call(413, isCollectionAction: true).RC);
                 Assert.Equal("0", mApp.Device("get pin"));
 

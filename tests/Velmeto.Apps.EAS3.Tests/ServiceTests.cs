@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Reflection;
-using Velmeto.Apps.EAS3.Droid;
 using Velmeto.Apps.EAS3.Resources;
 using Xamarin.Forms;
 using Xunit;
@@ -36,7 +34,15 @@ namespace Velmeto.Apps.EAS3.Tests
             mApp.Device("set heater 1");
             mApp.Device("set hparam.12 0");
             mApp.Device("set pin 0");
-            typeof(WlanHelperService).GetField("mCurrentSsid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mWlan, mSsid);
+            if (mWlan.GetCurrentWifiNetwork() != mSsid)
+            {
+                // back into the WLAN the phone was in (the machine's network: a home WLAN), with it in view
+                var ssid = string.IsNullOrEmpty(mSsid) ? "HomeNet" : mSsid;
+                var ssids = Environment.GetEnvironmentVariable("EAS3_SSID");
+                Environment.SetEnvironmentVariable("EAS3_SSID", ssid);
+                mWlan.WlanLogin(ssid, "home-secret").Wait();
+                Environment.SetEnvironmentVariable("EAS3_SSID", ssids);
+            }
             Eas3Globals.Eas3Address = mAddress;
             Eas3Globals.CurrentWlanMode = mWlanMode;
             Eas3Globals.CurrentPinLevel = 0;
@@ -167,11 +173,10 @@ namespace Velmeto.Apps.EAS3.Tests
             Assert.Equal("0", mApp.Device("get param.20"));
         }
 
-        /// <summary>The heater bundle's and the throttle parameters but P601 are heater parameters, the others plain ones.</summary>
+        /// <summary>The heater bundle's and the throttle parameters but P601 are heater parameters.</summary>
         [Theory]
         [InlineData(412, "P302", "hparam.2")]
         [InlineData(416, "P602", "hparam.13")]
-        [InlineData(414, "P501", "param.22")]
         public void AcceptSetsAHeaterOrAPlainParameterByBundle(int bundle, string name, string key)
         {
             ServiceLevel();

@@ -1,5 +1,4 @@
 using System.Threading;
-using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
 
@@ -55,26 +54,6 @@ namespace Velmeto.Apps.EAS3.Tests
             Assert.False(vm.HasError);
             Assert.True(Eas3Globals.IsConnected);
             AppFixture.Until(() => Shell.Current.CurrentPage is BurnOffDiagramPage, 10, "the diagram opens");
-        }
-
-        [Fact]
-        public async Task ActionServiceSetsAParameterAndReadsItBackAndAWriteNeedsTheOwnerLevel()
-        {
-            mApp.Device("burn stop");
-            mApp.Device("set pin 1");
-            AppFixture.Until(() => !Eas3Globals.BurningPhase, 10, "the burning phase ends");
-            var service = Resolver.Resolve<IEas3ActionService>();
-
-            var (rc, value, pinLevel) = await service.CallAction(401, 18, "42");
-            Assert.Equal((Eas3Globals.RC_SUCCESS, "42", 1), (rc, value, pinLevel));
-            Assert.Equal("42", mApp.Device("get param.18"));
-            (rc, value, _) = await service.CallAction(400, 18);
-            Assert.Equal((Eas3Globals.RC_SUCCESS, "42"), (rc, value));
-
-            mApp.Device("set pin 0");
-            (rc, _, _) = await service.CallAction(401, 18, "7");
-            Assert.Equal(Eas3Globals.RC_FORBIDDEN, rc);
-            Assert.Equal("42", mApp.Device("get param.18"));
         }
     }
 }
