@@ -37,11 +37,8 @@ namespace Velmeto.Apps.EAS3.Tests
             if (mWlan.GetCurrentWifiNetwork() != mSsid)
             {
                 // back into the WLAN the phone was in (the machine's network: a home WLAN), with it in view
-                var ssid = string.IsNullOrEmpty(mSsid) ? "HomeNet" : mSsid;
-                var ssids = Environment.GetEnvironmentVariable("EAS3_SSID");
-                Environment.SetEnvironmentVariable("EAS3_SSID", ssid);
-                mWlan.WlanLogin(ssid, "home-secret").Wait();
-                Environment.SetEnvironmentVariable("EAS3_SSID", ssids);
+                var ssid = string.IsNullOrEmpty(mSsid) ? StartConnectionTests.HomeSsid : mSsid;
+                StartConnectionTests.WithHomeWlanInView(() => mWlan.WlanLogin(ssid, "home-secret").Wait());
             }
             Eas3Globals.Eas3Address = mAddress;
             Eas3Globals.CurrentWlanMode = mWlanMode;

@@ -15,7 +15,7 @@ namespace Velmeto.Apps.EAS3.Tests
     [Collection("App")]
     public class StartConnectionTests
     {
-        private const string HomeSsid = "HomeNet";
+        internal const string HomeSsid = "HomeNet";
 
         private readonly AppFixture mApp;
 
@@ -47,7 +47,7 @@ namespace Velmeto.Apps.EAS3.Tests
         }
 
         /// <summary>Runs the action with the controller's access point and a home WLAN in the phone's view.</summary>
-        private static void WithHomeWlanInView(Action action)
+        internal static void WithHomeWlanInView(Action action)
         {
             var ssids = Environment.GetEnvironmentVariable("EAS3_SSID");
             Environment.SetEnvironmentVariable("EAS3_SSID", "EAS3-0001," + HomeSsid);
