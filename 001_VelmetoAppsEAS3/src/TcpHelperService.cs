@@ -186,22 +186,32 @@ namespace Velmeto.Apps.EAS3
                             // TCP Antwort lesen...
                             Byte[] recvData = new Byte[tcpClient.ReceiveBufferSize];
                             bool finished   = true;
+                            int received    = 0;
+                            int count;
 
                             mProtocolService.Add($"HttpCall: Try to read response from net stream.", Eas3Globals.PROT_TRC);
 
-                            if (asyncCall)
+                            do      // bis die Verbindung endet oder die Antwort mit </html> vollständig ist
                             {
-                                finished = netStream.ReadAsync(recvData, 0, tcpClient.ReceiveBufferSize).Wait(TimeSpan.FromSeconds(3));
+                                if (asyncCall)
+                                {
+                                    Task<int> read = netStream.ReadAsync(recvData, received, recvData.Length - received);
+                                    finished = read.Wait(TimeSpan.FromSeconds(3));
+                                    count    = finished ? read.Result : 0;
+                                }
+                                else
+                                {
+                                    count = netStream.Read(recvData, received, recvData.Length - received);
+                                }
+
+                                received += count;
                             }
-                            else
-                            {
-                                netStream.Read(recvData, 0, tcpClient.ReceiveBufferSize);
-                            }
+                            while (count > 0 && received < recvData.Length && !Encoding.UTF8.GetString(recvData, 0, received).Contains("</html>"));
 
                             if (finished)
                             {
                                 // Data to string: UTF-8
-                                tcpMessage = Encoding.UTF8.GetString(recvData);
+                                tcpMessage = Encoding.UTF8.GetString(recvData, 0, received);
                                 tcpMessage = ExtractHttpContent(tcpMessage);
 
                                 mProtocolService.Add($"HttpCall: Response data for query '{query}' from net stream: '{tcpMessage}'.", Eas3Globals.PROT_DBG);

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
@@ -92,6 +94,41 @@ namespace Velmeto.Apps.EAS3.Tests
             var result = new ResultChecker().Check(content, cmdID, isCollection);
 
             Assert.Equal((rc, value), (result.RC, result.Value));
+        }
+
+        /// <summary>A controller that sends its head and its html apart (as TCP may deliver them): the answer is read whole.</summary>
+        [Fact]
+        public async Task AnAnswerInTwoSegmentsIsReadWhole()
+        {
+            var address = IPAddress.Parse("127.0.0.3");
+            var body = "<html><body><par i=\"410\" v=\"12\" p=\"0\"/></body></html>";
+            var listener = new TcpListener(address, 8081);
+            listener.Start();
+            try
+            {
+                var controller = Task.Run(async () =>
+                {
+                    using (var client = await listener.AcceptTcpClientAsync())
+                    using (var stream = client.GetStream())
+                    {
+                        await stream.ReadAsync(new byte[1024], 0, 1024);
+                        foreach (var part in new[] { "HTTP/1.1 200 OK\r\nContent-Type: text/html\r\n\r\n", body })
+                        {
+                            await stream.WriteAsync(Encoding.UTF8.GetBytes(part));
+                            await Task.Delay(300);
+                        }
+                    }
+                });
+
+                var (rc, result) = await new TcpHelperService(new ProtocolService()).HttpCall(address, "/?cmd_id=410");
+                await controller;
+
+                Assert.Equal((Eas3Globals.RC_SUCCESS, body), (rc, result));
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Theory]
