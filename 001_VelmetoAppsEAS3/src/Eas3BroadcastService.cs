@@ -41,6 +41,7 @@ namespace Velmeto.Apps.EAS3
                 mProtocolService.Add($"RunAsync: Create UDP Client at port '{Eas3Globals.BROADCAST_PORT}'.", Eas3Globals.PROT_DBG);
 
                 using (UdpClient udpClient = Connect())
+                using (cancellationToken.Token.Register(udpClient.Close))              // Cancel beendet auch ein laufendes Receive
                 {
                     mDoReceiveBroadcast = true;
 
@@ -224,8 +225,6 @@ namespace Velmeto.Apps.EAS3
 
     protected (int SystemStatus, int EAS3_NO) HandlePacket(string receivedData, IPAddress source)
     {
-        source.Should().NotBeNull();
-
         int systemStatus = 0;
         int activeEas3_NO = 0;
 
@@ -233,6 +232,8 @@ namespace Velmeto.Apps.EAS3
         {
             return (systemStatus, 0);
         }
+
+        source.Should().NotBeNull();
 
         try
         {

@@ -253,7 +253,7 @@ namespace Velmeto.Apps.EAS3
                     SetMessage(Resources.AppResource.Restart);
 
                     mEas3BroadcastService.Cancel();
-                    // the old receiver ends with the next broadcast it gets; a new one starts only then
+                    // a new receiver starts only when the old one has ended
                     while (mEas3BroadcastService.IsRunning())
                     {
                         await Task.Delay(100);

@@ -258,6 +258,30 @@ namespace Velmeto.Apps.EAS3.Tests
             }
         }
 
+        /// <summary>A cancelled receiver ends while the controller is silent, so a new one can start at once.</summary>
+        [Fact]
+        public void ACancelledReceiverEndsWithoutWaitingForABroadcast()
+        {
+            var receiver = Resolver.Resolve<IEas3BroadcastService>();
+            mApp.Device("set broadcast_ms 6000");
+            try
+            {
+                var counter = Eas3Globals.Eas3BroadcastCounter;
+                AppFixture.Until(() => Eas3Globals.Eas3BroadcastCounter > counter, 10, "a broadcast arrives, the next one in 6 s");
+                System.Threading.Thread.Sleep(200);
+                receiver.Cancel();
+                AppFixture.Until(() => !receiver.IsRunning(), 2, "the receiver ends");
+                receiver.Run();
+                AppFixture.Until(receiver.IsRunning, 2, "a new receiver runs");
+            }
+            finally
+            {
+                mApp.Device("set broadcast_ms 300");
+            }
+            var received = Eas3Globals.Eas3BroadcastCounter;
+            AppFixture.Until(() => Eas3Globals.Eas3BroadcastCounter > received, 10, "the new receiver gets the broadcasts");
+        }
+
         [Fact]
         public void BroadcastsOfAnotherControlAreIgnored()
         {
