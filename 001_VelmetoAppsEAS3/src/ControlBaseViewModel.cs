@@ -133,6 +133,7 @@ namespace Velmeto.Apps.EAS3
                     {
                         mProtocolService.Add($"InitStatusValues: Error getting UI-1 bundle parameter, return code: '{Eas3Globals.GetTextForRC(rc)}'.", eProtocolLevel.Error);
                         SetMessage(Resources.AppResource.InternalError);
+                        return;
                     }
 
                     Eas3Globals.LastBundle = Eas3Gui1BundleData.Create(bundle1, Eas3Globals.CurrentPinLevel);

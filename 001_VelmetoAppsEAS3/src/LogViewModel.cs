@@ -114,11 +114,11 @@ namespace Velmeto.Apps.EAS3
 
                 SetMessage(AppResource.Refresh);
                 var data = await GetAllParameters();
-                // This message is set before UpdateUI, so an exception there replaces it with the
-                // internal error message.
+                // UpdateUI throws for missing data, so the internal error message is shown and the
+                // data is not reported as available.
+                UpdateUI(data);
                 SetMessage(AppResource.DataAvailable);
 
-                UpdateUI(data);
                 // Runs only when the read and the UI update both succeeded.
                 await base.InitStatusValues();
             }
@@ -142,15 +142,16 @@ namespace Velmeto.Apps.EAS3
 
             var (returnCode, values) = await mEas3ActionService.GetBundle((int)Bundles.GUI2);
 
-            // A nonzero return code does not stop the method. The values are still passed to
-            // Create after the delay, and the caller still reports the data as available.
+            // A nonzero return code gives no data: UpdateUI then fails and the caller shows the
+            // internal error message, the counters keep their values.
             if (returnCode != 0)
             {
                 mProtocolService.Add($"GetAllParameters: Error getting bundle '{(int)Bundles.GUI2}' parameter, return code: '{returnCode}'.", 3);
                 SetMessage(AppResource.InternalError);
+                return null;
             }
 
-            // Waits 750 ms before returning, after a successful request and after a failed one.
+            // Waits 750 ms before returning after a successful request.
             await Task.Delay(750);
 
             return Eas3Gui2BundleData.Create(values);

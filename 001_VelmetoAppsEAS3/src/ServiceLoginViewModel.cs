@@ -151,6 +151,7 @@ namespace Velmeto.Apps.EAS3
                 else 
                 { 
                     mProtocolService.Add($"Service WLAN login not successful (rc: '{Eas3Globals.GetTextForRC(rc)}')!", Protocol.ProtocolLevel.Warning);
+                    SetMessage(AppResource.LoginError);
                     LoginRunning = false;
                 }
             }

@@ -372,5 +372,45 @@ namespace Velmeto.Apps.EAS3.Tests
                 }
             }
         }
+
+        /// <summary>The controller does not answer: the burn-up memory keeps its counters and the header no empty bundle,
+        /// each page shows the error, and the service login says it failed.</summary>
+        [Fact]
+        public void J19_WithoutAnAnswerTheCountersStayAndTheErrorsAreShown()
+        {
+            Reset();
+            var firmware = mApp.Device("get firmware");
+            mApp.Device("set counter.0 77");
+            mApp.GoTo("//HelpPage");
+            var log = mApp.Open<LogViewModel>("//LogPage");
+            AppFixture.Until(() => log.BurnOffCounter == 77, 10, "the counters are shown");
+            mApp.Open<BurnOffDiagramViewModel>("//BurnOffDiagramPage");
+            var login = mApp.Open<ServiceLoginViewModel>("ServiceLoginPage");
+            try
+            {
+                mApp.StopDevice();
+                Thread.Sleep(300);      // a broadcast still on its way arrives
+                (Eas3Globals.LastBroadcast, Eas3Globals.LastBundle) = (null, null);
+
+                login.ServiceWlanPassword = "service-ap";
+                mApp.Execute(login.LoginCommand);
+                AppFixture.Until(() => mApp.Showed(login, AppResource.LoginError) && !login.LoginRunning, 20, "the service login fails");
+
+                var help = mApp.Open<HelpViewModel>("//HelpPage");
+                mApp.Open<LogViewModel>("//LogPage");
+                AppFixture.Until(() => mApp.Showed(help, AppResource.InternalError) && mApp.Showed(log, AppResource.InternalError), 20, "the reads fail");
+                Thread.Sleep(1500);     // a failed read reported as success would follow within a second
+                Assert.False(mApp.Showed(help, AppResource.ParametersAvailable) || mApp.Showed(log, AppResource.DataAvailable));
+                Assert.Null(Eas3Globals.LastBundle);
+                Assert.Equal(77, log.BurnOffCounter);
+            }
+            finally
+            {
+                mApp.StartDevice();
+                mApp.Device("set firmware " + firmware);
+                mApp.GoTo("//BurnOffDiagramPage");
+            }
+            AppFixture.Until(() => Eas3Globals.LastBundle != null, 10, "the controller answers again");
+        }
     }
 }
