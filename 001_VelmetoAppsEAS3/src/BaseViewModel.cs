@@ -1105,7 +1105,10 @@ namespace Velmeto.Apps.EAS3
         protected virtual async Task<string?> SetParameter(int paramID, string paramVal)
         {
             string? value = await GetCommandResult(401, "SetParameter", paramID, paramVal);
-            SetMessage(string.Format("Parameter '{0}' auf '{1}' gesetzt.", paramID, paramVal));
+            if (value != null)
+            {
+                SetMessage(string.Format("Parameter '{0}' auf '{1}' gesetzt.", paramID, paramVal));
+            }
             return value;
         }
 

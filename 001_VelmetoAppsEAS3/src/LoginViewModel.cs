@@ -261,7 +261,7 @@ namespace Velmeto.Apps.EAS3
             return stored;
         }
 
-        private static async Task StoreHomeWlanPassword(string password)
+        internal static async Task StoreHomeWlanPassword(string password)
         {
             try
             {

@@ -61,7 +61,7 @@ namespace Velmeto.Apps.EAS3
           {
             Preferences.Set("HomeWlanActive", "true");
             Preferences.Set("HomeWlanSsid", Ssid);
-            Preferences.Set("HomeWlanPassword", WlanPassword);
+            await LoginViewModel.StoreHomeWlanPassword(WlanPassword);
           }
           else
           {
@@ -78,6 +78,7 @@ namespace Velmeto.Apps.EAS3
       }
       catch (Exception exc)
       {
+        LoginRunning = false;
         SetMessage(AppResource.InternalError);
         mProtocolService.Add("OnLoginClicked: failed: " + exc.Message, 4);
       }

@@ -128,12 +128,24 @@ namespace Velmeto.Apps.EAS3.Tests
 
                 mApp.Device("set param.6 1");
                 AppFixture.Until(() => vm.OekoActive, 10, "the header follows the controller");
+
+                // during a burn no setting is sent: the toggle shows the error, no success
+                mApp.GoTo("//BurnOffDiagramPage");      // the messages shown from here on
+                mApp.Device("burn start");
+                AppFixture.Until(() => Eas3Globals.BurningPhase, 10, "the app sees the burning phase");
+                mApp.Execute(vm.ToggleOekoCommand);
+                AppFixture.Until(() => mApp.Showed(vm, AppResource.InternalError), 10, "the toggle shows the error");
+                XamarinForms.Platform.Platform.InvokeOnMainThread(() => { });     // the messages set after it
+                Assert.False(mApp.Showed(vm, "Parameter '6' auf '0' gesetzt."));
+                Assert.Equal("1", mApp.Device("get param.6"));
             }
             finally
             {
+                mApp.Device("burn stop");
                 mApp.Device("set pin 0");
                 Eas3Globals.CurrentPinLevel = 0;
             }
+            AppFixture.Until(() => !Eas3Globals.BurningPhase, 10, "the burning phase ends");
         }
 
         [Fact]
@@ -241,6 +253,8 @@ namespace Velmeto.Apps.EAS3.Tests
                     mApp.Execute(vm.LoginCommand);
                     AppFixture.Until(() => Eas3Globals.CurrentWlanMode == WlanMode.UserStation && !start.IsRunning && !start.HasUserAP, 30, "the phone is back in the home WLAN");
                     Assert.Equal(HomeSsid, Preferences.Get("HomeWlanSsid", string.Empty));
+                    Assert.Equal("home-secret", SecureStorage.GetAsync("HomeWlanPassword").Result);
+                    Assert.False(Preferences.ContainsKey("HomeWlanPassword"), "no plain password in the preferences");
                 }
                 finally
                 {
