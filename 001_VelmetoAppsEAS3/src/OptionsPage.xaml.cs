@@ -21,7 +21,7 @@ namespace Velmeto.Apps.EAS3
         {
             OptionsViewModel viewModel = (OptionsViewModel)BindingContext;
 
-            Task.Run(
+            Device.BeginInvokeOnMainThread(
                 async () =>
                 {
                     await viewModel?.ApplyOptions();

@@ -94,11 +94,14 @@ namespace Velmeto.Apps.EAS3.Tests
         }
 
         [Fact]
-        public async Task J17_OptionsAreAppliedSentKeptAndReadAtTheNextStart()
+        public void J17_OptionsAreAppliedSentKeptAndReadAtTheNextStart()
         {
             var kept = Keep("Theme", "BroadcastSpeed", "GridLines", "ProtocolLevel", "DoorOpenHint");
             var theme = Application.Current.UserAppTheme;
             var (level, gridLines) = (Eas3Globals.ProtocolLevel, Eas3Globals.ShowGridLines);
+            var offMainThread = false;
+            EventHandler<AppThemeChangedEventArgs> themeChanged = (s, e) => offMainThread |= Device.IsInvokeRequired;
+            Application.Current.RequestedThemeChanged += themeChanged;
             try
             {
                 Idle();
@@ -114,9 +117,12 @@ namespace Velmeto.Apps.EAS3.Tests
                 vm.ProtocolLevel = Eas3Globals.PROT_WARN;
                 vm.GridLines = !gridLines;
                 vm.OpenDoorHint = false;
-                await vm.ApplyOptions();
+                Platform.InvokeOnMainThread(() => ((IButtonController)AppFixture.Descendants(Shell.Current.CurrentPage).OfType<Button>()
+                    .Single(b => b.Text == AppResource.Ok)).SendClicked());
+                AppFixture.Until(() => Preferences.ContainsKey("DoorOpenHint") && !Preferences.Get("DoorOpenHint", true), 10, "the page's OK applies the options");
 
                 Assert.Equal(vm.DarkMode ? OSAppTheme.Dark : OSAppTheme.Light, Application.Current.UserAppTheme);
+                Assert.False(offMainThread, "the theme changes on the main thread");
                 Assert.Equal("2", mApp.Device("get speed"));
                 Assert.Equal(Eas3Globals.PROT_WARN, Eas3Globals.ProtocolLevel);
                 Assert.Equal(!gridLines, Eas3Globals.ShowGridLines);
@@ -139,6 +145,7 @@ namespace Velmeto.Apps.EAS3.Tests
             }
             finally
             {
+                Application.Current.RequestedThemeChanged -= themeChanged;
                 Restore(kept);
                 Platform.InvokeOnMainThread(() => Application.Current.UserAppTheme = theme);
                 (Eas3Globals.ProtocolLevel, Eas3Globals.ShowGridLines) = (level, gridLines);
