@@ -14,7 +14,7 @@ namespace Velmeto.Apps.EAS3
 
             doorHintPopup.Closed += (sender, e) =>
             {
-                if (BindingContext is BurnOffDiagramViewModel viewModel)
+                if (BindingContext is LoginViewModel viewModel)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -14,7 +14,7 @@ namespace Velmeto.Apps.EAS3
             BindingContext = Resolver.Resolve<ServiceAuthViewModel>();
             doorHintPopup.Closed += (sender, e) =>
             {
-                var viewModel = BindingContext as BurnOffDiagramViewModel;
+                var viewModel = BindingContext as ServiceAuthViewModel;
                 if (viewModel != null)
                 {
                     Device.BeginInvokeOnMainThread(() =>

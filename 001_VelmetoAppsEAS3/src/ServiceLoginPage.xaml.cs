@@ -13,7 +13,7 @@ namespace Velmeto.Apps.EAS3
             BindingContext = Resolver.Resolve<ServiceLoginViewModel>();
             doorHintPopup.Closed += (sender, e) =>
             {
-                if (BindingContext is BurnOffDiagramViewModel viewModel)
+                if (BindingContext is ServiceLoginViewModel viewModel)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {

@@ -26,7 +26,7 @@ namespace Velmeto.Apps.EAS3
                {
                   if (
                      this.BindingContext
-                     is BurnOffDiagramViewModel viewModel)
+                     is UpdateViewModel viewModel)
                   {
                      Device
                         .BeginInvokeOnMainThread(
