@@ -49,7 +49,7 @@ namespace Velmeto.Apps.EAS3
         set
         {
           SetProperty(ref mDoorOpen, value);
-          SetProperty(ref mDoorClosed, !value);
+          SetProperty(ref mDoorClosed, !value, nameof(DoorClosed));
         }
       }
       // --------------------------------------------------------------

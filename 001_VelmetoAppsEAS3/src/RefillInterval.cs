@@ -25,7 +25,7 @@ namespace Velmeto.Apps.EAS3
             {
                 if (bundle.RefillStart && !bundle.RefillStop)
                 {
-                    var interval = intervals.LastOrDefault();
+                    var interval = intervals.OrderBy(i => i.StartTime).LastOrDefault();
 
                     if (interval == null || interval.Finished)
                     {
