@@ -987,7 +987,7 @@ namespace Velmeto.Apps.EAS3
         {
             try
             {
-                ConnectedButtonImage = ToggleButtonUI(ConnectedActive, mConnectedLight!, mConnectedDark!, mConnectedLight!, mConnectedDark!, theme);
+                ConnectedButtonImage = ToggleButtonUI(ConnectedActive, mConnectedLight!, mConnectedDark!, mConnectedLightActive!, mConnectedDarkActive!, theme);
                 if ((Eas3Globals.LastBundle != null) && (Eas3Globals.LastBundle is Eas3Gui1BundleData))
                 {
                     // Shown flags and image are reset so HandleWarning treats every active

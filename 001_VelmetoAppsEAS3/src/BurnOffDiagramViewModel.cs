@@ -255,6 +255,10 @@ namespace Velmeto.Apps.EAS3
                         {
                             RefillStop = tooLateMinutes; // force visible
                         }
+                        else
+                        {
+                            RefillStop = bundle.RefillStop == false ? DateTime.MinValue : RefillStop;
+                        }
                         if (bundle.RefillStart == true && RefillStart == DateTime.MinValue)
                         {
                             RefillStart = RefillStop > tooLateMinutes.AddMinutes(-5) ? tooLateMinutes.AddMinutes(-5) : tooLateMinutes; // force visible
@@ -480,7 +484,7 @@ namespace Velmeto.Apps.EAS3
                 mArrowIndicatorActive = true;
                 Device.StartTimer(TimeSpan.FromSeconds(1), () => {
                     Device.BeginInvokeOnMainThread(() => {
-                        RefillArrowVisible = !RefillArrowVisible;
+                        RefillArrowVisible = mArrowIndicatorActive && !RefillArrowVisible;
                     });
 
                     return mArrowIndicatorActive;

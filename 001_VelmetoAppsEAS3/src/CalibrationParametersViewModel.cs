@@ -273,8 +273,8 @@ namespace Velmeto.Apps.EAS3
 
                     if (!mContinue)
                     {
-                        SetMessage(message);
-                        CalibrationEnabled = true;
+                        SetMessage(reached ? message : AppResource.CalibrationNotPossible);
+                        CalibrationEnabled = reached;
                     }
                 });
             }
@@ -298,7 +298,7 @@ namespace Velmeto.Apps.EAS3
                     if (!mContinue)
                     {
                         CalibrationEnabled = false;
-                        SetMessage(message);
+                        SetMessage(reached ? message : AppResource.ErrorWhileSettingParameter);
                     }
                 });
             }

@@ -240,6 +240,10 @@ namespace Velmeto.Apps.EAS3
             if (IsBundleBroadcast(receivedData))
             {
                 Eas3BundleData data = ParseBundleUdpData(receivedData);
+                if (data == null)
+                {
+                    return (systemStatus, activeEas3_NO);
+                }
                 data.IpAddress      = source;                                                   // Set IP Address
                 activeEas3_NO       = data.Eas3NO;
 

@@ -375,7 +375,7 @@ namespace Velmeto.Apps.EAS3
                 DoorOpen = Eas3Globals.Eas3DoorOpen ? AppResource.Yes : AppResource.No;
             });
 
-            UpdateBroadcastIndicator(false);
+            Device.BeginInvokeOnMainThread(() => UpdateBroadcastIndicator(false));
         }
 
         protected override async Task BundleListener(Eas3BundleData data)

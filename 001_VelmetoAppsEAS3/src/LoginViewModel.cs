@@ -378,7 +378,7 @@ namespace Velmeto.Apps.EAS3
 
             mProtocolService.Add($"SetEas3NO: Successfully switched to new EAS3 number '{no}'.", 2);
             Eas3Globals.ActiveEas3NO = no;
-            UniqueControlNO = no;
+            UniqueControlNO = uiNO;
             return true;
         }
 

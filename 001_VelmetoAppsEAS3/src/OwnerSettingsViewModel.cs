@@ -423,6 +423,7 @@ namespace Velmeto.Apps.EAS3
             {
                 mProtocolService.Add($"GetAllParameters: Error getting bundle '{Eas3Constants.EAS3_BUNDLE_GUI1}' parameter, return code: '{rc}'.", Eas3LogLevel.WARNING);
                 SetMessage(Resources.AppResource.InternalError);
+                return null;
             }
 
             await Task.Delay(750);

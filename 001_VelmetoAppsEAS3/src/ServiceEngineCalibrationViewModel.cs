@@ -104,6 +104,7 @@ namespace Velmeto.Apps.EAS3
             {
                 mProtocolService.Add($"GetAllParameters: Error getting HE bundle parameter, return code: '{rc}'.", Eas3LogLevel.WARNING);
                 SetMessage(Resources.AppResource.InternalError);
+                return false;
             }
 
             return values.Count() <= 11 || values.ElementAt(11) == 0;

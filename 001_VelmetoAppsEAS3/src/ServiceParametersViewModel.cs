@@ -509,6 +509,7 @@ namespace Velmeto.Apps.EAS3
             {
                 mProtocolService.Add($"GetAllParameters: Error getting bundle '{mBundleType}' parameter, return code: '{rc}'.", Protocol.ProtocolLevel.Warning);
                 SetMessage(AppResource.InternalError);
+                return null;
             }
             await Task.Delay(750);
             return Eas3SettingsBundleData.Create(values, Eas3Globals.CurrentPinLevel, mBundleType);
