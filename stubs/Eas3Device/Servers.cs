@@ -57,7 +57,7 @@ public static class Servers
                 var bodyBytes = Encoding.UTF8.GetBytes(body);
                 var head = $"HTTP/1.1 {status} {reason}\r\nContent-Type: text/html\r\nContent-Length: {bodyBytes.Length}\r\nConnection: close\r\n\r\n";
                 var reply = Encoding.ASCII.GetBytes(head).Concat(bodyBytes).ToArray();
-                await stream.WriteAsync(reply);                     // one write: the app reads the answer once
+                await stream.WriteAsync(reply);
                 client.Client.Shutdown(SocketShutdown.Send);
             }
             catch (Exception ex)
