@@ -196,8 +196,8 @@ namespace Velmeto.Apps.EAS3
                                 if (asyncCall)
                                 {
                                     Task<int> read = netStream.ReadAsync(recvData, received, recvData.Length - received);
-                                    finished = read.Wait(TimeSpan.FromSeconds(3));
-                                    count    = finished ? read.Result : 0;
+                                    finished = read.Wait(TimeSpan.FromSeconds(3)) || received > 0;    // nach einer Teilantwort gilt, was bis dahin kam
+                                    count    = read.IsCompleted ? read.Result : 0;
                                 }
                                 else
                                 {
