@@ -31,21 +31,4 @@ namespace Velmeto.Apps.EAS3
             vm.RemoveControlCommand.Execute(btn.CommandParameter);
         }
     }
-
-    /// <summary>
-    /// Content of the settings popup of <see cref="MyControlsPage"/> (name, address, number), markup in MyControlsPage.xaml.
-    /// </summary>
-    public partial class MyControlsSettingsView : ContentView
-    {
-        public MyControlsSettingsView()
-        {
-            InitializeComponent();
-        }
-
-        private void UniqueControlNoChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
-        {
-            var newIndex = (e.Value as IControlNO).no;
-                (BindingContext as MyControlsViewModel).SetUniqueControlIndex(newIndex);
-        }
-    }
 }

@@ -9,7 +9,7 @@ namespace Velmeto.Apps.EAS3
         public ServiceParametersPage()
         {
             InitializeComponent();
-            // parameter cell and reset popup content are built by the template pieces
+            // parameter cell and reset popup content are built by their templates
             parameterView.ItemTemplate = new DataTemplate(new ParameterCellTemplate().LoadDataTemplate);
             resetPopup.PopupView.ContentTemplate = new DataTemplate(LoadResetToFactoryDefaultsTemplate);
 
