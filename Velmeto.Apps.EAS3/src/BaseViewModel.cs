@@ -280,7 +280,7 @@ namespace Velmeto.Apps.EAS3
                     }
                     catch (Exception e)
                     {
-                        mProtocolService.Add($"BaseViewModel: Error while processing bundle data: {e.Message}.", LogLevel.ERROR);
+                        mProtocolService.Add($"BaseViewModel: Error while processing bundle data: {e.Message}.", Eas3Globals.PROT_ERR);
                     }
                 });
             MessagingCenter.Subscribe<Eas3BroadcastService, Eas3BroadcastData>(this, "broadcast",
@@ -292,7 +292,7 @@ namespace Velmeto.Apps.EAS3
                     }
                     catch (Exception e)
                     {
-                        mProtocolService.Add($"BaseViewModel: Error while processing broadcast data: {e.Message}.", LogLevel.ERROR);
+                        mProtocolService.Add($"BaseViewModel: Error while processing broadcast data: {e.Message}.", Eas3Globals.PROT_ERR);
                     }
                 });
 
@@ -521,7 +521,7 @@ namespace Velmeto.Apps.EAS3
 
             try
             {
-                mProtocolService.Add($"Warnung prüfen: 'Zu heiß' bereits erkannt: {mTooHotError}, 'Zu heiß' gesetzt: {data.TooHotError}, Dialog angezeigt: {WarningOpen}, Bild gesetzt: {!WarningImage?.IsEmpty}", LogLevel.DEBUG);
+                mProtocolService.Add($"Warnung prüfen: 'Zu heiß' bereits erkannt: {mTooHotError}, 'Zu heiß' gesetzt: {data.TooHotError}, Dialog angezeigt: {WarningOpen}, Bild gesetzt: {!WarningImage?.IsEmpty}", Eas3Globals.PROT_DBG);
                 // While the popup is open nothing below is evaluated. Flags are not reset and no
                 // other warning can take over until the popup is closed or expires after 60
                 // seconds.
@@ -540,20 +540,20 @@ namespace Velmeto.Apps.EAS3
                     mLastWarning = DateTime.Now;
                     Eas3Globals.Eas3DoorOpenError = true;
                     mDoorOpenError = true;
-                    mProtocolService.Add($"'Tür offen' Fehler erkannt und angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", LogLevel.INFO);
+                    mProtocolService.Add($"'Tür offen' Fehler erkannt und angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", Eas3Globals.PROT_INF);
                     StartWarningSounds();
                     return;
                 }
                 else if (data.DoorOpenError && WarningImage == null)
                 {
                     WarningImage = GetWarningImage(mDoorOpenLightWarningImage!, mDoorOpenDarkWarningImage!, theme);
-                    mProtocolService.Add($"'Tür offen' Fehler neu angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", LogLevel.INFO);
+                    mProtocolService.Add($"'Tür offen' Fehler neu angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", Eas3Globals.PROT_INF);
                 }
                 if (!data.DoorOpenError && mDoorOpenError)
                 {
                     mDoorOpenError = false;
                     WarningImage = null;
-                    mProtocolService.Add("'Tür offen' Fehler zurückgesetzt.", LogLevel.INFO);
+                    mProtocolService.Add("'Tür offen' Fehler zurückgesetzt.", Eas3Globals.PROT_INF);
                 }
 
                 if (data.HeatingUpError && !mHeatingUpError)
@@ -606,25 +606,25 @@ namespace Velmeto.Apps.EAS3
                     mLastWarning = DateTime.Now;
                     Eas3Globals.Eas3TooHotError = true;
                     mTooHotError = true;
-                    mProtocolService.Add($"'Zu heiß' Fehler erkannt und angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", LogLevel.INFO);
+                    mProtocolService.Add($"'Zu heiß' Fehler erkannt und angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", Eas3Globals.PROT_INF);
                     StartWarningSounds();
                     return;
                 }
                 else if (data.TooHotError && WarningImage == null)
                 {
                     WarningImage = GetWarningImage(mTooHotLightWarningImage!, mTooHotDarkWarningImage!, theme);
-                    mProtocolService.Add($"'Zu heiß' Fehler neu angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", LogLevel.INFO);
+                    mProtocolService.Add($"'Zu heiß' Fehler neu angezeigt. Bild gesetzt: {!WarningImage?.IsEmpty}", Eas3Globals.PROT_INF);
                 }
                 if (!data.TooHotError && mTooHotError)
                 {
                     mTooHotError = false;
                     WarningImage = null;
-                    mProtocolService.Add("'Zu heiß' Fehler zurückgesetzt.", LogLevel.INFO);
+                    mProtocolService.Add("'Zu heiß' Fehler zurückgesetzt.", Eas3Globals.PROT_INF);
                 }
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"HandleWarning: Failed: {e.Message}!", LogLevel.ERROR);
+                mProtocolService.Add($"HandleWarning: Failed: {e.Message}!", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -650,7 +650,7 @@ namespace Velmeto.Apps.EAS3
                 {
                     if (errorClosed)
                     {
-                        mProtocolService.Add($"Fehler '{currentErrors}' wurde bereits geschlossen und wird ignoriert.", LogLevel.INFO);
+                        mProtocolService.Add($"Fehler '{currentErrors}' wurde bereits geschlossen und wird ignoriert.", Eas3Globals.PROT_INF);
                     }
                     else
                     {
@@ -664,14 +664,14 @@ namespace Velmeto.Apps.EAS3
                             {
                                 ErrorOpen = true;
                             }
-                            mProtocolService.Add($"Neue Fehler erkannt und Popup angezeigt: {Errors}.", LogLevel.INFO);
+                            mProtocolService.Add($"Neue Fehler erkannt und Popup angezeigt: {Errors}.", Eas3Globals.PROT_INF);
                         }
                     }
                 }
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"HandleError: Failed: {e.Message}!", LogLevel.ERROR);
+                mProtocolService.Add($"HandleError: Failed: {e.Message}!", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -705,7 +705,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"Error while getting throttle infos: {e.Message}.", LogLevel.ERROR);
+                mProtocolService.Add($"Error while getting throttle infos: {e.Message}.", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -752,7 +752,7 @@ namespace Velmeto.Apps.EAS3
                 }
                 catch (Exception e)
                 {
-                    mProtocolService.Add($"Error routing to page '{name}': {e.Message}.", LogLevel.ERROR);
+                    mProtocolService.Add($"Error routing to page '{name}': {e.Message}.", Eas3Globals.PROT_ERR);
                 }
             });
         }
@@ -863,7 +863,7 @@ namespace Velmeto.Apps.EAS3
                 }
                 else
                 {
-                    mProtocolService.Add("Fehler zurückgesetzt.", LogLevel.INFO);
+                    mProtocolService.Add("Fehler zurückgesetzt.", Eas3Globals.PROT_INF);
                 }
                 // The popup closes whether or not clearing on the controller succeeded.
                 WarningOpen = false;
@@ -965,7 +965,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"GetImageFromResource: Cannot load image '{name}' from ressource: {e.Message}!", LogLevel.ERROR);
+                mProtocolService.Add($"GetImageFromResource: Cannot load image '{name}' from ressource: {e.Message}!", Eas3Globals.PROT_ERR);
             }
             // On failure the error is logged and null is returned. Callers pass the result on with
             // the null-forgiving operator.
@@ -1003,7 +1003,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"PrepareForTheme: Preparation for theme '{theme}' failed: {e.Message}!", LogLevel.ERROR);
+                mProtocolService.Add($"PrepareForTheme: Preparation for theme '{theme}' failed: {e.Message}!", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -1060,20 +1060,20 @@ namespace Velmeto.Apps.EAS3
                 Eas3Globals.CurrentPinLevel = pinLevel;
                 if (rc != 0)
                 {
-                    mProtocolService.Add($"{cmdType}: Error sending command with cmdID '{cmdID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", LogLevel.WARN);
+                    mProtocolService.Add($"{cmdType}: Error sending command with cmdID '{cmdID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.InternalError);
                     return null;
                 }
                 else
                 {
-                    mProtocolService.Add($"{cmdType}:  Command executed with command '{cmdID}', result is '{cmdResult}'.", LogLevel.INFO);
+                    mProtocolService.Add($"{cmdType}:  Command executed with command '{cmdID}', result is '{cmdResult}'.", Eas3Globals.PROT_INF);
                     return cmdResult;
                 }
             }
             catch (Exception e)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add($"{cmdType}: failed: {e.Message}", LogLevel.ERROR);
+                mProtocolService.Add($"{cmdType}: failed: {e.Message}", Eas3Globals.PROT_ERR);
             }
             return null;
         }
@@ -1129,7 +1129,7 @@ namespace Velmeto.Apps.EAS3
                     // is logged and treated as none.
                     return hasThrottle == 1;
                 }
-                mProtocolService.Add($"Illegal value for parameter 'has throttle' (paramID: {33}): {value}.", LogLevel.WARN);
+                mProtocolService.Add($"Illegal value for parameter 'has throttle' (paramID: {33}): {value}.", Eas3Globals.PROT_WARN);
                 return false;
             }
         }
@@ -1199,7 +1199,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"Error while loading controls: {e.Message}.", LogLevel.ERROR);
+                mProtocolService.Add($"Error while loading controls: {e.Message}.", Eas3Globals.PROT_ERR);
                 Eas3Globals.ControlsChanged = true;
                 SelectControlOpen = false;
             }
@@ -1245,7 +1245,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"Error while detecting IP Change: {e.Message}.", LogLevel.ERROR);
+                mProtocolService.Add($"Error while detecting IP Change: {e.Message}.", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -1264,7 +1264,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add($"Error while accepting IP Change: {e.Message}.", LogLevel.ERROR);
+                mProtocolService.Add($"Error while accepting IP Change: {e.Message}.", Eas3Globals.PROT_ERR);
             }
         }
 

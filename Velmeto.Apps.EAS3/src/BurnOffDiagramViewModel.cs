@@ -165,7 +165,7 @@ namespace Velmeto.Apps.EAS3
 
                 if (result != 0)
                 {
-                    this.mProtocolService.Add("InitStatusValues: Error getting heater bundle parameter, return code: '" + Eas3Globals.GetTextForRC(result) + "'.", 3);
+                    this.mProtocolService.Add("InitStatusValues: Error getting heater bundle parameter, return code: '" + Eas3Globals.GetTextForRC(result) + "'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.InternalError);
                 }
                 else if (values.Count() > 8)
@@ -228,7 +228,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 // problem while updating chart
-                mProtocolService.Add("Error updating chart: " + e.Message + "!", 4);
+                mProtocolService.Add("Error updating chart: " + e.Message + "!", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -356,7 +356,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch(Exception e)
             {
-                mProtocolService.Add("Error while handling background checks: '" + e.Message + ".", 4);
+                mProtocolService.Add("Error while handling background checks: '" + e.Message + ".", Eas3Globals.PROT_ERR);
             }
 
             return base.HandleBackgroundChecks();
@@ -377,7 +377,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add("UpdateDiagramData: Error updating diagram data: " + e.Message + ".", 4);
+                mProtocolService.Add("UpdateDiagramData: Error updating diagram data: " + e.Message + ".", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -414,7 +414,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception e)
             {
-                mProtocolService.Add("UpdateSteps: Error updating diagram data: " + e.Message + ".", 4);
+                mProtocolService.Add("UpdateSteps: Error updating diagram data: " + e.Message + ".", Eas3Globals.PROT_ERR);
                 BurningSteps.Clear();
             }
         }

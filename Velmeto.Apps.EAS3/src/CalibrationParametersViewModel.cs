@@ -207,7 +207,7 @@ namespace Velmeto.Apps.EAS3
             catch(Exception e)
             {
                 Message = AppResource.InternalError;
-                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", 4);
+                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3Globals.PROT_ERR);
             }
         }
 

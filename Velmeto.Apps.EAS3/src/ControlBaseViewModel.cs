@@ -131,7 +131,7 @@ namespace Velmeto.Apps.EAS3
                     var (rc, bundle1) = await mEas3ActionService.GetBundle(410, 0);
                     if (rc != Return.RC_OK)
                     {
-                        mProtocolService.Add($"InitStatusValues: Error getting UI-1 bundle parameter, return code: '{Eas3Globals.GetTextForRC(rc)}'.", eProtocolLevel.Error);
+                        mProtocolService.Add($"InitStatusValues: Error getting UI-1 bundle parameter, return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_ERR);
                         SetMessage(Resources.AppResource.InternalError);
                         return;
                     }
@@ -154,7 +154,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(Resources.AppResource.InternalError);
-                mProtocolService.Add($"InitStatusValues: failed: {ex.Message}", eProtocolLevel.Fatal);
+                mProtocolService.Add($"InitStatusValues: failed: {ex.Message}", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -210,7 +210,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(Resources.AppResource.InternalError);
-                mProtocolService.Add($"SetParameter: failed: {ex.Message}", eProtocolLevel.Fatal);
+                mProtocolService.Add($"SetParameter: failed: {ex.Message}", Eas3Globals.PROT_ERR);
             }
 
             return currentStatus;
@@ -240,7 +240,7 @@ namespace Velmeto.Apps.EAS3
             if (currTemp > 0)
             {
                 HeaterTemperature = FormatTemperature(currTemp);
-                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '{2}' is: '{HeaterTemperature}'.", eProtocolLevel.Debug);
+                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '{2}' is: '{HeaterTemperature}'.", Eas3Globals.PROT_DBG);
             }
         }
 
@@ -253,7 +253,7 @@ namespace Velmeto.Apps.EAS3
             if (currTemp > 0)
             {
                 HeaterTemperature = FormatTemperature(currTemp);
-                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '{2}' is: '{HeaterTemperature}'.", eProtocolLevel.Debug);
+                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '{2}' is: '{HeaterTemperature}'.", Eas3Globals.PROT_DBG);
             }
         }
 

@@ -64,7 +64,7 @@ namespace Velmeto.Apps.EAS3
         {
             level.Should().BeGreaterOrEqualTo(0).And.BeLessOrEqualTo(3);
 
-            this.mProtocolService.Add($"Start ChangePinLevel to level '{level}'.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start ChangePinLevel to level '{level}'.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -74,7 +74,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add("ChangePinLevel: Existing PIN level cannot be detected.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, Eas3Globals.CurrentPinLevel);
                 }
@@ -83,7 +83,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var existingPinLevel))
                 {
                     this.mProtocolService.Add($"ChangePinLevel: Existing PIN level cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, Eas3Globals.CurrentPinLevel);
                 }
@@ -91,7 +91,7 @@ namespace Velmeto.Apps.EAS3
                 if (existingPinLevel >= level)
                 {
                     this.mProtocolService.Add($"ChangePinLevel: PIN level '{level} already available'.",
-                        (int)ProtocolLevel.Info);
+                        Eas3Globals.PROT_INF);
 
                     return (rc, existingPinLevel);
                 }
@@ -133,7 +133,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"ChangePinLevel: PIN level cannot be set to '{level}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, existingPinLevel);
                 }
@@ -164,7 +164,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in ChangePinLevel: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, Eas3Globals.CurrentPinLevel);
             }
@@ -183,7 +183,7 @@ namespace Velmeto.Apps.EAS3
         {
             sensor.Should().BeGreaterOrEqualTo(0).And.BeLessOrEqualTo(7);
 
-            this.mProtocolService.Add($"Start GetSensorValue for sensor '{sensor}'.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start GetSensorValue for sensor '{sensor}'.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -196,7 +196,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetSensorValue: PIN level could not be changed to 'owner'.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return (rc, 0);
                 }
@@ -209,7 +209,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetSensorValue: Sensor value cannot be read.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -217,7 +217,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var val))
                 {
                     this.mProtocolService.Add($"GetSensorValue: Sensor value cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -227,7 +227,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in GetSensorValue: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, 0);
             }
@@ -247,7 +247,7 @@ namespace Velmeto.Apps.EAS3
         {
             no.Should().BeGreaterOrEqualTo(0).And.BeLessOrEqualTo(4);
 
-            this.mProtocolService.Add($"Start SetEas3NO with no. '{no}'.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start SetEas3NO with no. '{no}'.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -260,7 +260,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"SetEas3NO: PIN level could not be changed to 'owner'.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return (rc, 0);
                 }
@@ -273,7 +273,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"SetEas3NO: EAS no. cant be set.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -281,7 +281,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var val))
                 {
                     this.mProtocolService.Add($"SetEas3NO: Return value cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -291,7 +291,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in SetEas3NO: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, 0);
             }
@@ -303,7 +303,7 @@ namespace Velmeto.Apps.EAS3
 
         public async Task<(int RC, int No)> GetEas3NO(IPAddress address = null)
         {
-            this.mProtocolService.Add($"Start GetEas3NO.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start GetEas3NO.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -313,7 +313,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetEas3NO: Error while getting EAS no.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -321,7 +321,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var val))
                 {
                     this.mProtocolService.Add($"GetEas3NO: Return value cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -331,7 +331,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in GetEas3NO: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, 0);
             }
@@ -347,7 +347,7 @@ namespace Velmeto.Apps.EAS3
         /// <returns>Return code.</returns>
         public async Task<int> ClearEasErrors()
         {
-            this.mProtocolService.Add($"Start ClearEasErrors.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start ClearEasErrors.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -356,7 +356,7 @@ namespace Velmeto.Apps.EAS3
 
                 if (rc != (int)Rc.OK)
                 {
-                    this.mProtocolService.Add($"ClearEasErrors: Failure.", (int)ProtocolLevel.Error);
+                    this.mProtocolService.Add($"ClearEasErrors: Failure.", Eas3Globals.PROT_ERR);
 
                     return rc;
                 }
@@ -366,7 +366,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in ClearEasErrors: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION);
             }
@@ -382,7 +382,7 @@ namespace Velmeto.Apps.EAS3
         /// <param name="emulate">True for testin purposes.</param>
         public async Task<int> EasUpdate(bool emulate = false)
         {
-            this.mProtocolService.Add($"Start EasUpdate.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start EasUpdate.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -441,7 +441,7 @@ namespace Velmeto.Apps.EAS3
                                 error++;
 
                                 this.mProtocolService.Add($"EasUpdate: Failure, line: '{count}', err: '{error}', content: '{line}'.",
-                                    (int)ProtocolLevel.Warning);
+                                    Eas3Globals.PROT_WARN);
 
                                 await Task.Delay(1000);
                             }
@@ -460,7 +460,7 @@ namespace Velmeto.Apps.EAS3
 
                         if (rc != (int)Rc.OK && !isLastLine)
                         {
-                            this.mProtocolService.Add($"EasUpdate: Error on line '{count}'.", (int)ProtocolLevel.Error);
+                            this.mProtocolService.Add($"EasUpdate: Error on line '{count}'.", Eas3Globals.PROT_ERR);
 
                             return rc;
                         }
@@ -472,14 +472,14 @@ namespace Velmeto.Apps.EAS3
                     }
                 }
 
-                this.mProtocolService.Add($"Update finished.", (int)ProtocolLevel.Debug);
+                this.mProtocolService.Add($"Update finished.", Eas3Globals.PROT_DBG);
 
                 return (int)Rc.OK;
             }
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in EasUpdate: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION);
             }
@@ -507,14 +507,14 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetUpdatePos: Error getting update pos, return code: '{Eas3Globals.GetTextForRC(rc)}'.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return 0;
                 }
                 else
                 {
                     this.mProtocolService.Add($"GetUpdatePos:  update pos is '{s}'.",
-                        (int)ProtocolLevel.Info);
+                        Eas3Globals.PROT_INF);
 
                     if (int.TryParse(s, out var lines))
                     {
@@ -525,7 +525,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"GetUpdatePos: failed: {e.Message}",
-                  (int)ProtocolLevel.Error);
+                  Eas3Globals.PROT_ERR);
             }
 
             return 0;
@@ -546,7 +546,7 @@ namespace Velmeto.Apps.EAS3
             action.Should().BeGreaterThan(0).And.BeLessThan(99999);
             neededPinLevel.Should().BeGreaterOrEqualTo(0).And.BeLessOrEqualTo(3);
 
-            this.mProtocolService.Add($"Start GetBundle for action '{action}'.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start GetBundle for action '{action}'.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -561,7 +561,7 @@ namespace Velmeto.Apps.EAS3
                     if (rc != (int)Rc.OK)
                     {
                         this.mProtocolService.Add($"GetBundle: PIN level could not be changed to '{neededPinLevel}'.",
-                            (int)ProtocolLevel.Warning);
+                            Eas3Globals.PROT_WARN);
 
                         return (rc, new List<int>());
                     }
@@ -575,7 +575,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetBundle: Sensor value cannot be read.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, new List<int>());
                 }
@@ -585,7 +585,7 @@ namespace Velmeto.Apps.EAS3
                 if (data.Count() == 0)
                 {
                     this.mProtocolService.Add($"GetBundle: data collection cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, data);
                 }
@@ -595,7 +595,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in GetBundle: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, new List<int>());
             }
@@ -607,7 +607,7 @@ namespace Velmeto.Apps.EAS3
 
         public async Task<(int RC, int No)> GetHeaterNO(bool force = false)
         {
-            this.mProtocolService.Add($"Start GetHeaterNO.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start GetHeaterNO.", Eas3Globals.PROT_DBG);
 
             if (!force && Eas3Globals.CurrentHeaterNO > 0)
             {
@@ -625,7 +625,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetHeaterNO: PIN level could not be changed to 'owner'.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return (rc, 0);
                 }
@@ -638,7 +638,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetHeaterNO: Heater no cannot be read.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -646,7 +646,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var val))
                 {
                     this.mProtocolService.Add($"GetHeaterNO: Heater no cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -656,7 +656,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in GetHeaterNO: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, 0);
             }
@@ -669,7 +669,7 @@ namespace Velmeto.Apps.EAS3
         public async Task<(int RC, int ParamValue)> GetHeaterParameter(int paramID)
         {
             this.mProtocolService.Add($"Start GetHeaterParameter, paramID: '{paramID}'.",
-                (int)ProtocolLevel.Debug);
+                Eas3Globals.PROT_DBG);
 
             try
             {
@@ -681,7 +681,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetHeaterParameter: Could not get current heater no.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return (rc, 0);
                 }
@@ -694,7 +694,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetHeaterParameter: Param '{paramID}' could not be get for Heater with NO '{Eas3Globals.CurrentHeaterNO}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -702,7 +702,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var val))
                 {
                     this.mProtocolService.Add($"GetHeaterParameter: Parameter value cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -722,7 +722,7 @@ namespace Velmeto.Apps.EAS3
         public async Task<(int RC, int ParamValue)> SetHeaterParameter(int paramID, string paramVal)
         {
             this.mProtocolService.Add($"Start SetHeaterParameter, paramID: '{paramID}', paramVal: '{paramVal}'.",
-                (int)ProtocolLevel.Debug);
+                Eas3Globals.PROT_DBG);
 
             try
             {
@@ -732,7 +732,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"GetHeaterParameter: Could not get current heater no.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return (rc, 0);
                 }
@@ -747,7 +747,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"SetHeaterParameter: Param '{paramID}' with value '{paramVal}', action: '{action}' could not be set for Heater with NO '{Eas3Globals.CurrentHeaterNO}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -755,7 +755,7 @@ namespace Velmeto.Apps.EAS3
                 if (!int.TryParse(s, out var val))
                 {
                     this.mProtocolService.Add($"GetHeaterParameter: Parameter value cannot be parsed: '{s}'.",
-                        (int)ProtocolLevel.Error);
+                        Eas3Globals.PROT_ERR);
 
                     return (rc, 0);
                 }
@@ -765,7 +765,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in SetHeaterParameter, param '{paramID}' with value '{paramVal}': '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, 0);
             }
@@ -786,7 +786,7 @@ namespace Velmeto.Apps.EAS3
             ssid.Should().NotBeNullOrEmpty();
             password.Should().NotBeNullOrEmpty();
 
-            this.mProtocolService.Add($"Start HomeWlanLogin for ssid '{ssid}.'.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start HomeWlanLogin for ssid '{ssid}.'.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -797,7 +797,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"HomeWlanLogin: PIN level could not be changed to 'owner'.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return rc;
                 }
@@ -810,7 +810,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"HomeWlanLogin: Setting home WLAN SSID '{ssid}' failed.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return rc;
                 }
@@ -825,7 +825,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"HomeWlanLogin: Setting home WLAN password failed.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return rc;
                 }
@@ -838,7 +838,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"HomeWlanLogin: Changing WLAN mode to home failed.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return rc;
                 }
@@ -850,7 +850,7 @@ namespace Velmeto.Apps.EAS3
                 if (rc != (int)Rc.OK)
                 {
                     this.mProtocolService.Add($"HomeWlanLogin: Restart WLAN failed.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return rc;
                 }
@@ -858,20 +858,20 @@ namespace Velmeto.Apps.EAS3
                 if (!await this.mWlanHelperService.WlanLogin(ssid, password))
                 {
                     this.mProtocolService.Add($"HomeWlanLogin: Login to home WLAN failed.",
-                        (int)ProtocolLevel.Warning);
+                        Eas3Globals.PROT_WARN);
 
                     return (int)Rc.CONNECTION_ERROR;
                 }
 
                 this.mProtocolService.Add($"HomeWlanLogin for ssid '{ssid}.' successful.",
-                    (int)ProtocolLevel.Debug);
+                    Eas3Globals.PROT_DBG);
 
                 return (int)Rc.OK;
             }
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in HomeWlanLogin: '{e.Message}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return (int)Rc.EXCEPTION;
             }
@@ -901,7 +901,7 @@ namespace Velmeto.Apps.EAS3
             easAddress.Should().NotBeNull("CallAction: EAS3 address must be available!");
 
             var logVal = action == (int)ActionCodeExt.HOME_WLAN_PASSWORD_SET ? "***" : paramVal;
-            this.mProtocolService.Add($"Start CallAction for action '{action}' with paramID: '{paramID}', paramVal: {logVal}.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start CallAction for action '{action}' with paramID: '{paramID}', paramVal: {logVal}.", Eas3Globals.PROT_DBG);
 
             var returnVal = string.Empty;
             var pinLevel = Eas3Globals.CurrentPinLevel;
@@ -951,7 +951,7 @@ namespace Velmeto.Apps.EAS3
                     (easRC, returnVal, pinLevel) = this.CheckEasResult(content, action, isCollectionAction);
 
                     this.mProtocolService.Add($"CallAction: return value is '{returnVal}' for content: '{content}'.",
-                        (int)ProtocolLevel.Debug);
+                        Eas3Globals.PROT_DBG);
 
                     return (easRC, returnVal, pinLevel);
                 }
@@ -959,7 +959,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in CallAction: '{e.Message}', PIN level: '{pinLevel}'!",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.EXCEPTION, null, Eas3Globals.CurrentPinLevel);
             }
@@ -976,7 +976,7 @@ namespace Velmeto.Apps.EAS3
         {
             formContent.Should().NotBeNull();
 
-            this.mProtocolService.Add($"Start EasCall with call method '{callMethod}'.", (int)ProtocolLevel.Debug);
+            this.mProtocolService.Add($"Start EasCall with call method '{callMethod}'.", Eas3Globals.PROT_DBG);
 
             try
             {
@@ -986,7 +986,7 @@ namespace Velmeto.Apps.EAS3
                 if (callMethod == CallMethod.Tcp)
                 {
                     this.mProtocolService.Add($"EasCall: use TCP call for query '{logQuery}'.",
-                        (int)ProtocolLevel.Debug);
+                        Eas3Globals.PROT_DBG);
 
                     var rc = (int)Rc.OK;
                     var content = string.Empty;
@@ -1003,7 +1003,7 @@ namespace Velmeto.Apps.EAS3
                         if (repeat)
                         {
                             this.mProtocolService.Add($"Repeat TCP call (count: '{repeatCount}').",
-                                (int)ProtocolLevel.Info);
+                                Eas3Globals.PROT_INF);
                         }
 
                         repeatCount++;
@@ -1011,19 +1011,19 @@ namespace Velmeto.Apps.EAS3
                     while (repeat);
 
                     this.mProtocolService.Add($"EasCall: return with rc: '{Eas3Globals.GetTextForRC(rc)}' and content: '{content}'.",
-                        (int)ProtocolLevel.Debug);
+                        Eas3Globals.PROT_DBG);
 
                     return (rc, content);
                 }
                 else
                 {
                     this.mProtocolService.Add($"EasCall: use HTTP/GET call for query '{logQuery}'.",
-                        (int)ProtocolLevel.Debug);
+                        Eas3Globals.PROT_DBG);
 
                     var (rc, content) = await this.mHttpHelperService.HttpCall(address, "/?" + query);
 
                     this.mProtocolService.Add($"EasCall: return with rc: '{Eas3Globals.GetTextForRC(rc)}' and content: '{content}'.",
-                        (int)ProtocolLevel.Debug);
+                        Eas3Globals.PROT_DBG);
 
                     return (rc, content);
                 }
@@ -1031,7 +1031,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Unknown error in EasCall: '{e.Message}'!",
-                    (int)ProtocolLevel.Info);
+                    Eas3Globals.PROT_INF);
 
                 return ((int)Rc.CONNECTION_ERROR, null);
             }
@@ -1062,7 +1062,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"Error parsing EAS result '{content}': {e.Message}",
-                    (int)ProtocolLevel.Error);
+                    Eas3Globals.PROT_ERR);
 
                 return ((int)Rc.UNDEFINED_ERROR, null, null);
             }
@@ -1136,7 +1136,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"CheckEasResult: Error checking EAS result '{content}': {e.Message}",
-                    (int)ProtocolLevel.Info);
+                    Eas3Globals.PROT_INF);
 
                 return ((int)Rc.EAS_RETURN_VALUE_NOT_CHECKED, null, Eas3Globals.CurrentPinLevel);
             }
@@ -1204,7 +1204,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 this.mProtocolService.Add($"CompressLines: Error while compressing array: {e.Message}",
-                    (int)ProtocolLevel.Info);
+                    Eas3Globals.PROT_INF);
 
                 return data;
             }

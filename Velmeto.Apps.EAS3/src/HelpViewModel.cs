@@ -33,7 +33,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(Resources.AppResource.InternalError);
-                mProtocolService.Add($"InitStatusValues: initialization failed: {ex.Message}.", eProtocolLevel.Fatal);
+                mProtocolService.Add($"InitStatusValues: initialization failed: {ex.Message}.", Eas3Globals.PROT_ERR);
             }
         }
     }

@@ -11,7 +11,7 @@ namespace Velmeto.Apps.EAS3
         /// <summary>
         /// Add a protocol entry to the debug protocol. 
         /// </summary>
-        void Add(string item, int level = 2);
+        void Add(string item, int level = Eas3Globals.PROT_INF);
 
         /// <summary>
         /// Return the content of one or more log protocol entries.

@@ -342,7 +342,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add($"OnAppearing: failed: {ex.Message}", eProtocolLevel.Fatal);
+                mProtocolService.Add($"OnAppearing: failed: {ex.Message}", Eas3Globals.PROT_ERR);
             }
         }
 

@@ -127,7 +127,7 @@ namespace Velmeto.Apps.EAS3
                 // Every exception from the steps above ends here, including failed assertions. It
                 // is logged and not rethrown.
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add($"InitStatusValues: failed: {ex.Message}", 4);
+                mProtocolService.Add($"InitStatusValues: failed: {ex.Message}", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Velmeto.Apps.EAS3
             // internal error message, the counters keep their values.
             if (returnCode != 0)
             {
-                mProtocolService.Add($"GetAllParameters: Error getting bundle '{(int)Bundles.GUI2}' parameter, return code: '{returnCode}'.", 3);
+                mProtocolService.Add($"GetAllParameters: Error getting bundle '{(int)Bundles.GUI2}' parameter, return code: '{returnCode}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.InternalError);
                 return null;
             }

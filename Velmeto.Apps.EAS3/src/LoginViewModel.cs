@@ -229,7 +229,7 @@ namespace Velmeto.Apps.EAS3
                 }
                 else
                 {
-                    mProtocolService.Add("No free control no found!", 3);
+                    mProtocolService.Add("No free control no found!", Eas3Globals.PROT_WARN);
                 }
 
                 ControlName = $"EAS3 Nr. {UniqueControlNO}";
@@ -276,13 +276,13 @@ namespace Velmeto.Apps.EAS3
         private async void OnLoginClicked(object obj)
         {
             // Start home wifi login.
-            mProtocolService.Add("Start home WLAN login for SSID '" + HomeWlanSsid + "'.", 2);
+            mProtocolService.Add("Start home WLAN login for SSID '" + HomeWlanSsid + "'.", Eas3Globals.PROT_INF);
 
             // In burning phase login is not available.
             if (Eas3Globals.BurningPhase)
             {
                 SetMessage(AppResource.BurnupActive);
-                mProtocolService.Add("Home WLAN login: Burnup active.", 1);
+                mProtocolService.Add("Home WLAN login: Burnup active.", Eas3Globals.PROT_DBG);
                 return;
             }
 
@@ -297,16 +297,16 @@ namespace Velmeto.Apps.EAS3
             // Switch to Wifi
             if (mWlanHelperService.GetCurrentWifiNetwork() != "EAS3user")
             {
-                mProtocolService.Add("Home WLAN login: User AP is not active - try to switch it on.", 1);
+                mProtocolService.Add("Home WLAN login: User AP is not active - try to switch it on.", Eas3Globals.PROT_DBG);
                 var resultSwitch = await mWlanHelperService.WlanLogin("EAS3user", "<USER_AP_PASSWORD>");
 
                 if (!resultSwitch)
                 {
-                    mProtocolService.Add("HomeWlanLogin: could not switch back to user AP!", 1);
+                    mProtocolService.Add("HomeWlanLogin: could not switch back to user AP!", Eas3Globals.PROT_DBG);
                 }
                 else
                 {
-                    mProtocolService.Add("HomeWlanLogin: Switch back to user AP successful!", 1);
+                    mProtocolService.Add("HomeWlanLogin: Switch back to user AP successful!", Eas3Globals.PROT_DBG);
                 }
             }
 
@@ -315,7 +315,7 @@ namespace Velmeto.Apps.EAS3
 
             if (rc == 0)
             {
-                mProtocolService.Add("Home WLAN login successful for SSID '" + HomeWlanSsid + "' successful.", 2);
+                mProtocolService.Add("Home WLAN login successful for SSID '" + HomeWlanSsid + "' successful.", Eas3Globals.PROT_INF);
                 Preferences.Set("HomeWlanActive", "true");
                 Preferences.Set("HomeWlanSsid", HomeWlanSsid);
                 await StoreHomeWlanPassword(HomeWlanPassword);
@@ -327,7 +327,7 @@ namespace Velmeto.Apps.EAS3
             }
             else
             {
-                mProtocolService.Add("Home WLAN login for SSID '" + HomeWlanSsid + "' not successful (rc: '" + Eas3Globals.GetTextForRC(rc) + "')!", 3);
+                mProtocolService.Add("Home WLAN login for SSID '" + HomeWlanSsid + "' not successful (rc: '" + Eas3Globals.GetTextForRC(rc) + "')!", Eas3Globals.PROT_WARN);
 
                 // Clear input on error - avoid too many retries with the same password! 
                 Device.BeginInvokeOnMainThread(() =>
@@ -354,7 +354,7 @@ namespace Velmeto.Apps.EAS3
 
             if (rc != 0)
             {
-                mProtocolService.Add($"SetEas3NO: Error while setting the EAS3 number to '{no}', return code: '{rc}'.", 4);
+                mProtocolService.Add($"SetEas3NO: Error while setting the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
                 SetMessage(AppResource.ErrorWhileSettingEas3No);
                 return false;
             }
@@ -364,19 +364,19 @@ namespace Velmeto.Apps.EAS3
 
             if (rc != 0)
             {
-                mProtocolService.Add($"SetEas3NO: Error while verifying the EAS3 number to '{no}', return code: '{rc}'.", 4);
+                mProtocolService.Add($"SetEas3NO: Error while verifying the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
                 SetMessage(AppResource.ErrorWhileSettingEas3No);
                 return false;
             }
 
             if (uiNo != no)
             {
-                mProtocolService.Add($"SetEas3NO: verifying the EAS3 number '{no}' failed, current number is: '{uiNo}'.", 3);
+                mProtocolService.Add($"SetEas3NO: verifying the EAS3 number '{no}' failed, current number is: '{uiNo}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.ErrorWhileSettingEas3No);
                 return false;
             }
 
-            mProtocolService.Add($"SetEas3NO: Successfully switched to new EAS3 number '{no}'.", 2);
+            mProtocolService.Add($"SetEas3NO: Successfully switched to new EAS3 number '{no}'.", Eas3Globals.PROT_INF);
             Eas3Globals.ActiveEas3NO = no;
             UniqueControlNO = uiNO;
             return true;
@@ -412,17 +412,17 @@ namespace Velmeto.Apps.EAS3
 
                 if (connect)
                 {
-                    mProtocolService.Add($"TryToGetAndStoreEas3IP: Store address {address} for {uiNO} (UI No.!).", 2);
+                    mProtocolService.Add($"TryToGetAndStoreEas3IP: Store address {address} for {uiNO} (UI No.!).", Eas3Globals.PROT_INF);
                     var pid = MultipleControls ? uiNO - 1 : id;
                     mConnectService.UpdateControlPreferences(pid, address, controlName);
 
                     if (UiNoConflict && MultipleControls)
                     {
-                        mProtocolService.Add($"TryToGetAndStoreEas3IP: EAS3 ID must be changed to {uiNO} (UI No.!) because of ID conflict and multiple controls.", 2);
+                        mProtocolService.Add($"TryToGetAndStoreEas3IP: EAS3 ID must be changed to {uiNO} (UI No.!) because of ID conflict and multiple controls.", Eas3Globals.PROT_INF);
 
                         if (!await SetEas3NO(no: uiNO - 1, uiNO: uiNO, address: address))
                         {
-                            mProtocolService.Add($"TryToGetAndStoreEas3IP: EAS3 ID could not be changed to {uiNO} (UI No.!), set flag to try later on.", 2);
+                            mProtocolService.Add($"TryToGetAndStoreEas3IP: EAS3 ID could not be changed to {uiNO} (UI No.!), set flag to try later on.", Eas3Globals.PROT_INF);
                             Preferences.Set("PrefChangeEas3No", uiNO);
                         }
                     }
@@ -436,12 +436,12 @@ namespace Velmeto.Apps.EAS3
             // Store no/id info at least
             if (!connect)
             {
-                mProtocolService.Add($"TryToGetAndStoreEas3IP: Store id/name for {uiNO} (UI No.!), address must be set later on.", 2);
+                mProtocolService.Add($"TryToGetAndStoreEas3IP: Store id/name for {uiNO} (UI No.!), address must be set later on.", Eas3Globals.PROT_INF);
                 mConnectService.UpdateControlPreferences(uiNO - 1, null, controlName);
 
                 if (UiNoConflict)
                 {
-                    mProtocolService.Add($"TryToGetAndStoreEas3IP: No address for changing EAS3 ID to {uiNO} (UI No.!), set flag to try later on.", 2);
+                    mProtocolService.Add($"TryToGetAndStoreEas3IP: No address for changing EAS3 ID to {uiNO} (UI No.!), set flag to try later on.", Eas3Globals.PROT_INF);
                     Preferences.Set("PrefChangeEas3No", uiNO);
                 }
             }

@@ -269,7 +269,7 @@ namespace Velmeto.Apps.EAS3
         catch (Exception e)
         {
           SetMessage(Resources.AppResource.InternalError);
-          mProtocolService.Add($"InitStatusValues: initialization failed: {e.Message}.", (int)ProtocolService.ProtocolType.protERR);
+          mProtocolService.Add($"InitStatusValues: initialization failed: {e.Message}.", Eas3Globals.PROT_ERR);
         }
       }
       // --------------------------------------------------------------
@@ -368,7 +368,7 @@ namespace Velmeto.Apps.EAS3
         var (rc, eas3NO) = await mEas3ActionService.SetEas3NO(no, address);
         if (rc != 0)
         {
-          mProtocolService.Add($"SetEas3NO: Error while setting the EAS3 number to '{no}', return code: '{rc}'.", (int)ProtocolService.ProtocolType.protERR);
+          mProtocolService.Add($"SetEas3NO: Error while setting the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
           SetMessage(Resources.AppResource.ErrorWhileSettingEas3No);
           return false;
         }
@@ -378,17 +378,17 @@ namespace Velmeto.Apps.EAS3
         (rc, eas3NO) = await mEas3ActionService.GetEas3NO(address);
         if (rc != 0)
         {
-          mProtocolService.Add($"SetEas3NO: Error while verifying the EAS3 number to '{no}', return code: '{rc}'.", (int)ProtocolService.ProtocolType.protERR);
+          mProtocolService.Add($"SetEas3NO: Error while verifying the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
           SetMessage(Resources.AppResource.ErrorWhileSettingEas3No);
           return false;
         }
         if (eas3NO != no)
         {
-          mProtocolService.Add($"SetEas3NO: verifying the EAS3 number '{no}' failed, current number is: '{eas3NO}'.", (int)ProtocolService.ProtocolType.protCRIT);
+          mProtocolService.Add($"SetEas3NO: verifying the EAS3 number '{no}' failed, current number is: '{eas3NO}'.", Eas3Globals.PROT_WARN);
           SetMessage(Resources.AppResource.ErrorWhileSettingEas3No);
           return false;
         }
-        mProtocolService.Add($"SetEas3NO: Successfully switched to new EAS3 number '{no}'.", (int)ProtocolService.ProtocolType.protCOM);
+        mProtocolService.Add($"SetEas3NO: Successfully switched to new EAS3 number '{no}'.", Eas3Globals.PROT_INF);
         if (active)
         {
           Eas3Globals.ActiveEas3NO = no;

@@ -111,7 +111,7 @@ namespace Velmeto.Apps.EAS3
       }
       catch (Exception e)
       {
-        mProtocolService.Add($"Error while applying options: {e.Message}.", (int)ProtocolService.ProtocolType.protERR);
+        mProtocolService.Add($"Error while applying options: {e.Message}.", Eas3Globals.PROT_ERR);
       }
     }
     // --------------------------------------------------------------

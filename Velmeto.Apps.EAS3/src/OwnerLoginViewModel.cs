@@ -63,7 +63,7 @@ namespace Velmeto.Apps.EAS3
     //
     private async void OnLoginClicked(object obj)
     {
-      mProtocolService.Add("Start switch to owner level (change PIN level to owner)..", (int)ProtocolService.ProtocolType.protCOM);
+      mProtocolService.Add("Start switch to owner level (change PIN level to owner)..", Eas3Globals.PROT_INF);
       try
       {
         if (Eas3Globals.BurningPhase)
@@ -81,7 +81,7 @@ namespace Velmeto.Apps.EAS3
         var (rc, level) = await mEas3ActionService.ChangePinLevel(1);
         if (rc == 0)
         {
-          mProtocolService.Add("Switch to owner level successful..", (int)ProtocolService.ProtocolType.protCOM);
+          mProtocolService.Add("Switch to owner level successful..", Eas3Globals.PROT_INF);
           Eas3Globals.CurrentPinLevel = level;
           LoginRunning = false;
           SetMessage(Resources.AppResource.LoginSuccessful);
@@ -90,14 +90,14 @@ namespace Velmeto.Apps.EAS3
         }
         else
         {
-          mProtocolService.Add($"Set owner level not successful (rc: '{Eas3Globals.GetTextForRC(rc)}')!", (int)ProtocolService.ProtocolType.protCRIT);
+          mProtocolService.Add($"Set owner level not successful (rc: '{Eas3Globals.GetTextForRC(rc)}')!", Eas3Globals.PROT_WARN);
           LoginRunning = false;
           SetMessage(Resources.AppResource.OwnerLoginFailed);
         }
       }
       catch (Exception e)
       {
-        mProtocolService.Add($"OnLoginClicked: failed: {e.Message}.", (int)ProtocolService.ProtocolType.protERR);
+        mProtocolService.Add($"OnLoginClicked: failed: {e.Message}.", Eas3Globals.PROT_ERR);
         SetMessage(Resources.AppResource.InternalError);
         LoginRunning = false;
       }

@@ -405,7 +405,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 SetMessage(Resources.AppResource.InternalError);
-                mProtocolService.Add("InitStatusValues: failed: " + e.Message, Eas3LogLevel.ERROR);
+                mProtocolService.Add("InitStatusValues: failed: " + e.Message, Eas3Globals.PROT_ERR);
             }
         }
 
@@ -421,7 +421,7 @@ namespace Velmeto.Apps.EAS3
 
             if (rc != Eas3Constants.RETURN_OK)
             {
-                mProtocolService.Add($"GetAllParameters: Error getting bundle '{Eas3Constants.EAS3_BUNDLE_GUI1}' parameter, return code: '{rc}'.", Eas3LogLevel.WARNING);
+                mProtocolService.Add($"GetAllParameters: Error getting bundle '{Eas3Constants.EAS3_BUNDLE_GUI1}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(Resources.AppResource.InternalError);
                 return null;
             }
@@ -464,7 +464,7 @@ namespace Velmeto.Apps.EAS3
             {
                 if (String.IsNullOrEmpty(buttonID))
                 {
-                    mProtocolService.Add("SetParameter: Empty Button ID.", Eas3LogLevel.ERROR);
+                    mProtocolService.Add("SetParameter: Empty Button ID.", Eas3Globals.PROT_ERR);
                     SetMessage(Resources.AppResource.CannotSetParameter);
                     return;
                 }
@@ -472,7 +472,7 @@ namespace Velmeto.Apps.EAS3
                 var settings = ParameterSettings.Get(buttonID);
                 if (settings == null)
                 {
-                    mProtocolService.Add($"SetParameter: No settings found for button ID: '{buttonID}'.", Eas3LogLevel.ERROR);
+                    mProtocolService.Add($"SetParameter: No settings found for button ID: '{buttonID}'.", Eas3Globals.PROT_ERR);
                     SetMessage(Resources.AppResource.CannotSetParameter);
                     return;
                 }
@@ -481,14 +481,14 @@ namespace Velmeto.Apps.EAS3
 
                 if (Eas3Constants.RETURN_OK != rc)
                 {
-                    mProtocolService.Add($"SetParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3LogLevel.WARNING);
+                    mProtocolService.Add($"SetParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(Resources.AppResource.ErrorWhileSettingParameter);
                     return;
                 }
 
                 if (ParameterValue.ToString() != value)
                 {
-                    mProtocolService.Add($"SetParameter: Error while checking parameter status '{settings.ParameterID}'.", Eas3LogLevel.WARNING);
+                    mProtocolService.Add($"SetParameter: Error while checking parameter status '{settings.ParameterID}'.", Eas3Globals.PROT_WARN);
                     SetMessage(Resources.AppResource.ErrorWhileCheckingParameter);
                     return;
                 }
@@ -509,7 +509,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 Message = Resources.AppResource.InternalError;
-                mProtocolService.Add($"SetParameter: failed for '{buttonID}': " + e.Message, Eas3LogLevel.ERROR);
+                mProtocolService.Add($"SetParameter: failed for '{buttonID}': " + e.Message, Eas3Globals.PROT_ERR);
             }
         }
 

@@ -16,16 +16,6 @@ namespace Velmeto.Apps.EAS3
     {
         protected ConcurrentQueue<string> mItems = new ConcurrentQueue<string>();
 
-        /// <summary>
-        /// Protocol levels of communication, critical and error entries.
-        /// </summary>
-        public enum ProtocolType
-        {
-            protCOM = Eas3Globals.PROT_INF,
-            protCRIT = Eas3Globals.PROT_WARN,
-            protERR = Eas3Globals.PROT_ERR,
-        }
-        
         #region IProtocol-Implementierung
 
         /// <summary>

@@ -267,7 +267,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 Message = Resources.AppResource.InternalError;
-                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3LogLevel.ERROR);
+                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -283,7 +283,7 @@ namespace Velmeto.Apps.EAS3
             var settings = ParameterSettings.Get(name);
             if (settings == null)
             {
-                mProtocolService.Add($"GetHeaterParameter: No settings found for button ID: '{name}'.", Eas3LogLevel.ERROR);
+                mProtocolService.Add($"GetHeaterParameter: No settings found for button ID: '{name}'.", Eas3Globals.PROT_ERR);
                 SetMessage(Resources.AppResource.ErrorWhileSettingParameter);
                 return 0;
             }
@@ -292,7 +292,7 @@ namespace Velmeto.Apps.EAS3
 
             if (rc != Eas3Constants.RETURN_OK)
             {
-                mProtocolService.Add($"GetHeaterParameter: Error getting '{name}' parameter, return code: '{rc}'.", Eas3LogLevel.WARNING);
+                mProtocolService.Add($"GetHeaterParameter: Error getting '{name}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(Resources.AppResource.ErrorWhileCheckingParameter);
             }
 

@@ -91,7 +91,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception e)
             {
                 SetMessage(Resources.AppResource.InternalError);
-                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3LogLevel.ERROR);
+                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3Globals.PROT_ERR);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Velmeto.Apps.EAS3
         /// <param name="obj">Object.</param>
         private async void OnLoginClicked(object obj)
 		{
-			mProtocolService.Add("Start allow service level.", Eas3LogLevel.INFO);
+			mProtocolService.Add("Start allow service level.", Eas3Globals.PROT_INF);
 			try
 			{
                 if (Eas3Globals.BurningPhase)
@@ -126,7 +126,7 @@ namespace Velmeto.Apps.EAS3
             }
 			catch (Exception ex)
 			{
-				mProtocolService.Add("OnLoginClicked: failed: " + ex.Message + ".", Eas3LogLevel.ERROR);
+				mProtocolService.Add("OnLoginClicked: failed: " + ex.Message + ".", Eas3Globals.PROT_ERR);
 				SetMessage(Resources.AppResource.InternalError);
                 LoginRunning = false;
 			}

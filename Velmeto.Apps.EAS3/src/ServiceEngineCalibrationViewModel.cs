@@ -66,7 +66,7 @@ namespace Velmeto.Apps.EAS3
 			catch (Exception e)
 			{
                 SetMessage(Resources.AppResource.InternalError);
-                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3LogLevel.ERROR);
+                mProtocolService.Add("InitStatusValues: initialization failed: " + e.Message + ".", Eas3Globals.PROT_ERR);
             }
 		}
 
@@ -102,7 +102,7 @@ namespace Velmeto.Apps.EAS3
 
             if (rc != Eas3Constants.RETURN_OK)
             {
-                mProtocolService.Add($"GetAllParameters: Error getting HE bundle parameter, return code: '{rc}'.", Eas3LogLevel.WARNING);
+                mProtocolService.Add($"GetAllParameters: Error getting HE bundle parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(Resources.AppResource.InternalError);
                 return false;
             }

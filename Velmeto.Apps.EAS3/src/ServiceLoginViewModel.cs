@@ -118,14 +118,14 @@ namespace Velmeto.Apps.EAS3
             catch (System.Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add(string.Format("InitStatusValues: initialization failed: {0}.", ex.Message), Protocol.ProtocolLevel.Error);
+                mProtocolService.Add(string.Format("InitStatusValues: initialization failed: {0}.", ex.Message), Eas3Globals.PROT_ERR);
             }
         }
         #endregion
 
         private async void OnLoginClicked(object obj)
         {
-            mProtocolService.Add("Start service WLAN login (change PIN level to handicraft)..", Protocol.ProtocolLevel.Info);
+            mProtocolService.Add("Start service WLAN login (change PIN level to handicraft)..", Eas3Globals.PROT_INF);
             if (Eas3Globals.BurningPhase)
             {
                 SetMessage(AppResource.BurnupActive);
@@ -140,7 +140,7 @@ namespace Velmeto.Apps.EAS3
                 var (rc, pinLevel) = await mEas3ActionService.ChangePinLevel(3, ServiceWlanPassword, null);
                 if (rc == 0)
                 {
-                    mProtocolService.Add("Service WLAN login successful..", Protocol.ProtocolLevel.Info);
+                    mProtocolService.Add("Service WLAN login successful..", Eas3Globals.PROT_INF);
                     SetMessage(AppResource.LoginSuccessful);
                     Eas3Globals.CurrentPinLevel = pinLevel;
                     Eas3Globals.CurrentWlanMode = WlanMode.ServiceAP;
@@ -150,14 +150,14 @@ namespace Velmeto.Apps.EAS3
                 }
                 else 
                 { 
-                    mProtocolService.Add($"Service WLAN login not successful (rc: '{Eas3Globals.GetTextForRC(rc)}')!", Protocol.ProtocolLevel.Warning);
+                    mProtocolService.Add($"Service WLAN login not successful (rc: '{Eas3Globals.GetTextForRC(rc)}')!", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.LoginError);
                     LoginRunning = false;
                 }
             }
             catch (System.Exception ex)
             {
-                mProtocolService.Add(string.Format("OnLoginClicked: failed: {0}.", ex.Message), Protocol.ProtocolLevel.Error);
+                mProtocolService.Add(string.Format("OnLoginClicked: failed: {0}.", ex.Message), Eas3Globals.PROT_ERR);
                 SetMessage(AppResource.InternalError);
                 LoginRunning = false;
             }

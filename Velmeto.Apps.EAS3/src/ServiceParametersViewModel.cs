@@ -297,7 +297,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add(string.Format("InitStatusValues: initialization failed: {0}.", ex.Message), Protocol.ProtocolLevel.Error);
+                mProtocolService.Add(string.Format("InitStatusValues: initialization failed: {0}.", ex.Message), Eas3Globals.PROT_ERR);
             }
         }
 
@@ -310,7 +310,7 @@ namespace Velmeto.Apps.EAS3
             {
                 if (string.IsNullOrEmpty(buttonID))
                 {
-                    mProtocolService.Add("SetHeaterParameter: Empty Button ID.", Protocol.ProtocolLevel.Error);
+                    mProtocolService.Add("SetHeaterParameter: Empty Button ID.", Eas3Globals.PROT_ERR);
                     SetMessage(AppResource.CannotSetParameter);
                     return;
                 }
@@ -318,7 +318,7 @@ namespace Velmeto.Apps.EAS3
                 ParameterSettings settings = ParameterSettings.Get(buttonID);
                 if (settings == null)
                 {
-                    mProtocolService.Add("SetHeaterParameter: No settings found for button ID: '" + buttonID + "'.", Protocol.ProtocolLevel.Error);
+                    mProtocolService.Add("SetHeaterParameter: No settings found for button ID: '" + buttonID + "'.", Eas3Globals.PROT_ERR);
                     SetMessage(AppResource.CannotSetParameter);
                     return;
                 }
@@ -326,13 +326,13 @@ namespace Velmeto.Apps.EAS3
                 var (rc, paramVal) = await mEas3ActionService.SetHeaterParameter(settings.ParameterID, ParameterValue.ToString());
                 if (rc != 0)
                 {
-                    mProtocolService.Add($"SetHeaterParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Protocol.ProtocolLevel.Warning);
+                    mProtocolService.Add($"SetHeaterParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileSettingParameter);
                     return;
                 }
                 if (ParameterValue != paramVal)
                 {
-                    mProtocolService.Add($"SetHeaterParameter: Error while checking parameter status '{settings.ParameterID}'.", Protocol.ProtocolLevel.Warning);
+                    mProtocolService.Add($"SetHeaterParameter: Error while checking parameter status '{settings.ParameterID}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileCheckingParameter);
                     return;
                 }
@@ -351,7 +351,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add(string.Format("SetHeaterParameter: Failed: {0}.", ex.Message), Protocol.ProtocolLevel.Error);
+                mProtocolService.Add(string.Format("SetHeaterParameter: Failed: {0}.", ex.Message), Eas3Globals.PROT_ERR);
             }
         }
 
@@ -364,7 +364,7 @@ namespace Velmeto.Apps.EAS3
             {
                 if (string.IsNullOrEmpty(buttonID))
                 {
-                    mProtocolService.Add("SetParameter: Empty Button ID.", Protocol.ProtocolLevel.Error);
+                    mProtocolService.Add("SetParameter: Empty Button ID.", Eas3Globals.PROT_ERR);
                     SetMessage(AppResource.CannotSetParameter);
                     return;
                 }
@@ -372,7 +372,7 @@ namespace Velmeto.Apps.EAS3
                 ParameterSettings settings = ParameterSettings.Get(buttonID);
                 if (settings == null)
                 {
-                    mProtocolService.Add("SetParameter: No settings found for button ID: '" + buttonID + "'.", Protocol.ProtocolLevel.Error);
+                    mProtocolService.Add("SetParameter: No settings found for button ID: '" + buttonID + "'.", Eas3Globals.PROT_ERR);
                     SetMessage(AppResource.CannotSetParameter);
                     return;
                 }
@@ -380,13 +380,13 @@ namespace Velmeto.Apps.EAS3
                 var (rc, paramValue, rPinlevel) = await mEas3ActionService.CallAction(401, settings.ParameterID, ParameterValue.ToString(), false, null);
                 if (rc != 0)
                 {
-                    mProtocolService.Add($"SetParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Protocol.ProtocolLevel.Warning);
+                    mProtocolService.Add($"SetParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileSettingParameter);
                     return;
                 }
                 if (ParameterValue.ToString() != paramValue)
                 {
-                    mProtocolService.Add($"SetParameter: Error while checking parameter status '{settings.ParameterID}'.", Protocol.ProtocolLevel.Warning);
+                    mProtocolService.Add($"SetParameter: Error while checking parameter status '{settings.ParameterID}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileCheckingParameter);
                     return;
                 }
@@ -413,7 +413,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add("SetParameter: failed for '" + buttonID + "': " + ex.Message, Protocol.ProtocolLevel.Error);
+                mProtocolService.Add("SetParameter: failed for '" + buttonID + "': " + ex.Message, Eas3Globals.PROT_ERR);
             }
         }
 
@@ -433,11 +433,11 @@ namespace Velmeto.Apps.EAS3
                 Eas3Globals.CurrentPinLevel = rPinLevel;
                 if (rc != 0)
                 {
-                    mProtocolService.Add($"Reset: Error resetting parameters with cmdID '{cmdID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Protocol.ProtocolLevel.Warning);
+                    mProtocolService.Add($"Reset: Error resetting parameters with cmdID '{cmdID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileResettingParameter);
                     return;
                 }
-                mProtocolService.Add($"Reset: Parameters now resetted with command '{cmdID}', result is '{rparams}'.", Protocol.ProtocolLevel.Info);
+                mProtocolService.Add($"Reset: Parameters now resetted with command '{cmdID}', result is '{rparams}'.", Eas3Globals.PROT_INF);
                 SetMessage(AppResource.ParameterResetted);
                 await Task.Delay(750);
                 mBundleData = await GetAllParameters();
@@ -446,7 +446,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add("Reset: failed: " + ex.Message, Protocol.ProtocolLevel.Error);
+                mProtocolService.Add("Reset: failed: " + ex.Message, Eas3Globals.PROT_ERR);
             }
         }
 
@@ -507,7 +507,7 @@ namespace Velmeto.Apps.EAS3
             var (rc, values) = await mEas3ActionService.GetBundle(mBundleType, 1);
             if (rc != 0)
             {
-                mProtocolService.Add($"GetAllParameters: Error getting bundle '{mBundleType}' parameter, return code: '{rc}'.", Protocol.ProtocolLevel.Warning);
+                mProtocolService.Add($"GetAllParameters: Error getting bundle '{mBundleType}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.InternalError);
                 return null;
             }
@@ -546,14 +546,14 @@ namespace Velmeto.Apps.EAS3
             ParameterSettings settings = ParameterSettings.Get(name);
             if (settings == null)
             {
-                mProtocolService.Add($"GetHeaterParameter: No settings found for button ID: '{name}'.", Protocol.ProtocolLevel.Error);
+                mProtocolService.Add($"GetHeaterParameter: No settings found for button ID: '{name}'.", Eas3Globals.PROT_ERR);
                 SetMessage(AppResource.CannotSetParameter);
                 return 0;
             }
             var (rc, value) = await mEas3ActionService.GetHeaterParameter(settings.ParameterID);
             if (rc != 0)
             {
-                mProtocolService.Add($"GetHeaterParameter: Error getting '{name}' parameter, return code: '{rc}'.", Protocol.ProtocolLevel.Warning);
+                mProtocolService.Add($"GetHeaterParameter: Error getting '{name}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.ErrorWhileGettingParameter);
             }
             await Task.Delay(750);

@@ -128,7 +128,7 @@ namespace Velmeto.Apps.EAS3
             catch (Exception ex)
             {
                 SetMessage(AppResource.InternalError);
-                mProtocolService.Add(string.Format("InitStatusValues: initialization failed: {0}.", ex.Message), Protocol.ProtocolLevel.Error);
+                mProtocolService.Add(string.Format("InitStatusValues: initialization failed: {0}.", ex.Message), Eas3Globals.PROT_ERR);
             }
         }
 

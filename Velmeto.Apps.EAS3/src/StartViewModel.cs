@@ -75,7 +75,7 @@ namespace Velmeto.Apps.EAS3
 
       try
       {
-        mProtocolService.Add("Init: Initialization started.", 2);
+        mProtocolService.Add("Init: Initialization started.", Eas3Globals.PROT_INF);
 
         // Get preferences
         Eas3Globals.ActiveEas3NO = Preferences.Get(nameof(Eas3Globals.ActiveEas3NO), Eas3Globals.ActiveEas3NO);
@@ -135,7 +135,7 @@ namespace Velmeto.Apps.EAS3
       catch (Exception exc)
       {
         SetMessage(AppResource.InternalError);
-        mProtocolService.Add("Init: failed: " + exc.Message + ".", 2);
+        mProtocolService.Add("Init: failed: " + exc.Message + ".", Eas3Globals.PROT_INF);
         hasError = true;
       }
       finally
@@ -178,7 +178,7 @@ namespace Velmeto.Apps.EAS3
       }
       catch (Exception exc)
       {
-        mProtocolService.Add("Error while handling service mode switch back: '" + exc.Message + ".", 4);
+        mProtocolService.Add("Error while handling service mode switch back: '" + exc.Message + ".", Eas3Globals.PROT_ERR);
       }
       return base.HandleBackgroundChecks();
     }
@@ -204,13 +204,13 @@ namespace Velmeto.Apps.EAS3
           if (Success && !UpdateNecessary)
             RouteToPage(nameof(BurnOffDiagramPage));
 
-          mProtocolService.Add($"StartPage.OnAppearing: Success: {Success}, HasError: {HasError}, ShouldChangeToHomeAP: {ShouldChangeToHomeAP}, UpdateNecessary: {UpdateNecessary}", 1);
+          mProtocolService.Add($"StartPage.OnAppearing: Success: {Success}, HasError: {HasError}, ShouldChangeToHomeAP: {ShouldChangeToHomeAP}, UpdateNecessary: {UpdateNecessary}", Eas3Globals.PROT_DBG);
         });
       }
       catch (Exception exc)
       {
         SetMessage(AppResource.InternalError);
-        mProtocolService.Add("StartPage.OnAppearing: failed: " + exc.Message, 4);
+        mProtocolService.Add("StartPage.OnAppearing: failed: " + exc.Message, Eas3Globals.PROT_ERR);
       }
     }
 
@@ -265,7 +265,7 @@ namespace Velmeto.Apps.EAS3
       catch (Exception exc)
       {
         SetMessage(AppResource.InternalError);
-        mProtocolService.Add("RestartEas3: Restart EAS3 failed: " + exc.Message + ".", 4);
+        mProtocolService.Add("RestartEas3: Restart EAS3 failed: " + exc.Message + ".", Eas3Globals.PROT_ERR);
       }
     }
 

@@ -63,7 +63,7 @@ namespace Velmeto.Apps.EAS3
 
     private async void OnUpdateClicked(object obj)
     {
-      mProtocolService.Add("Start home WLAN login..", 2);
+      mProtocolService.Add("Start home WLAN login..", Eas3Globals.PROT_INF);
       if (Eas3Globals.BurningPhase)
       {
         SetMessage(AppResource.BurnupActive);
@@ -83,7 +83,7 @@ namespace Velmeto.Apps.EAS3
         var duration = (DateTime.Now - startTime).TotalMinutes;
         if (rc == 0)
         {
-          mProtocolService.Add($"Update successful ({ duration} min)", 2);
+          mProtocolService.Add($"Update successful ({ duration} min)", Eas3Globals.PROT_INF);
           SetMessage($"{AppResource.UpdateSuccessful}, {AppResource.Duration}: {(int)duration} min.");
           Header = AppResource.UpdateFinished;
           Preferences.Set("LastUpdate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -98,7 +98,7 @@ namespace Velmeto.Apps.EAS3
         }
         else
         {
-          mProtocolService.Add($"Update not successful (duration {duration} min), rc: '{Eas3Globals.GetTextForRC(rc)}')!", 3);
+          mProtocolService.Add($"Update not successful (duration {duration} min), rc: '{Eas3Globals.GetTextForRC(rc)}')!", Eas3Globals.PROT_WARN);
           SetMessage(AppResource.UpdateError);
         }
       }

@@ -34,7 +34,7 @@ namespace Velmeto.Apps.EAS3
 
     private async void OnLoginClicked(object obj)
     {
-      mProtocolService.Add("Start WLAN login..", 2);
+      mProtocolService.Add("Start WLAN login..", Eas3Globals.PROT_INF);
       try
       {
         if (string.IsNullOrEmpty(WlanPassword))
@@ -54,7 +54,7 @@ namespace Velmeto.Apps.EAS3
         var isUserMode = await mWlanHelperService.WlanLogin(Ssid, WlanPassword);
         if (isUserMode)
         {
-          mProtocolService.Add("Switch to WLAN with SSID " + Ssid + " successful..", 2);
+          mProtocolService.Add("Switch to WLAN with SSID " + Ssid + " successful..", Eas3Globals.PROT_INF);
           LoginRunning = false;
           SetMessage(AppResource.LoginSuccessful);
           if (WlanType == "UserStation")
@@ -71,7 +71,7 @@ namespace Velmeto.Apps.EAS3
         }
         else
         {
-          mProtocolService.Add("Set owner level not successful!", 3);
+          mProtocolService.Add("Set owner level not successful!", Eas3Globals.PROT_WARN);
           LoginRunning = false;
           SetMessage(AppResource.LoginError);
         }
@@ -80,7 +80,7 @@ namespace Velmeto.Apps.EAS3
       {
         LoginRunning = false;
         SetMessage(AppResource.InternalError);
-        mProtocolService.Add("OnLoginClicked: failed: " + exc.Message, 4);
+        mProtocolService.Add("OnLoginClicked: failed: " + exc.Message, Eas3Globals.PROT_ERR);
       }
     }
   }
