@@ -192,17 +192,17 @@ namespace Velmeto.Apps.EAS3
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                serviceAuthPage.IsVisible = !data.BurningPhase && data.PinLevel > 1;
+                serviceAuthPage.IsVisible = !data.BurningPhase && data.PinLevel > Eas3Constants.EAS3_PIN_OWNER;
 
-                ownerLoginPage.IsVisible = !data.BurningPhase && data.PinLevel == 0;
+                ownerLoginPage.IsVisible = !data.BurningPhase && data.PinLevel == Eas3Constants.EAS3_PIN_ENDUSER;
 
-                ownerSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel == 1;
+                ownerSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel == Eas3Constants.EAS3_PIN_OWNER;
 
-                serviceSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel >= 2;
+                serviceSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel >= Eas3Constants.EAS3_PIN_SERVICE;
 
-                serviceSettingsPage.IsEnabled = !data.BurningPhase && data.PinLevel >= 2 && Eas3Globals.ServiceAuthenticated;
+                serviceSettingsPage.IsEnabled = !data.BurningPhase && data.PinLevel >= Eas3Constants.EAS3_PIN_SERVICE && Eas3Globals.ServiceAuthenticated;
 
-                serviceAuthPage.IsEnabled = !data.BurningPhase && data.PinLevel >= 2 && !Eas3Globals.ServiceAuthenticated;
+                serviceAuthPage.IsEnabled = !data.BurningPhase && data.PinLevel >= Eas3Constants.EAS3_PIN_SERVICE && !Eas3Globals.ServiceAuthenticated;
 
                 logPage.IsVisible = !data.BurningPhase;
 
@@ -250,17 +250,17 @@ namespace Velmeto.Apps.EAS3
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                serviceAuthPage.IsVisible = !data.BurningPhase && data.PinLevel > 1;
+                serviceAuthPage.IsVisible = !data.BurningPhase && data.PinLevel > Eas3Constants.EAS3_PIN_OWNER;
 
-                ownerLoginPage.IsVisible = !data.BurningPhase && data.PinLevel == 0;
+                ownerLoginPage.IsVisible = !data.BurningPhase && data.PinLevel == Eas3Constants.EAS3_PIN_ENDUSER;
 
-                ownerSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel == 1;
+                ownerSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel == Eas3Constants.EAS3_PIN_OWNER;
 
-                serviceSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel >= 2;
+                serviceSettingsPage.IsVisible = !data.BurningPhase && data.PinLevel >= Eas3Constants.EAS3_PIN_SERVICE;
 
-                serviceSettingsPage.IsEnabled = !data.BurningPhase && data.PinLevel >= 2 && Eas3Globals.ServiceAuthenticated;
+                serviceSettingsPage.IsEnabled = !data.BurningPhase && data.PinLevel >= Eas3Constants.EAS3_PIN_SERVICE && Eas3Globals.ServiceAuthenticated;
 
-                serviceAuthPage.IsEnabled = !data.BurningPhase && data.PinLevel >= 2 && !Eas3Globals.ServiceAuthenticated;
+                serviceAuthPage.IsEnabled = !data.BurningPhase && data.PinLevel >= Eas3Constants.EAS3_PIN_SERVICE && !Eas3Globals.ServiceAuthenticated;
 
                 logPage.IsVisible = !data.BurningPhase;
 

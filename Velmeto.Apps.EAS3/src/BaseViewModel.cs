@@ -823,7 +823,7 @@ namespace Velmeto.Apps.EAS3
                     // The switch is confirmed only when the controller at the stored address
                     // reports the expected number. Any other return code or number takes the else
                     // path.
-                    if( ( rc == 0 ) && ( changedEas3NO == easNO ) )
+                    if( ( rc == Eas3Globals.RC_SUCCESS ) && ( changedEas3NO == easNO ) )
                     {
                         SetMessage(string.Format(AppResource.ChangedToControl, uiNO));
                         Eas3Globals.ActiveEas3NO = easNO;
@@ -857,7 +857,7 @@ namespace Velmeto.Apps.EAS3
             CloseWarningCommand = new Command(async () =>
             {
                 int rc = await mEas3ActionService.ClearEasErrors();
-                if (rc != 0)
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     SetMessage(AppResource.InternalError);
                 }
@@ -884,7 +884,7 @@ namespace Velmeto.Apps.EAS3
                 // if clearing fails. Errors is only emptied when the controller returns 0.
                 Eas3Globals.ClosedErrors[Errors] = true;
                 int rc = await mEas3ActionService.ClearEasErrors();
-                if (rc != 0)
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     SetMessage(AppResource.InternalError);
                 }
@@ -1058,7 +1058,7 @@ namespace Velmeto.Apps.EAS3
                 ( rc, cmdResult, pinLevel ) = await mEas3ActionService.CallAction(cmdID, paramID, paramVal );
                 // The pin level is stored even when the command fails.
                 Eas3Globals.CurrentPinLevel = pinLevel;
-                if (rc != 0)
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     mProtocolService.Add($"{cmdType}: Error sending command with cmdID '{cmdID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.InternalError);
@@ -1104,7 +1104,7 @@ namespace Velmeto.Apps.EAS3
         /// <param name="paramVal">New parameter value.</param>
         protected virtual async Task<string?> SetParameter(int paramID, string paramVal)
         {
-            string? value = await GetCommandResult(401, "SetParameter", paramID, paramVal);
+            string? value = await GetCommandResult(Eas3Constants.EAS3_ACTION_SET_PARAMETER, "SetParameter", paramID, paramVal);
             if (value != null)
             {
                 SetMessage(string.Format("Parameter '{0}' auf '{1}' gesetzt.", paramID, paramVal));

@@ -159,11 +159,9 @@ namespace Velmeto.Apps.EAS3
             if (Eas3Globals.BurningPhase == false && Eas3Globals.Eas3Verified == true)
             {
                 // heater bundle
-                var bundleResult = await mEas3ActionService.GetBundle(412, 0);
-                var result = bundleResult.Item1;
-                var values = bundleResult.Item2;
+                var (result, values) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_HEATER, Eas3Constants.EAS3_PIN_ENDUSER);
 
-                if (result != 0)
+                if (result != Eas3Globals.RC_SUCCESS)
                 {
                     this.mProtocolService.Add("InitStatusValues: Error getting heater bundle parameter, return code: '" + Eas3Globals.GetTextForRC(result) + "'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.InternalError);

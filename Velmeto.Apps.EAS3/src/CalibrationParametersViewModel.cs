@@ -128,7 +128,7 @@ namespace Velmeto.Apps.EAS3
 
             #endregion
 
-            string message = Eas3Globals.CurrentPinLevel >= 2 ? AppResource.SettingsEnabled : AppResource.SettingsDisabled;
+            string message = Eas3Globals.CurrentPinLevel >= Eas3Constants.EAS3_PIN_SERVICE ? AppResource.SettingsEnabled : AppResource.SettingsDisabled;
             SetMessage(message);
         }
 

@@ -92,7 +92,7 @@ namespace Velmeto.Apps.EAS3
             if (serviceLost)
             {
                 Eas3Globals.ServiceAuthenticated = false;
-                Eas3Globals.CurrentPinLevel = 0;
+                Eas3Globals.CurrentPinLevel = Eas3Constants.EAS3_PIN_ENDUSER;
             }
 
             var (_, newMode, address, resetNeeded, resetResult) = await GetPotentialWlanMode(wlanMode, serviceLost);

@@ -105,8 +105,8 @@ namespace Velmeto.Apps.EAS3
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                OekoEnabled = Eas3Globals.CurrentPinLevel >= (int)EasPinLevel.Installer;
-                SplusEnabled = Eas3Globals.CurrentPinLevel >= (int)EasPinLevel.Installer;
+                OekoEnabled = Eas3Globals.CurrentPinLevel >= Eas3Constants.EAS3_PIN_OWNER;
+                SplusEnabled = Eas3Globals.CurrentPinLevel >= Eas3Constants.EAS3_PIN_OWNER;
             });
 
             Device.InvokeOnMainThreadAsync(async () =>
@@ -128,8 +128,8 @@ namespace Velmeto.Apps.EAS3
                     !Eas3Globals.BurningPhase &&
                     Eas3Globals.Eas3Verified)
                 {
-                    var (rc, bundle1) = await mEas3ActionService.GetBundle(410, 0);
-                    if (rc != Return.RC_OK)
+                    var (rc, bundle1) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_GUI1, Eas3Constants.EAS3_PIN_ENDUSER);
+                    if (rc != Eas3Globals.RC_SUCCESS)
                     {
                         mProtocolService.Add($"InitStatusValues: Error getting UI-1 bundle parameter, return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_ERR);
                         SetMessage(Resources.AppResource.InternalError);
@@ -167,8 +167,8 @@ namespace Velmeto.Apps.EAS3
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // the toggles follow the PIN level the bundles carry, not only when a page appears
-                    OekoEnabled = newData.PinLevel >= (int)EasPinLevel.Installer;
-                    SplusEnabled = newData.PinLevel >= (int)EasPinLevel.Installer;
+                    OekoEnabled = newData.PinLevel >= Eas3Constants.EAS3_PIN_OWNER;
+                    SplusEnabled = newData.PinLevel >= Eas3Constants.EAS3_PIN_OWNER;
 
                     if (SplusActive != newData.SplusActive)
                     {

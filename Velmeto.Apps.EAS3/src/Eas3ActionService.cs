@@ -138,7 +138,7 @@ namespace Velmeto.Apps.EAS3
                     return (rc, existingPinLevel);
                 }
 
-                if (level >= 2)
+                if (level >= Eas3Constants.EAS3_PIN_SERVICE)
                 {
                     if (this.mWlanHelperService.GetCurrentWifiNetwork() != "EAS3SERVICE")
                     {
@@ -190,7 +190,7 @@ namespace Velmeto.Apps.EAS3
                 var rc = (int)Rc.OK;
 
                 // change pin level
-                (rc, var level) = await this.ChangePinLevel((int)EasPinLevel.Installer);
+                (rc, var level) = await this.ChangePinLevel(Eas3Constants.EAS3_PIN_OWNER);
                 Eas3Globals.CurrentPinLevel = level;
 
                 if (rc != (int)Rc.OK)
@@ -254,7 +254,7 @@ namespace Velmeto.Apps.EAS3
                 var rc = (int)Rc.OK;
 
                 // change pin level
-                (rc, var level) = await this.ChangePinLevel((int)EasPinLevel.Installer, address: address);
+                (rc, var level) = await this.ChangePinLevel(Eas3Constants.EAS3_PIN_OWNER, address: address);
                 Eas3Globals.CurrentPinLevel = level;
 
                 if (rc != (int)Rc.OK)
@@ -541,7 +541,7 @@ namespace Velmeto.Apps.EAS3
         /// <param name="action">EAS action to call.</param>
         /// <param name="neededPinLevel">Needed pin level for given value.</param>
         /// <returns>Task with bundle values.</returns>
-        public async Task<(int RC, IEnumerable<int> Values)> GetBundle(int action, int neededPinLevel = 0)
+        public async Task<(int RC, IEnumerable<int> Values)> GetBundle(int action, int neededPinLevel = Eas3Constants.EAS3_PIN_ENDUSER)
         {
             action.Should().BeGreaterThan(0).And.BeLessThan(99999);
             neededPinLevel.Should().BeGreaterOrEqualTo(0).And.BeLessOrEqualTo(3);
@@ -553,7 +553,7 @@ namespace Velmeto.Apps.EAS3
                 var rc = (int)Rc.OK;
 
                 // change pin level
-                if (neededPinLevel > 0)
+                if (neededPinLevel > Eas3Constants.EAS3_PIN_ENDUSER)
                 {
                     (rc, var level) = await this.ChangePinLevel(neededPinLevel);
                     Eas3Globals.CurrentPinLevel = level;
@@ -619,7 +619,7 @@ namespace Velmeto.Apps.EAS3
                 var rc = (int)Rc.OK;
 
                 /// change pin level
-                (rc, var level) = await this.ChangePinLevel((int)EasPinLevel.Installer);
+                (rc, var level) = await this.ChangePinLevel(Eas3Constants.EAS3_PIN_OWNER);
                 Eas3Globals.CurrentPinLevel = level;
 
                 if (rc != (int)Rc.OK)
@@ -791,7 +791,7 @@ namespace Velmeto.Apps.EAS3
             try
             {
                 // change pin level
-                var (rc, level) = await this.ChangePinLevel((int)EasPinLevel.Installer);
+                var (rc, level) = await this.ChangePinLevel(Eas3Constants.EAS3_PIN_OWNER);
                 Eas3Globals.CurrentPinLevel = level;
 
                 if (rc != (int)Rc.OK)
@@ -925,7 +925,7 @@ namespace Velmeto.Apps.EAS3
                 }
                 else
                 {
-                    query.Add(new KeyValuePair<string, string>("param_id", "0"));
+                    query.Add(new KeyValuePair<string, string>("param_id", Eas3Constants.NO_PARAM_ID.ToString()));
                 }
 
                 if (!string.IsNullOrEmpty(paramVal))

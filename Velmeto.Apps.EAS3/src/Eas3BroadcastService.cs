@@ -311,7 +311,7 @@ namespace Velmeto.Apps.EAS3
     protected Eas3BundleData ParseBundleUdpData(string data)
         {
             Eas3Gui1BundleData eas3BroadcastData =  Eas3Gui1BundleData.Parse(data);
-            if (eas3BroadcastData.BundleType == 410)
+            if (eas3BroadcastData.BundleType == Eas3Constants.EAS3_BUNDLE_GUI1)
             {
                 mProtocolService.Add(
                     $"ParseBundleUdpData: Got bundle broadcast with bundle type: {eas3BroadcastData.BundleType},  data: {string.Join(",", eas3BroadcastData.Data)}.", Eas3Globals.PROT_TRC);

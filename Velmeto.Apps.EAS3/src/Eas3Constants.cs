@@ -11,8 +11,6 @@ namespace Velmeto.Apps.EAS3
     {
         #region Constants
 
-        public const int RETURN_OK = Eas3Globals.RC_SUCCESS;
-
         // param_id sent when an action has no parameter
         public const int NO_PARAM_ID = 0;
 
@@ -26,6 +24,7 @@ namespace Velmeto.Apps.EAS3
 
         // Bundles (cmd_id of a bundle request)
         public const int EAS3_BUNDLE_GUI1 = 410;
+        public const int EAS3_BUNDLE_GUI2 = 411;
         public const int EAS3_BUNDLE_HEATER = 412;
         public const int EAS3_BUNDLE_BURNUP = 413;
         public const int EAS3_BUNDLE_COMMON1 = 414;

@@ -52,8 +52,8 @@ namespace Velmeto.Apps.EAS3
         public static bool Eas3DoorOpen = true;
         public static WlanMode CurrentWlanMode = WlanMode.Unknown;
 
-        public static int CurrentPinLevel = 0;
-        public static int CurrentHeaterNO = 0;
+        public static int CurrentPinLevel = Eas3Constants.EAS3_PIN_ENDUSER;
+        public static int CurrentHeaterNO = Eas3Constants.EAS3_HEATER_DEFAULT;
         public static AccessRight CurrentAccessLevel => GetCurrentAccessLevel(CurrentPinLevel);
         public static string CurrentPinLevelText => GetPinLevelText(CurrentPinLevel);
 
@@ -120,7 +120,7 @@ namespace Velmeto.Apps.EAS3
 
         public static bool Eas3UpdateRunning = false;
 
-        public static int ProtocolLevel = 1;
+        public static int ProtocolLevel = PROT_DBG;
 
         public static Dictionary<string, bool> ClosedErrors = new System.Collections.Generic.Dictionary<string, bool>();
         public static bool DoorHintClosed = false;
@@ -165,24 +165,24 @@ namespace Velmeto.Apps.EAS3
         {
             switch (rc)
             {
-                case 0: return $"OK ({rc}).";
-                case 1: return $"XML cannot be parsed ({rc}).";
-                case 2: return $"XML check failed ({rc}).";
-                case 3: return $"EAS3 action failed ({rc}).";
-                case 4: return $"EAS3 not available ({rc}).";
-                case 5: return $"EAS3 broadcast is already running ({rc}).";
-                case 6: return $"EAS3 broadcast failed ({rc}).";
-                case 7: return $"EAS3 TCP write failed ({rc}).";
-                case 8: return $"EAS3 TCP read failed ({rc}).";
-                case 9: return $"EAS3 TCP error ({rc}).";
-                case 10: return $"EAS3 broadcast missing ({rc}).";
-                case 11: return $"EAS3 forbidden action call ({rc}).";
-                case 12: return $"No calls possible in burning phase ({rc}).";
-                case 13: return $"Connection to EAS3 network failed ({rc}).";
-                case 14: return $"Credentials (SSID, password) are missing ({rc}).";
-                case 15: return $"Returned line index after EAS update call is wrong ({rc}).";
-                case 16: return $"WLAN type must be manually selected for iOS ({rc}).";
-                case 17: return $"No WLAN connected / available ({rc}).";
+                case RC_SUCCESS: return $"OK ({rc}).";
+                case RC_XML_PARSE_FAILED: return $"XML cannot be parsed ({rc}).";
+                case RC_XML_CHECK_FAILED: return $"XML check failed ({rc}).";
+                case RC_ACTION_FAILED: return $"EAS3 action failed ({rc}).";
+                case RC_NOT_AVAILABLE: return $"EAS3 not available ({rc}).";
+                case RC_ALREADY_RUNNING: return $"EAS3 broadcast is already running ({rc}).";
+                case RC_INITIALIZE_FAILED: return $"EAS3 broadcast failed ({rc}).";
+                case RC_STREAM_NOT_WRITABLE: return $"EAS3 TCP write failed ({rc}).";
+                case RC_STREAM_NOT_READABLE: return $"EAS3 TCP read failed ({rc}).";
+                case RC_HTTP_FAILED: return $"EAS3 TCP error ({rc}).";
+                case RC_TIMEOUT: return $"EAS3 broadcast missing ({rc}).";
+                case RC_FORBIDDEN: return $"EAS3 forbidden action call ({rc}).";
+                case RC_BURNING_PHASE: return $"No calls possible in burning phase ({rc}).";
+                case RC_CONNECTION_FAILED: return $"Connection to EAS3 network failed ({rc}).";
+                case RC_CREDENTIALS_MISSING: return $"Credentials (SSID, password) are missing ({rc}).";
+                case RC_UPDATE_LINE_WRONG: return $"Returned line index after EAS update call is wrong ({rc}).";
+                case RC_SELECT_WLAN_TYPE: return $"WLAN type must be manually selected for iOS ({rc}).";
+                case RC_NO_WLAN: return $"No WLAN connected / available ({rc}).";
                 default: throw new ArgumentException($"Unknown return code: '{rc}'.");
             }
         }

@@ -41,7 +41,7 @@ namespace Velmeto.Apps.EAS3
         public bool ThrottleActive => mThrottle > 0;
         public int Throttle { get => mThrottle; set => mThrottle = value; }
         public int Temperature => mTemperature;
-        public int HeaterNO => mHeaterNO == 70 ? 0 : mHeaterNO;
+        public int HeaterNO => mHeaterNO == Eas3Constants.EAS3_HEATER_PLACEHOLDER ? Eas3Constants.EAS3_HEATER_DEFAULT : mHeaterNO;
         public int ParamVersion => mParaVer;
         public string Version => string.Format("{0:N2}", mVersion / 100.0).Replace(",", ".");
         public bool F01 => IsBitSet(Status1, 0);
@@ -90,7 +90,7 @@ namespace Velmeto.Apps.EAS3
                 bundleData.mThrottle = bundleData.Data.ElementAt(11);
                 bundleData.mTemperature = bundleData.Data.Count() >= 13 ? bundleData.Data.ElementAt(12) : 0;
                 bundleData.mHeaterNO = bundleData.Data.Count() >= 14 ? bundleData.Data.ElementAt(13) : 0;
-                bundleData.mBundleType = 410;
+                bundleData.mBundleType = Eas3Constants.EAS3_BUNDLE_GUI1;
             }
 
             return bundleData;
@@ -120,7 +120,7 @@ namespace Velmeto.Apps.EAS3
                 bundleData.mThrottle = bundleData.Data.ElementAt(11);
                 bundleData.mTemperature = bundleData.Data.Count() >= 13 ? bundleData.Data.ElementAt(12) : 0;
                 bundleData.mHeaterNO = bundleData.Data.Count() >= 14 ? bundleData.Data.ElementAt(13) : 0;
-                bundleData.mBundleType = 410;
+                bundleData.mBundleType = Eas3Constants.EAS3_BUNDLE_GUI1;
             }
 
             return bundleData;

@@ -50,7 +50,7 @@ namespace Velmeto.Apps.EAS3
                 bundleData.mOverallHoursThousands = bundleData.Data.ElementAt(9);
                 bundleData.mTooHotErrorCounter = bundleData.Data.ElementAt(10);
                 bundleData.mTooHotErrorThousands = bundleData.Data.ElementAt(11);
-                bundleData.mBundleType = 411;
+                bundleData.mBundleType = Eas3Constants.EAS3_BUNDLE_GUI2;
             }
 
             return bundleData;
@@ -77,7 +77,7 @@ namespace Velmeto.Apps.EAS3
                 bundleData.mOverallHoursThousands = bundleData.Data.ElementAt(9);
                 bundleData.mTooHotErrorCounter = bundleData.Data.ElementAt(10);
                 bundleData.mTooHotErrorThousands = bundleData.Data.ElementAt(11);
-                bundleData.mBundleType = 411;
+                bundleData.mBundleType = Eas3Constants.EAS3_BUNDLE_GUI2;
             }
 
             return bundleData;

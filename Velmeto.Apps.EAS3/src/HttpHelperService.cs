@@ -35,7 +35,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception)
             {
-                return (4, null);
+                return (Eas3Globals.RC_NOT_AVAILABLE, null);
             }
         }
     }

@@ -59,7 +59,7 @@ namespace Velmeto.Apps.EAS3
         /// needs this explicit level change, but there is already an automatic level change for expert level in this method.
         /// The level is reset to user after the bundle was read.</para>
         /// </summary>
-        Task<(int RC, IEnumerable<int> Values)> GetBundle(int action, int neededPinLevel = 0);
+        Task<(int RC, IEnumerable<int> Values)> GetBundle(int action, int neededPinLevel = Eas3Constants.EAS3_PIN_ENDUSER);
 
         /// <summary>
         /// Clear all current EAS3 error codes using a GET call.

@@ -227,7 +227,7 @@ namespace Velmeto.Apps.EAS3
                 var (rc, rcText, pinLevel) = await mEas3ActionService.CallAction(101);
                 Eas3Globals.CurrentPinLevel = pinLevel;
 
-                if (rc == Return.RC_OK)
+                if (rc == Eas3Globals.RC_SUCCESS)
                 {
                     SetMessage(Resources.AppResource.TcpSuccessfullyTested);
                 }

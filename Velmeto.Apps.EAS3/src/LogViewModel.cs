@@ -138,15 +138,15 @@ namespace Velmeto.Apps.EAS3
         {
             // A failed assertion throws. InitStatusValues catches it and shows the internal error
             // message.
-            Eas3Globals.CurrentPinLevel.Should().BeGreaterOrEqualTo(0);
+            Eas3Globals.CurrentPinLevel.Should().BeGreaterOrEqualTo(Eas3Constants.EAS3_PIN_ENDUSER);
 
-            var (returnCode, values) = await mEas3ActionService.GetBundle((int)Bundles.GUI2);
+            var (returnCode, values) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_GUI2);
 
             // A nonzero return code gives no data: UpdateUI then fails and the caller shows the
             // internal error message, the counters keep their values.
-            if (returnCode != 0)
+            if (returnCode != Eas3Globals.RC_SUCCESS)
             {
-                mProtocolService.Add($"GetAllParameters: Error getting bundle '{(int)Bundles.GUI2}' parameter, return code: '{returnCode}'.", Eas3Globals.PROT_WARN);
+                mProtocolService.Add($"GetAllParameters: Error getting bundle '{Eas3Constants.EAS3_BUNDLE_GUI2}' parameter, return code: '{returnCode}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.InternalError);
                 return null;
             }

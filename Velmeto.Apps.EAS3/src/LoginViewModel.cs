@@ -313,7 +313,7 @@ namespace Velmeto.Apps.EAS3
             SetMessage(AppResource.DoLogin);
             var rc = await mEas3ActionService.HomeWlanLogin(HomeWlanSsid, HomeWlanPassword);
 
-            if (rc == 0)
+            if (rc == Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add("Home WLAN login successful for SSID '" + HomeWlanSsid + "' successful.", Eas3Globals.PROT_INF);
                 Preferences.Set("HomeWlanActive", "true");
@@ -352,7 +352,7 @@ namespace Velmeto.Apps.EAS3
 
             (int rc, int uiNo) = await mEas3ActionService.SetEas3NO(no, address);
 
-            if (rc != 0)
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"SetEas3NO: Error while setting the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
                 SetMessage(AppResource.ErrorWhileSettingEas3No);
@@ -362,7 +362,7 @@ namespace Velmeto.Apps.EAS3
             await Task.Delay(750);
             (rc, uiNo) = await mEas3ActionService.GetEas3NO(address);
 
-            if (rc != 0)
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"SetEas3NO: Error while verifying the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
                 SetMessage(AppResource.ErrorWhileSettingEas3No);
@@ -408,7 +408,7 @@ namespace Velmeto.Apps.EAS3
             do
             {
                 (int rc, bool broadcastAvailable, System.Net.IPAddress address, _, int id) = mBroadcastService.IsBroadcastAvailable(15000);
-                connect = broadcastAvailable && (rc == 0) && (address != null);
+                connect = broadcastAvailable && (rc == Eas3Globals.RC_SUCCESS) && (address != null);
 
                 if (connect)
                 {

@@ -260,7 +260,7 @@ namespace Velmeto.Apps.EAS3
             //
             var (rc, actNo)            = await mEas3ActionService.GetEas3NO();
             DoorHintOpen               = Xamarin.Essentials.Preferences.Get("DoorOpenHint", true) && !Eas3Globals.DoorHintClosed;
-            ActiveEas3NO               = (rc == 0) ? actNo : Eas3Globals.ActiveEas3NO;
+            ActiveEas3NO               = (rc == Eas3Globals.RC_SUCCESS) ? actNo : Eas3Globals.ActiveEas3NO;
             MultipleControls           = Xamarin.Essentials.Preferences.Get("PrefMultipleControls", false);
             LoadMyControls(MultipleControls);
           });
@@ -366,7 +366,7 @@ namespace Velmeto.Apps.EAS3
 
         var active = (PrevUIControlNO - 1 == Eas3Globals.ActiveEas3NO);
         var (rc, eas3NO) = await mEas3ActionService.SetEas3NO(no, address);
-        if (rc != 0)
+        if (rc != Eas3Globals.RC_SUCCESS)
         {
           mProtocolService.Add($"SetEas3NO: Error while setting the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
           SetMessage(Resources.AppResource.ErrorWhileSettingEas3No);
@@ -376,7 +376,7 @@ namespace Velmeto.Apps.EAS3
         //
         await Task.Delay(750);
         (rc, eas3NO) = await mEas3ActionService.GetEas3NO(address);
-        if (rc != 0)
+        if (rc != Eas3Globals.RC_SUCCESS)
         {
           mProtocolService.Add($"SetEas3NO: Error while verifying the EAS3 number to '{no}', return code: '{rc}'.", Eas3Globals.PROT_ERR);
           SetMessage(Resources.AppResource.ErrorWhileSettingEas3No);

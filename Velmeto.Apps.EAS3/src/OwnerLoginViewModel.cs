@@ -78,8 +78,8 @@ namespace Velmeto.Apps.EAS3
         }
         LoginRunning = true;
         SetMessage(Resources.AppResource.DoLogin);
-        var (rc, level) = await mEas3ActionService.ChangePinLevel(1);
-        if (rc == 0)
+        var (rc, level) = await mEas3ActionService.ChangePinLevel(Eas3Constants.EAS3_PIN_OWNER);
+        if (rc == Eas3Globals.RC_SUCCESS)
         {
           mProtocolService.Add("Switch to owner level successful..", Eas3Globals.PROT_INF);
           Eas3Globals.CurrentPinLevel = level;

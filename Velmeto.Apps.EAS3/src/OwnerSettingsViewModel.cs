@@ -419,7 +419,7 @@ namespace Velmeto.Apps.EAS3
 
             var (rc, values) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_GUI1);
 
-            if (rc != Eas3Constants.RETURN_OK)
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"GetAllParameters: Error getting bundle '{Eas3Constants.EAS3_BUNDLE_GUI1}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(Resources.AppResource.InternalError);
@@ -479,7 +479,7 @@ namespace Velmeto.Apps.EAS3
 
                 var (rc, value, len) = await mEas3ActionService.CallAction(Eas3Constants.EAS3_ACTION_SET_PARAMETER, settings.ParameterID, ParameterValue.ToString());
 
-                if (Eas3Constants.RETURN_OK != rc)
+                if (Eas3Globals.RC_SUCCESS != rc)
                 {
                     mProtocolService.Add($"SetParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(Resources.AppResource.ErrorWhileSettingParameter);

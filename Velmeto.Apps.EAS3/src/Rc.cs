@@ -15,12 +15,4 @@ namespace Velmeto.Apps.EAS3
         CONNECTION_ERROR = Eas3Globals.RC_CONNECTION_FAILED,
         UPDT_WRITE_FAULT = Eas3Globals.RC_UPDATE_LINE_WRONG,
     }
-
-    /// <summary>
-    /// Return code of a successful call, as the view models compare it.
-    /// </summary>
-    public static class Return
-    {
-        public const int RC_OK = Eas3Globals.RC_SUCCESS;
-    }
 }

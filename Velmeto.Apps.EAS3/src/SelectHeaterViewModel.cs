@@ -222,7 +222,7 @@ namespace Velmeto.Apps.EAS3
                 MaximumLabel= "+";
                 PopupHeader = Resources.AppResource.SelectHeater;
 
-                SelectedHeater = CurrentHeater == 0 ? 1 : CurrentHeater;
+                SelectedHeater = CurrentHeater == Eas3Constants.EAS3_HEATER_DEFAULT ? 1 : CurrentHeater;
 
                 IsSliderPopupOpen = true;
             });
@@ -290,7 +290,7 @@ namespace Velmeto.Apps.EAS3
 
             var (rc, value) = await mEas3ActionService.GetHeaterParameter(settings.ParameterID);
 
-            if (rc != Eas3Constants.RETURN_OK)
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"GetHeaterParameter: Error getting '{name}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(Resources.AppResource.ErrorWhileCheckingParameter);

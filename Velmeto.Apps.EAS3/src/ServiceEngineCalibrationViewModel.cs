@@ -100,7 +100,7 @@ namespace Velmeto.Apps.EAS3
 
             var (rc, values) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_HEATER);
 
-            if (rc != Eas3Constants.RETURN_OK)
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"GetAllParameters: Error getting HE bundle parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(Resources.AppResource.InternalError);

@@ -138,7 +138,7 @@ namespace Velmeto.Apps.EAS3
             {
                 // PIN login -> Level: handicraft
                 var (rc, pinLevel) = await mEas3ActionService.ChangePinLevel(3, ServiceWlanPassword, null);
-                if (rc == 0)
+                if (rc == Eas3Globals.RC_SUCCESS)
                 {
                     mProtocolService.Add("Service WLAN login successful..", Eas3Globals.PROT_INF);
                     SetMessage(AppResource.LoginSuccessful);

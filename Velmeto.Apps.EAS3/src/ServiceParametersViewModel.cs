@@ -288,7 +288,7 @@ namespace Velmeto.Apps.EAS3
                     }
                 }
                 var (rc, heaterNO) = await mEas3ActionService.GetHeaterNO(true);
-                if (rc != 0)
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     heaterNO = Eas3Globals.CurrentHeaterNO;
                 }
@@ -324,7 +324,7 @@ namespace Velmeto.Apps.EAS3
                 }
 
                 var (rc, paramVal) = await mEas3ActionService.SetHeaterParameter(settings.ParameterID, ParameterValue.ToString());
-                if (rc != 0)
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     mProtocolService.Add($"SetHeaterParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileSettingParameter);
@@ -377,8 +377,8 @@ namespace Velmeto.Apps.EAS3
                     return;
                 }
 
-                var (rc, paramValue, rPinlevel) = await mEas3ActionService.CallAction(401, settings.ParameterID, ParameterValue.ToString(), false, null);
-                if (rc != 0)
+                var (rc, paramValue, rPinlevel) = await mEas3ActionService.CallAction(Eas3Constants.EAS3_ACTION_SET_PARAMETER, settings.ParameterID, ParameterValue.ToString(), false, null);
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     mProtocolService.Add($"SetParameter: Error setting parameter '{settings.ParameterID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileSettingParameter);
@@ -431,7 +431,7 @@ namespace Velmeto.Apps.EAS3
                 int rPinLevel = 0;
                 (rc, rparams, rPinLevel) = await mEas3ActionService.CallAction(cmdID, null, null, false, null);
                 Eas3Globals.CurrentPinLevel = rPinLevel;
-                if (rc != 0)
+                if (rc != Eas3Globals.RC_SUCCESS)
                 {
                     mProtocolService.Add($"Reset: Error resetting parameters with cmdID '{cmdID}', return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_WARN);
                     SetMessage(AppResource.ErrorWhileResettingParameter);
@@ -502,10 +502,10 @@ namespace Velmeto.Apps.EAS3
         /// </summary>
         protected async Task<Eas3SettingsBundleData> GetAllParameters()
         {
-            Eas3Globals.CurrentPinLevel.Should().BeGreaterOrEqualTo(0, "");
+            Eas3Globals.CurrentPinLevel.Should().BeGreaterOrEqualTo(Eas3Constants.EAS3_PIN_ENDUSER, "");
             mBundleType.Should().BeGreaterThan(0, "Bundle type must be valid!");
-            var (rc, values) = await mEas3ActionService.GetBundle(mBundleType, 1);
-            if (rc != 0)
+            var (rc, values) = await mEas3ActionService.GetBundle(mBundleType, Eas3Constants.EAS3_PIN_OWNER);
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"GetAllParameters: Error getting bundle '{mBundleType}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.InternalError);
@@ -551,7 +551,7 @@ namespace Velmeto.Apps.EAS3
                 return 0;
             }
             var (rc, value) = await mEas3ActionService.GetHeaterParameter(settings.ParameterID);
-            if (rc != 0)
+            if (rc != Eas3Globals.RC_SUCCESS)
             {
                 mProtocolService.Add($"GetHeaterParameter: Error getting '{name}' parameter, return code: '{rc}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.ErrorWhileGettingParameter);
@@ -567,7 +567,7 @@ namespace Velmeto.Apps.EAS3
         {
             AcceptCommand = new Command(async () =>
             {
-                if(mBundleType == 412 || (mBundleType == 416 && mCurrentButtonID != "P601"))
+                if(mBundleType == Eas3Constants.EAS3_BUNDLE_HEATER || (mBundleType == Eas3Constants.EAS3_BUNDLE_THROTTLE && mCurrentButtonID != "P601"))
                 {
                     await SetHeaterParameter(mCurrentButtonID);
                 }

@@ -94,14 +94,14 @@ namespace Velmeto.Apps.EAS3
         });
         if (serviceLost) await Task.Delay(20 * 1000); // give it 20 secs.
         var (rcConnect, reason, eas3Address) = await mConnectService.Connect(serviceLost, WlanMode.Unknown);
-        if (rcConnect == 16) // Fehler: falscher Login
+        if (rcConnect == Eas3Globals.RC_SELECT_WLAN_TYPE) // Fehler: falscher Login
         {
           RouteToPage(nameof(WlanLoginPage), false);
           IsRunning = false;
           return;
         }
         SetMessage(reason);
-        hasError = rcConnect != 0;
+        hasError = rcConnect != Eas3Globals.RC_SUCCESS;
         hasUserAP = (Eas3Globals.CurrentWlanMode == WlanMode.UserAP);
         hasServiceAP = (Eas3Globals.CurrentWlanMode == WlanMode.ServiceAP);
 
@@ -162,9 +162,9 @@ namespace Velmeto.Apps.EAS3
         HasUserAP = (Eas3Globals.CurrentWlanMode == WlanMode.UserAP);
         if ((!Eas3Globals.Eas3WlanAvailable && !IsRunning) || mForceInit)
         {
-          if ((Eas3Globals.CurrentPinLevel >= 2) || mForceInit)
+          if ((Eas3Globals.CurrentPinLevel >= Eas3Constants.EAS3_PIN_SERVICE) || mForceInit)
           {
-            Eas3Globals.CurrentPinLevel = 0;
+            Eas3Globals.CurrentPinLevel = Eas3Constants.EAS3_PIN_ENDUSER;
             Eas3Globals.CurrentWlanMode = WlanMode.Unknown;
             if (!IsPage("StartPage"))
               RouteToPage("StartPage", true, "init=true", 20000);

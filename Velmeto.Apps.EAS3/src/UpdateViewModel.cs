@@ -81,7 +81,7 @@ namespace Velmeto.Apps.EAS3
         SetMessage(AppResource.DoLogin);
         var rc = await mEas3ActionService.EasUpdate(false);
         var duration = (DateTime.Now - startTime).TotalMinutes;
-        if (rc == 0)
+        if (rc == Eas3Globals.RC_SUCCESS)
         {
           mProtocolService.Add($"Update successful ({ duration} min)", Eas3Globals.PROT_INF);
           SetMessage($"{AppResource.UpdateSuccessful}, {AppResource.Duration}: {(int)duration} min.");
