@@ -16,18 +16,18 @@ namespace Velmeto.Apps.EAS3
         public AudioService()
         {
             // get the sound for the player
-            Stream mSoundStream = GetStreamFromFile("beep-warning.mp3");
+            Stream soundStream = GetStreamFromFile("beep-warning.mp3");
 
             // and fill the sound player
             mPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-            mPlayer.Load(mSoundStream);
+            mPlayer.Load(soundStream);
             mPlayer.Volume = 0.5;
 
             // get the sound for the error player
-            Stream mErrorSoundStream = GetStreamFromFile("beep-error.mp3");
+            Stream errorSoundStream = GetStreamFromFile("beep-error.mp3");
 
             mErrorPlayer = CrossSimpleAudioPlayer.CreateSimpleAudioPlayer();
-            mErrorPlayer.Load(mErrorSoundStream);
+            mErrorPlayer.Load(errorSoundStream);
             mErrorPlayer.Volume = 0.5;
         }
 
@@ -44,8 +44,7 @@ namespace Velmeto.Apps.EAS3
         protected Stream GetStreamFromFile(string filename)
         {
             var assembly = typeof(AudioService).GetTypeInfo().Assembly;
-            var stream = assembly.GetManifestResourceStream("Velmeto.Apps.EAS3.Resources." + filename);
-            return stream;
+            return assembly.GetManifestResourceStream("Velmeto.Apps.EAS3.Resources." + filename);
         }
 
         public static void Beep()

@@ -145,7 +145,7 @@ namespace Velmeto.Apps.EAS3
                 // A row for steps 0 to 4 holds preparation, steps 1..step and finishing, which is
                 // step + 2 entries (step 3: 0,1,2,3,5). At steps 5 and above the row has 6
                 // entries, so it is always rebuilt.
-                UpdateMessage(step, currentBurningSteps);
+                UpdateErrorMarks(step, currentBurningSteps);
 
                 return (false, currentBurningSteps);
             }
@@ -159,7 +159,7 @@ namespace Velmeto.Apps.EAS3
             // Step 0 burning messages
             var prepareStep = currentBurningSteps.FirstOrDefault();
 
-            var prepareStartTime = (prepareStep != null) && (prepareStep.EndTime != DateTime.MinValue) ? prepareStep.EndTime : defaultStartTime;
+            var prepareEndTime = (prepareStep != null) && (prepareStep.EndTime != DateTime.MinValue) ? prepareStep.EndTime : defaultStartTime;
 
             var singleColor = Application.Current.RequestedTheme == OSAppTheme.Dark ? Color.White : Color.Black;
 
@@ -167,7 +167,7 @@ namespace Velmeto.Apps.EAS3
             // still in step 0. MinValue makes Time show empty.
             if ((currentBurningSteps.Count() == 0 && step > 1) || step == 0)
             {
-                prepareStartTime = DateTime.MinValue;
+                prepareEndTime = DateTime.MinValue;
             }
 
             retVal.Add(
@@ -175,7 +175,7 @@ namespace Velmeto.Apps.EAS3
                 {
                     Step = 0,
                     StartTime = (prepareStep != null) && (prepareStep.StartTime != DateTime.MinValue) ? prepareStep.StartTime : defaultStartTime,
-                    EndTime = prepareStartTime,
+                    EndTime = prepareEndTime,
                     Finished = step > 0,
                     Status = step > 0 ? StepStatus.Completed : StepStatus.InProgress,
                     ProgressValue = 0,
@@ -229,7 +229,7 @@ namespace Velmeto.Apps.EAS3
             );
 
             // Error marks must be reapplied because the rebuilt entries start with HasError false.
-            UpdateMessage(step, retVal);
+            UpdateErrorMarks(step, retVal);
 
             return (!(finishUp && step >= 5), retVal);
         }
@@ -256,7 +256,7 @@ namespace Velmeto.Apps.EAS3
         /// Only sets error marks, never clears them, and only for steps 1 to 4. The colour is
         /// recalculated only when the mark is first set.
         /// </summary>
-        private static void UpdateMessage(int stepNO, IList<BurningStep> burningSteps)
+        private static void UpdateErrorMarks(int stepNO, IList<BurningStep> burningSteps)
         {
             if (stepNO == 0 || stepNO >= 5)
             {

@@ -85,7 +85,7 @@ namespace Velmeto.Apps.EAS3
         /// <param name="serviceLost">The service access point was lost.</param>
         /// <param name="wlanMode">The expected WLAN mode.</param>
         /// <returns>Return code, message text, EAS3 address.</returns>
-        public async Task<(int error, string SSID, IPAddress DeviceAddress)> Connect(bool serviceLost = false, WlanMode wlanMode = WlanMode.Unknown)
+        public async Task<(int error, string Message, IPAddress DeviceAddress)> Connect(bool serviceLost = false, WlanMode wlanMode = WlanMode.Unknown)
         {
             mProtocolService.Add($"Connect: started (service lost: {serviceLost}, expected mode: {Eas3Globals.GetWlanModeText(wlanMode)}).", Eas3Globals.PROT_DBG);
 

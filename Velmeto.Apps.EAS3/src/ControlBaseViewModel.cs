@@ -10,7 +10,7 @@ namespace Velmeto.Apps.EAS3
     {
         protected IEas3BroadcastService mEas3BroadcastService;
 
-        protected bool mSPlusActive;
+        protected bool mSplusActive;
         protected bool mOekoActive;
         protected bool mOekoEnabled;
         protected bool mSplusEnabled;
@@ -62,8 +62,8 @@ namespace Velmeto.Apps.EAS3
 
         public bool SplusActive
         {
-            get => mSPlusActive;
-            set => SetProperty(ref mSPlusActive, value);
+            get => mSplusActive;
+            set => SetProperty(ref mSplusActive, value);
         }
 
         public bool OekoActive
@@ -128,7 +128,7 @@ namespace Velmeto.Apps.EAS3
                     !Eas3Globals.BurningPhase &&
                     Eas3Globals.Eas3Verified)
                 {
-                    var (rc, bundle1) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_GUI1, Eas3Constants.EAS3_PIN_ENDUSER);
+                    var (rc, values) = await mEas3ActionService.GetBundle(Eas3Constants.EAS3_BUNDLE_GUI1, Eas3Constants.EAS3_PIN_ENDUSER);
                     if (rc != Eas3Globals.RC_SUCCESS)
                     {
                         mProtocolService.Add($"InitStatusValues: Error getting UI-1 bundle parameter, return code: '{Eas3Globals.GetTextForRC(rc)}'.", Eas3Globals.PROT_ERR);
@@ -136,7 +136,7 @@ namespace Velmeto.Apps.EAS3
                         return;
                     }
 
-                    Eas3Globals.LastBundle = Eas3Gui1BundleData.Create(bundle1, Eas3Globals.CurrentPinLevel);
+                    Eas3Globals.LastBundle = Eas3Gui1BundleData.Create(values, Eas3Globals.CurrentPinLevel);
 
                     await Task.Delay(750);
                 }

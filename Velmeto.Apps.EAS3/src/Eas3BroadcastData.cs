@@ -254,14 +254,14 @@ namespace Velmeto.Apps.EAS3
 
     protected DateTime GetStepStartTime()
     {
-      var firstX = this.ChartPoints.FirstOrDefault();
-      return firstX?.TimeStamp ?? this.TimeStamp;
+      var firstPoint = this.ChartPoints.FirstOrDefault();
+      return firstPoint?.TimeStamp ?? this.TimeStamp;
     }
 
     protected TimeSpan GetTotalTime()
     {
-      var firstX = this.ChartPoints.FirstOrDefault();
-      return (firstX != null) ? this.TimeStamp - firstX.TimeStamp : TimeSpan.Zero;
+      var firstPoint = this.ChartPoints.FirstOrDefault();
+      return (firstPoint != null) ? this.TimeStamp - firstPoint.TimeStamp : TimeSpan.Zero;
     }
 
     public bool IsNewBurningPhase(bool wasBurningPhase, float[] lastValues, int broadcastCounter)

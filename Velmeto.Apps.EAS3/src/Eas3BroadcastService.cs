@@ -112,18 +112,18 @@ namespace Velmeto.Apps.EAS3
 
                 if (mDoReceiveBroadcast)                                                // Der Empfänger belegt den Port bereits, daher letzten Broadcast verwenden.
                 {
-                    Eas3BroadcastData b2 = Eas3Globals.LastBroadcast;                   // Es kann ein msg oder broadcast vorliegen, da die rein_netz_2 über msg geht!
-                    bool validBroadcast = b2 != null && !b2.IsExpired;
-                    IPAddress ip2 = b2?.IpAddress;
+                    Eas3BroadcastData broadcast = Eas3Globals.LastBroadcast;                   // Es kann ein msg oder broadcast vorliegen, da die rein_netz_2 über msg geht!
+                    bool validBroadcast = broadcast != null && !broadcast.IsExpired;
+                    IPAddress address = broadcast?.IpAddress;
 
                     if (!validBroadcast)
                     {
-                        Eas3BundleData b = Eas3Globals.LastBundle;
-                        validBroadcast = b != null && !b.IsExpired;
-                        ip2            = b?.IpAddress;
+                        Eas3BundleData bundle = Eas3Globals.LastBundle;
+                        validBroadcast = bundle != null && !bundle.IsExpired;
+                        address            = bundle?.IpAddress;
                     }
 
-                    return (Eas3Globals.RC_SUCCESS, validBroadcast, ip2, Eas3Globals.Eas3Status, Eas3Globals.ActiveEas3NO);
+                    return (Eas3Globals.RC_SUCCESS, validBroadcast, address, Eas3Globals.Eas3Status, Eas3Globals.ActiveEas3NO);
                 }
 
                 mProtocolService.Add($"IsBroadcastAvailable: Create UDP Client at port '{Eas3Globals.BROADCAST_PORT}'.", Eas3Globals.PROT_DBG);
@@ -310,15 +310,15 @@ namespace Velmeto.Apps.EAS3
 
     protected Eas3BundleData ParseBundleUdpData(string data)
         {
-            Eas3Gui1BundleData eas3BroadcastData =  Eas3Gui1BundleData.Parse(data);
-            if (eas3BroadcastData.BundleType == Eas3Constants.EAS3_BUNDLE_GUI1)
+            Eas3Gui1BundleData bundleData =  Eas3Gui1BundleData.Parse(data);
+            if (bundleData.BundleType == Eas3Constants.EAS3_BUNDLE_GUI1)
             {
                 mProtocolService.Add(
-                    $"ParseBundleUdpData: Got bundle broadcast with bundle type: {eas3BroadcastData.BundleType},  data: {string.Join(",", eas3BroadcastData.Data)}.", Eas3Globals.PROT_TRC);
-                return eas3BroadcastData;
+                    $"ParseBundleUdpData: Got bundle broadcast with bundle type: {bundleData.BundleType},  data: {string.Join(",", bundleData.Data)}.", Eas3Globals.PROT_TRC);
+                return bundleData;
             }
 
-            mProtocolService.Add($"ParseBundleUdpData: Unknown bundle type: '{eas3BroadcastData.BundleType}'.", Eas3Globals.PROT_WARN);
+            mProtocolService.Add($"ParseBundleUdpData: Unknown bundle type: '{bundleData.BundleType}'.", Eas3Globals.PROT_WARN);
 
             return null;
         }

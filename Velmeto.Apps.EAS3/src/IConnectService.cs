@@ -20,7 +20,7 @@ namespace Velmeto.Apps.EAS3
         /// <summary>
         /// Run the device setup procedure and establish a WLAN connection.
         /// </summary>
-        Task<(int error, string SSID, IPAddress DeviceAddress)> Connect(bool serviceLost = false, WlanMode wlanMode = WlanMode.Unknown);
+        Task<(int error, string Message, IPAddress DeviceAddress)> Connect(bool serviceLost = false, WlanMode wlanMode = WlanMode.Unknown);
 
         /// <summary>
         /// Find out if we expect to be part of the home network or reverted to own hotspot. If the current

@@ -239,11 +239,11 @@ namespace Velmeto.Apps.EAS3
 
             DetectWlanModeCommand = new Command(async () =>
             {
-                var (bcastAvail, mode, ipAddress, udpPort, tcpPort) = await mConnectService.GetPotentialWlanMode(WlanMode.Unknown, false);
+                var (shouldChange, mode, ipAddress, resetNeeded, resetResult) = await mConnectService.GetPotentialWlanMode(WlanMode.Unknown, false);
                 var message = $"{Resources.AppResource.DetectedMode}: {Eas3Globals.GetWlanModeText(mode)}.";
                 SetMessage(message);
 
-                BroadcastAvailable = bcastAvail;
+                BroadcastAvailable = shouldChange;
             });
 
             StartReceiverCommand = new Command(async () => 

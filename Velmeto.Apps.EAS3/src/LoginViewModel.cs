@@ -222,10 +222,10 @@ namespace Velmeto.Apps.EAS3
                 ShowEasNoSelection = UiNoConflict && EntryMode;
                 LoadFreeControls(FreeControlNOs);
 
-                var unused = UiNoConflict ? FreeControlNOs.FirstOrDefault() : FreeControlNOs.FirstOrDefault(cno => cno.no == Eas3Globals.ActiveEas3NO + 1);
-                if (unused != null)
+                var freeControlNO = UiNoConflict ? FreeControlNOs.FirstOrDefault() : FreeControlNOs.FirstOrDefault(cno => cno.no == Eas3Globals.ActiveEas3NO + 1);
+                if (freeControlNO != null)
                 {
-                    UniqueControlNO = unused.no;
+                    UniqueControlNO = freeControlNO.no;
                 }
                 else
                 {
@@ -350,7 +350,7 @@ namespace Velmeto.Apps.EAS3
             no.Should().BeGreaterThanOrEqualTo(0);
             no.Should().BeLessThanOrEqualTo(4);
 
-            (int rc, int uiNo) = await mEas3ActionService.SetEas3NO(no, address);
+            (int rc, int eas3NO) = await mEas3ActionService.SetEas3NO(no, address);
 
             if (rc != Eas3Globals.RC_SUCCESS)
             {
@@ -360,7 +360,7 @@ namespace Velmeto.Apps.EAS3
             }
 
             await Task.Delay(750);
-            (rc, uiNo) = await mEas3ActionService.GetEas3NO(address);
+            (rc, eas3NO) = await mEas3ActionService.GetEas3NO(address);
 
             if (rc != Eas3Globals.RC_SUCCESS)
             {
@@ -369,9 +369,9 @@ namespace Velmeto.Apps.EAS3
                 return false;
             }
 
-            if (uiNo != no)
+            if (eas3NO != no)
             {
-                mProtocolService.Add($"SetEas3NO: verifying the EAS3 number '{no}' failed, current number is: '{uiNo}'.", Eas3Globals.PROT_WARN);
+                mProtocolService.Add($"SetEas3NO: verifying the EAS3 number '{no}' failed, current number is: '{eas3NO}'.", Eas3Globals.PROT_WARN);
                 SetMessage(AppResource.ErrorWhileSettingEas3No);
                 return false;
             }
@@ -413,8 +413,8 @@ namespace Velmeto.Apps.EAS3
                 if (connect)
                 {
                     mProtocolService.Add($"TryToGetAndStoreEas3IP: Store address {address} for {uiNO} (UI No.!).", Eas3Globals.PROT_INF);
-                    var pid = MultipleControls ? uiNO - 1 : id;
-                    mConnectService.UpdateControlPreferences(pid, address, controlName);
+                    var eas3NO = MultipleControls ? uiNO - 1 : id;
+                    mConnectService.UpdateControlPreferences(eas3NO, address, controlName);
 
                     if (UiNoConflict && MultipleControls)
                     {
@@ -453,8 +453,7 @@ namespace Velmeto.Apps.EAS3
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                var unused = FreeControlNOs.FirstOrDefault(o => o.no == uiNO);
-                ControlItem = unused;
+                ControlItem = FreeControlNOs.FirstOrDefault(o => o.no == uiNO);
             });
         }
     }

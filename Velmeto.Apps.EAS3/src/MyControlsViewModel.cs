@@ -317,9 +317,9 @@ namespace Velmeto.Apps.EAS3
               });
           }
         });
-        MyControls.ToList().ForEach(kvp =>
+        MyControls.ToList().ForEach(control =>
         {
-          ControlNOs.Add(new ControlNO(kvp.UIControlNO));
+          ControlNOs.Add(new ControlNO(control.UIControlNO));
         });
       }
       // --------------------------------------------------------------
@@ -331,7 +331,7 @@ namespace Velmeto.Apps.EAS3
         var uiNumbers = new List<int>() { 1, 2, 3, 4, 5 };
         uiNumbers.ForEach(no =>
         {
-          var item = MyControls.FirstOrDefault(kvp => kvp.UIControlNO == no);
+          var item = MyControls.FirstOrDefault(control => control.UIControlNO == no);
           if (item == null || no == (eas3NO + 1))
           {
             freeControlNOs.Add(new ControlNO(no));
@@ -348,7 +348,7 @@ namespace Velmeto.Apps.EAS3
         var uiNumbers = new List<int>() { 1, 2, 3, 4, 5 };
         uiNumbers.ForEach(no =>
         {
-          var item = MyControls.FirstOrDefault(kvp => kvp.UIControlNO == no);
+          var item = MyControls.FirstOrDefault(control => control.UIControlNO == no);
           if (item == null && freeNO < 0)
           {
             freeNO = no;
@@ -398,9 +398,9 @@ namespace Velmeto.Apps.EAS3
       }
       // --------------------------------------------------------------
       //
-      public bool IsActiveEas(int easNO)
+      public bool IsActiveEas(int uiNO)
       {
-        return ((easNO == ActiveEas3NO + 1) ? true : false);
+        return uiNO == ActiveEas3NO + 1;
       }
       // --------------------------------------------------------------
       // Add control from preferences

@@ -66,9 +66,9 @@ namespace Velmeto.Apps.EAS3
               continue;
             }
 
-            foreach (var a in FindVisualChildren<T>(child))
+            foreach (var descendant in FindVisualChildren<T>(child))
             {
-              yield return a;
+              yield return descendant;
             }
           }
         }

@@ -51,8 +51,8 @@ namespace Velmeto.Apps.EAS3
 
         LoginRunning = true;
         await Task.Delay(500);
-        var isUserMode = await mWlanHelperService.WlanLogin(Ssid, WlanPassword);
-        if (isUserMode)
+        var loginSuccessful = await mWlanHelperService.WlanLogin(Ssid, WlanPassword);
+        if (loginSuccessful)
         {
           mProtocolService.Add("Switch to WLAN with SSID " + Ssid + " successful..", Eas3Globals.PROT_INF);
           LoginRunning = false;
