@@ -19,15 +19,15 @@ namespace Velmeto.Apps.EAS3
 
 					RowDefinitions =
 					{
-						new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("60") },
-						new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("60") },
+						new RowDefinition { Height = new GridLength(60) },
+						new RowDefinition { Height = new GridLength(60) },
 					},
 					ColumnDefinitions =
 					{
-						new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-						new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-						new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-						new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
+						new ColumnDefinition { Width = GridLength.Star },
+						new ColumnDefinition { Width = GridLength.Star },
+						new ColumnDefinition { Width = GridLength.Star },
+						new ColumnDefinition { Width = GridLength.Star },
 					}
 				};
 				grid.SetBinding(BindableObject.BindingContextProperty, new Binding(".", source: RelativeBindingSource.TemplatedParent));

@@ -52,8 +52,8 @@ namespace Velmeto.Apps.EAS3 {
 			};
 			Grid.SetColumn(logo, 0);
 			logo.SetOnAppTheme(Image.SourceProperty,
-				((IMarkupExtension)new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.brilania-logo-small-light.png" }).ProvideValue(null),
-				((IMarkupExtension)new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.brilania-logo-small-dark.png" }).ProvideValue(null));
+				new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.brilania-logo-small-light.png" }.ProvideValue(null),
+				new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.brilania-logo-small-dark.png" }.ProvideValue(null));
 			logo.Opacity = 1;
 			titleGrid.Children.Add(logo);
 

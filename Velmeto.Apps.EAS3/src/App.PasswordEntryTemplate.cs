@@ -39,8 +39,8 @@ namespace Velmeto.Apps.EAS3
             };
             Grid.SetColumn(showPasswordButton, 1);
 
-            var lightIcon = ((IMarkupExtension)new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.hide-password-light.png" }).ProvideValue(null);
-            var darkIcon = ((IMarkupExtension)new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.hide-password-dark.png" }).ProvideValue(null);
+            var lightIcon = new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.hide-password-light.png" }.ProvideValue(null);
+            var darkIcon = new ImageResourceExtension { Source = "Velmeto.Apps.EAS3.Resources.hide-password-dark.png" }.ProvideValue(null);
             showPasswordButton.SetOnAppTheme(ImageButton.SourceProperty, lightIcon, darkIcon);
 
             var clickedTrigger = new EventTrigger { Event = "Clicked" };

@@ -302,7 +302,7 @@ namespace Velmeto.Apps.EAS3
             PrepareAllButtonImages();
             PrepareCommands();
 
-            Application.Current.RequestedThemeChanged += new EventHandler<AppThemeChangedEventArgs>((s, a) =>
+            Application.Current.RequestedThemeChanged += (s, a) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -311,7 +311,7 @@ namespace Velmeto.Apps.EAS3
                     mThemeChange = true;
                     PrepareForTheme(Application.Current.RequestedTheme);
                 });
-            });
+            };
         }
 
         #endregion
@@ -759,8 +759,7 @@ namespace Velmeto.Apps.EAS3
 
         protected Page GetCurrentPage()
         {
-            Page page = (Shell.Current?.CurrentItem?.CurrentItem as IShellSectionController)?.PresentedPage;
-            return page;
+            return (Shell.Current?.CurrentItem?.CurrentItem as IShellSectionController)?.PresentedPage;
         }
 
         protected bool IsPage(string pageName)
@@ -1051,11 +1050,7 @@ namespace Velmeto.Apps.EAS3
                 // null and the internal error message is shown.
                 cmdID.Should().BeGreaterThan(0, $"{cmdType}: Invalid command ID '{cmdID}'.");
 
-                int rc = 0;
-                string cmdResult = string.Empty;
-                int pinLevel;
-
-                ( rc, cmdResult, pinLevel ) = await mEas3ActionService.CallAction(cmdID, paramID, paramVal );
+                var ( rc, cmdResult, pinLevel ) = await mEas3ActionService.CallAction(cmdID, paramID, paramVal );
                 // The pin level is stored even when the command fails.
                 Eas3Globals.CurrentPinLevel = pinLevel;
                 if (rc != Eas3Globals.RC_SUCCESS)
@@ -1129,7 +1124,7 @@ namespace Velmeto.Apps.EAS3
                     // is logged and treated as none.
                     return hasThrottle == 1;
                 }
-                mProtocolService.Add($"Illegal value for parameter 'has throttle' (paramID: {33}): {value}.", Eas3Globals.PROT_WARN);
+                mProtocolService.Add($"Illegal value for parameter 'has throttle' (paramID: 33): {value}.", Eas3Globals.PROT_WARN);
                 return false;
             }
         }

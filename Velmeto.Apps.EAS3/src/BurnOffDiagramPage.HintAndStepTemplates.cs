@@ -17,7 +17,7 @@ namespace Velmeto.Apps.EAS3
                 };
                 var label = new Label
                 {
-                    Text = (string)((IMarkupExtension)new TranslateExtension { Text = "DoorOpenHintText" }).ProvideValue(null)
+                    Text = (string)new TranslateExtension { Text = "DoorOpenHintText" }.ProvideValue(null)
                 };
                 layout.Children.Add(label);
                 return layout;
@@ -26,9 +26,6 @@ namespace Velmeto.Apps.EAS3
 
         private sealed class ConnectionLostTemplate
         {
-            internal object[] parentValues;
-            internal BurnOffDiagramPage root;
-
             internal object LoadDataTemplate()
             {
                 var layout = new StackLayout
@@ -38,7 +35,7 @@ namespace Velmeto.Apps.EAS3
                 };
                 var label = new Label
                 {
-                    Text = (string)((IMarkupExtension)new TranslateExtension { Text = "EasWlanConnectionLost" }).ProvideValue(null),
+                    Text = (string)new TranslateExtension { Text = "EasWlanConnectionLost" }.ProvideValue(null),
                     LineBreakMode = LineBreakMode.WordWrap
                 };
                 layout.Children.Add(label);
@@ -48,9 +45,6 @@ namespace Velmeto.Apps.EAS3
 
         private sealed class BurnOffStepTemplate
         {
-            internal object[] parentValues;
-            internal BurnOffDiagramPage root;
-
             internal object LoadDataTemplate()
             {
                 var stepView = new StepView { StyleId = "stepView" };

@@ -28,7 +28,7 @@ namespace Velmeto.Apps.EAS3
         /// </summary>
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         /// <summary>
@@ -67,9 +67,6 @@ namespace Velmeto.Apps.EAS3
         /// </summary>
         private sealed class CloseErrorTemplate
         {
-            internal object[] parentValues;
-            internal BurnOffDiagramPage root;
-
             internal object LoadDataTemplate()
             {
                 var layout = CreateTemplateLayout();
@@ -86,9 +83,6 @@ namespace Velmeto.Apps.EAS3
         /// </summary>
         private sealed class IpChangeTemplate
         {
-            internal object[] parentValues;
-            internal BurnOffDiagramPage root;
-
             internal object LoadDataTemplate()
             {
                 var layout = CreateTemplateLayout();
@@ -106,12 +100,6 @@ namespace Velmeto.Apps.EAS3
 
                 return layout;
             }
-        }
-
-        private sealed partial class AdditionalTemplate
-        {
-            internal object[] parentValues;
-            internal BurnOffDiagramPage root;
         }
     }
 }

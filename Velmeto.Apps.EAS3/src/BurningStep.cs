@@ -35,7 +35,7 @@ namespace Velmeto.Apps.EAS3
         /// Example: step 2 after 1800 s gives 1800*100/3600 = 50. The value is not capped, so 5400
         /// s gives 150.
         /// </summary>
-        public int Percent => (int) Math.Round(Intervals*(double)100 / GetEstimatedTimeInSecondsForStep(Step));
+        public int Percent => (int) Math.Round(Intervals * 100d / GetEstimatedTimeInSecondsForStep(Step));
 
         protected int mProgressValue;
         protected StepStatus mStatus;
@@ -202,7 +202,7 @@ namespace Velmeto.Apps.EAS3
                             Finished = i < step,
                             Status = i == step ? StepStatus.InProgress : StepStatus.Completed,
                             ProgressValue = i < step ? 100 : 0, 
-                            Message = Device.RuntimePlatform == "iOS" ? $"{i}   " : $"{i}  ", 
+                            Message = Device.RuntimePlatform == Device.iOS ? $"{i}   " : $"{i}  ", 
                             Color = singleColor
                         }
                     );

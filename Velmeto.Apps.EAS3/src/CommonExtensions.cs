@@ -11,8 +11,7 @@ namespace Velmeto.Apps.EAS3
       var green = (int)(color.G * 255);
       var blue = (int)(color.B * 255);
 
-      var rgbHex = $"#{red:X2}{green:X2}{blue:X2}";
-      return rgbHex;
+      return $"#{red:X2}{green:X2}{blue:X2}";
     }
   }
 }

@@ -240,7 +240,7 @@ namespace Velmeto.Apps.EAS3
             if (currTemp > 0)
             {
                 HeaterTemperature = FormatTemperature(currTemp);
-                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '{2}' is: '{HeaterTemperature}'.", Eas3Globals.PROT_DBG);
+                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '2' is: '{HeaterTemperature}'.", Eas3Globals.PROT_DBG);
             }
         }
 
@@ -253,7 +253,7 @@ namespace Velmeto.Apps.EAS3
             if (currTemp > 0)
             {
                 HeaterTemperature = FormatTemperature(currTemp);
-                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '{2}' is: '{HeaterTemperature}'.", Eas3Globals.PROT_DBG);
+                mProtocolService.Add($"UpdateHeaterTemperature: Sensor value '2' is: '{HeaterTemperature}'.", Eas3Globals.PROT_DBG);
             }
         }
 
@@ -292,8 +292,7 @@ namespace Velmeto.Apps.EAS3
                     return;
                 }
 
-                var status = OekoActive;
-                OekoActive = (await SetParameter(6, status));
+                OekoActive = await SetParameter(6, OekoActive);
                 OekoButtonImage = ToggleButtonUI(OekoActive, mOekoLight, mOekoDark, mOekoLightActive, mOekoDarkActive);
             });
 
@@ -305,8 +304,7 @@ namespace Velmeto.Apps.EAS3
                     return;
                 }
 
-                var status = SplusActive;
-                SplusActive = (await SetParameter(5, status));
+                SplusActive = await SetParameter(5, SplusActive);
                 SplusButtonImage = ToggleButtonUI(SplusActive, mSplusLight, mSplusDark, mSplusLightActive, mSplusDarkActive);
             });
 

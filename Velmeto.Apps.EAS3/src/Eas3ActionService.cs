@@ -142,7 +142,7 @@ namespace Velmeto.Apps.EAS3
                 {
                     if (this.mWlanHelperService.GetCurrentWifiNetwork() != "EAS3SERVICE")
                     {
-                        /// big delay needed by internal device handling...
+                        // big delay needed by internal device handling...
                         await Task.Delay(20000);
 
                         if (!await this.mWlanHelperService
@@ -154,7 +154,7 @@ namespace Velmeto.Apps.EAS3
                         }
                     }
 
-                    Eas3Globals.Eas3Address = IPAddress.Parse(Environment.GetEnvironmentVariable("EAS3_ADDRESS") ?? "192.168.4.1");
+                    Eas3Globals.Eas3Address = ConnectService.AccessPointAddress;
                 }
 
                 await Task.Delay(750);
@@ -425,10 +425,8 @@ namespace Velmeto.Apps.EAS3
                         {
                             if (emulate)
                             {
-                                var lineNo = count.ToString();
-
                                 rc = (int)Rc.OK;
-                                res = lineNo;
+                                res = count.ToString();
                             }
                             else
                             {
@@ -467,7 +465,7 @@ namespace Velmeto.Apps.EAS3
 
                         count++;
 
-                        progress = (int)(count * 100) / max; // 0...100%
+                        progress = count * 100 / max; // 0...100%
                         MessagingCenter.Send<Eas3ActionService, int>(this, "update_progress", progress);
                     }
                 }
@@ -618,7 +616,7 @@ namespace Velmeto.Apps.EAS3
             {
                 var rc = (int)Rc.OK;
 
-                /// change pin level
+                // change pin level
                 (rc, var level) = await this.ChangePinLevel(Eas3Constants.EAS3_PIN_OWNER);
                 Eas3Globals.CurrentPinLevel = level;
 
@@ -630,7 +628,7 @@ namespace Velmeto.Apps.EAS3
                     return (rc, 0);
                 }
 
-                /// get sensor value
+                // get sensor value
                 string s = string.Empty;
                 (rc, s, _) = await this.CallAction((int)ActionCodeExt.HWG, 11,
                     isCollectionAction: false);
@@ -1149,9 +1147,7 @@ namespace Velmeto.Apps.EAS3
         /// <returns>CallMethod enum.</returns>
         protected CallMethod GetCallMethodForRuntime()
         {
-            var method = Device.RuntimePlatform == Device.UWP ? CallMethod.Get : CallMethod.Tcp;
-
-            return method;
+            return Device.RuntimePlatform == Device.UWP ? CallMethod.Get : CallMethod.Tcp;
         }
 
         /// <summary>

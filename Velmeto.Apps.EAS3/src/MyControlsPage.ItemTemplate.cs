@@ -49,7 +49,7 @@ namespace Velmeto.Apps.EAS3
 
 			var removeButton = new Button
 			{
-				Text = (string)((IMarkupExtension)new TranslateExtension { Text = "Remove" }).ProvideValue(null),
+				Text = (string)new TranslateExtension { Text = "Remove" }.ProvideValue(null),
 				HorizontalOptions = LayoutOptions.StartAndExpand
 			};
 			Grid.SetColumn(removeButton, 2);

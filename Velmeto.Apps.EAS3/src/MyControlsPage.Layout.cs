@@ -12,7 +12,7 @@ namespace Velmeto.Apps.EAS3
 
         private void InitializeComponent()
         {
-            string Translate(string key) => (string) ((IMarkupExtension) new TranslateExtension {Text = key}).ProvideValue(null);
+            string Translate(string key) => (string) new TranslateExtension {Text = key}.ProvideValue(null);
 
             var lightPrimaryColor = (Color) Application.Current.Resources["LightPrimaryColor"];
             var darkPrimaryColor = (Color) Application.Current.Resources["DarkPrimaryColor"];

@@ -63,8 +63,6 @@ namespace Velmeto.Apps.EAS3 {
 
             var popupContentTemplate = new DataTemplate();
             var popupContentLoader = new PopupContentTemplate();
-            popupContentLoader.parentValues = new object[] { popupContentTemplate, popupView, popupLayout, grid, this };
-            popupContentLoader.root = this;
             ((IDataTemplate)popupContentTemplate).LoadTemplate = popupContentLoader.LoadDataTemplate;
             popupView.SetValue(PopupView.ContentTemplateProperty, popupContentTemplate);
 

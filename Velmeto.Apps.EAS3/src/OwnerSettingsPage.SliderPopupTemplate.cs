@@ -10,9 +10,6 @@ namespace Velmeto.Apps.EAS3
     {
         private sealed partial class PopupContentTemplate
         {
-            internal object[] parentValues;
-            internal OwnerSettingsPage root;
-
             internal object LoadDataTemplate()
             {
                 var sliderLayout = new StackLayout() { Orientation = StackOrientation.Vertical, Padding = new Thickness(20) };

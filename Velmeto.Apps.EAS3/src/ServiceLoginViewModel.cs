@@ -42,7 +42,7 @@ namespace Velmeto.Apps.EAS3
             set
             {
                 SetProperty(ref mLoginRunning, value);
-                EntryMode = value == true ? false : true;
+                EntryMode = !value;
             }
         }      
         

@@ -8,8 +8,7 @@ namespace Velmeto.Apps.EAS3
 		private object LoadResetToFactoryDefaultsTemplate()
 		{
 			var stackLayout = new StackLayout();
-			var resetToFactoryDefaultsTranslation = new TranslateExtension { Text = "ResetToFactoryDefaults" };
-			var resetToFactoryDefaultsLabel = new Label { Text = (string)((IMarkupExtension)resetToFactoryDefaultsTranslation).ProvideValue(null) };
+			var resetToFactoryDefaultsLabel = new Label { Text = (string)new TranslateExtension { Text = "ResetToFactoryDefaults" }.ProvideValue(null) };
 			stackLayout.Orientation = StackOrientation.Vertical;
 			stackLayout.Padding = new Thickness(20d);
 			resetToFactoryDefaultsLabel.SetOnAppTheme<object>(Label.TextColorProperty, FindStaticResource("LightSecondaryColor"), FindStaticResource("DarkSecondaryColor"));

@@ -426,10 +426,7 @@ namespace Velmeto.Apps.EAS3
             try
             {
                 cmdID.Should().BeGreaterThan(0, $"Invalid command ID '{cmdID}'.");
-                int rc = 0;
-                string rparams = string.Empty;
-                int rPinLevel = 0;
-                (rc, rparams, rPinLevel) = await mEas3ActionService.CallAction(cmdID, null, null, false, null);
+                var (rc, rparams, rPinLevel) = await mEas3ActionService.CallAction(cmdID, null, null, false, null);
                 Eas3Globals.CurrentPinLevel = rPinLevel;
                 if (rc != Eas3Globals.RC_SUCCESS)
                 {

@@ -98,7 +98,7 @@ namespace Velmeto.Apps.EAS3
                 RouteToPage("ServiceEngineCalibrationPage");
             });
 
-            string msg = Eas3Globals.CurrentPinLevel >= Eas3Constants.EAS3_PIN_SERVICE ? "Einstellungen möglich." : "Einstellungen deaktiviert (nur Service).";;
+            string msg = Eas3Globals.CurrentPinLevel >= Eas3Constants.EAS3_PIN_SERVICE ? "Einstellungen möglich." : "Einstellungen deaktiviert (nur Service).";
             SetMessage(msg);
         }
         #endregion

@@ -114,7 +114,7 @@ namespace Velmeto.Apps.EAS3
         if (hasServiceAP)
         {
           Eas3Globals.CurrentPinLevel = 2;  // PTP3 is in Owner position becaus of the service AP
-          Eas3Globals.Eas3Address = System.Net.IPAddress.Parse(Environment.GetEnvironmentVariable("EAS3_ADDRESS") ?? "192.168.4.1");
+          Eas3Globals.Eas3Address = ConnectService.AccessPointAddress;
           MessagingCenter.Send<StartViewModel, InfoMessage>(this, "info", new InfoMessage { Code = 1 });
           RedirectService(hasServiceAP);
         }

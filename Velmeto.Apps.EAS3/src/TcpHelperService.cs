@@ -49,8 +49,7 @@ namespace Velmeto.Apps.EAS3
             }
             catch (Exception ex)
             {
-                string message = "GetDefaultGateway failed: " + ex.Message;
-                mProtocolService.Add(message, Eas3Globals.PROT_ERR);
+                mProtocolService.Add("GetDefaultGateway failed: " + ex.Message, Eas3Globals.PROT_ERR);
             }
 
             return null;
@@ -265,11 +264,10 @@ namespace Velmeto.Apps.EAS3
 
                 mProtocolService.Add("Ende TCP Testanfrage, RC: '" + Eas3Globals.GetTextForRC(tcpRes.RC) + "', result: '" + tcpRes.Result + "'", Eas3Globals.PROT_DBG);
 
-                return (tcpRes.RC, tcpRes.Result);
+                return tcpRes;
             }
             catch (Exception ex)
             {
-                string msg = "Fehler bei TCP Testanfrage: " + ex.Message + "!";
                 return (Eas3Globals.RC_HTTP_FAILED, ex.Message);
             }
         }

@@ -27,9 +27,7 @@ namespace Velmeto.Apps.EAS3
       var culture = CultureInfo.CurrentCulture;
       var resourceManager = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
 
-      var translation = resourceManager.GetString(Text, culture);
-
-      return translation;
+      return resourceManager.GetString(Text, culture);
     }
   }
 }

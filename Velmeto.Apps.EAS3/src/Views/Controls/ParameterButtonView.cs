@@ -43,7 +43,7 @@ namespace Velmeto.Apps.EAS3
 
         public object ParameterValue
         {
-            get { return (object)GetValue(ParameterValueProperty); }
+            get { return GetValue(ParameterValueProperty); }
             set { SetValue(ParameterValueProperty, value); }
         }
 
