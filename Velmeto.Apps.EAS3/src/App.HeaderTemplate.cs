@@ -2,7 +2,6 @@ using System;
 
 using Syncfusion.XForms.Border;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace Velmeto.Apps.EAS3 {
 	public partial class App : Application {

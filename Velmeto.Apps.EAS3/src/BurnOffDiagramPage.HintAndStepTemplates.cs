@@ -1,6 +1,5 @@
 using Syncfusion.XForms.ProgressBar;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace Velmeto.Apps.EAS3
 {
